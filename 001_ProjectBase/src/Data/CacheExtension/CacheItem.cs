@@ -1,0 +1,63 @@
+/*
+ * Reads a collection of T kept in TCache<SynchronizedCollection<T>> under Key, and loads it on
+ * first use through LoadCacheDelegate. Key and the delegate must therefore be set before the first
+ * read. A lock makes first loads and refreshes run one at a time. A manual-reset event makes
+ * readers of an existing entry wait while a refresh runs.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace ProjectBase.Data.CacheExtension
+{
+    public class CacheItem<T> : ICacheItem<T>
+    {
+        #region Properties
+
+        public String Key { get; set; }
+        public TCache.CacheLoaderDelegate LoadCacheDelegate;
+        #endregion
+        private ManualResetEvent mreLoad;
+        private Object lockObj;
+        public CacheItem()
+        {
+            // Starts unsignaled, so readers that find the key block until this item's first load
+            // or a refresh sets the event.
+            mreLoad = new ManualResetEvent(false);
+            lockObj = new Object();
+        }
+        public IEnumerable<T> GetFromCache()
+        {
+            return Get();
+        }
+        public void Refresh()
+        {
+            lock (lockObj)
+            {
+                mreLoad.Reset();
+                TCache<SynchronizedCollection<T>>.Refresh(Key);
+                mreLoad.Set();
+            }
+        }
+
+        private SynchronizedCollection<T> Get()
+        {
+            if (TCache<SynchronizedCollection<T>>.Contains(Key))
+            {
+                mreLoad.WaitOne();
+                SynchronizedCollection<T> temp = TCache<SynchronizedCollection<T>>.Get(Key);
+                return temp;
+            }
+            else
+            {
+                lock (lockObj)
+                {
+                    var temp = TCache<SynchronizedCollection<T>>.InsertOrGet(Key,null, LoadCacheDelegate);
+                    mreLoad.Set();
+                    return temp;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Workflow.Common.Activities.Hosting
+{
+    public interface IWorkflowAgentEventListener
+    {
+        void WorkflowAgentFaulted(WorkflowAgent agent);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Workflow.Common.Activities.Interfaces
+{
+    using ProjectBase.Configuration;
+
+    public interface IWorkflowExtensionFactory
+    {
+        object GetExtension(GenericConfiguration configuration);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Workflow.Common.Activities.Reporting
+{
+    public partial class ReportWithRetryActivity
+    {
+    }
+}
