@@ -6,7 +6,6 @@ using ProjectBase.Tools.Logging;
 using System.ServiceModel.Description;
 using System.Web.Hosting;
 using System.Management;
-using System.DirectoryServices.AccountManagement;
 
 namespace ProjectBase.WCF
 {

@@ -109,19 +109,19 @@ namespace ProjectBase.Data.Extension
         {
             return Call(collection, null, "LastOrDefault");
         }
-        public static Expression CallLastOrDefault(Expression collection, Expression predicate)
+        public static Expression CallLastOrDefault(this Expression collection, Expression predicate)
         {
             return Call(collection, predicate, "LastOrDefault");
         }
-        public static Expression CallCount(Expression collection, Expression predicate)
+        public static Expression CallCount(this Expression collection, Expression predicate)
         {
             return Call(collection, predicate, "Count");
         }
-        public static Expression CallAny(Expression collection, Expression predicate)
+        public static Expression CallAny(this Expression collection, Expression predicate)
         {
             return Call(collection, predicate, "Any");
         }
-        public static Expression CallAll(Expression collection, Expression predicate)
+        public static Expression CallAll(this Expression collection, Expression predicate)
         {
             return Call(collection, predicate, "All");
         }
@@ -129,7 +129,7 @@ namespace ProjectBase.Data.Extension
         {
             return Call(collection, null, "FirstOrDefault");
         }
-        public static Expression CallFirstOrDefault(Expression collection, Expression predicate)
+        public static Expression CallFirstOrDefault(this Expression collection, Expression predicate)
         {
             return Call(collection, predicate, "FirstOrDefault");
         }
@@ -206,27 +206,27 @@ namespace ProjectBase.Data.Extension
         /// is enough because that class has one method of each name, and both operands must be
         /// string-typed expressions.
         /// </summary>
-        public static Expression EqualsInsensitive(Expression left, Expression right)
+        public static Expression EqualsInsensitive(this Expression left, Expression right)
         {
             var exMethod = typeof(LinqExtensions).GetMethod("EqualsInsensitive");
 
             return Expression.Call(exMethod, left, right);
         }
 
-        public static Expression StartsWithInsensitive(Expression left, Expression right)
+        public static Expression StartsWithInsensitive(this Expression left, Expression right)
         {
             var exMethod = typeof(LinqExtensions).GetMethod("StartsWithInsensitive");
 
             return Expression.Call(exMethod, left, right);
         }
 
-        public static Expression EndsWithInsensitive(Expression left, Expression right)
+        public static Expression EndsWithInsensitive(this Expression left, Expression right)
         {
             var exMethod = typeof(LinqExtensions).GetMethod("EndsWithInsensitive");
 
             return Expression.Call(exMethod, left, right);
         }
-        public static Expression ContainsInsensitive(Expression left, Expression right)
+        public static Expression ContainsInsensitive(this Expression left, Expression right)
         {
             var exMethod = typeof(LinqExtensions).GetMethod("ContainsInsensitive");
 
@@ -237,7 +237,7 @@ namespace ProjectBase.Data.Extension
         /// Routes through Call, so right is typed as the element type and the result calls
         /// Enumerable.Contains on the left collection, for example ids.Contains(t.Id).
         /// </summary>
-        public static Expression Contains(Expression left, Expression right)
+        public static Expression Contains(this Expression left, Expression right)
         {
             return ReflectionExtensions.Call(left, right, "Contains");
         }
