@@ -2,6 +2,7 @@
  * Reads and writes T as XML with one XmlSerializer, from a string or a file.
  */
 using System.IO;
+using System.Text;
 using System.Xml.Serialization;
 
 namespace ProjectBase.Utils
@@ -12,10 +13,13 @@ namespace ProjectBase.Utils
 
         public string Serialize(T value)
         {
-            using (var writer = new StringWriter())
+            // Written as UTF-8, so the declaration matches a file saved from the returned text.
+            using (var stream = new MemoryStream())
             {
+                var writer = new StreamWriter(stream, new UTF8Encoding(false));
                 serializer.Serialize(writer, value);
-                return writer.ToString();
+                writer.Flush();
+                return Encoding.UTF8.GetString(stream.ToArray());
             }
         }
 

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using ProjectBase.Data.CacheExtension;
+using ProjectBase.Data.Extension;
+using Xunit;
+
+namespace Tests.ProjectBase
+{
+    public interface IOrder { int Total { get; } IEnumerable<Line> Lines { get; } }
+
+    public class Line { public int Qty { get; set; } }
+
+    public class Order : IOrder
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public int Amount { get; set; }
+        public int Total { get { return -1; } }
+        public List<Line> Items { get; set; }
+        public IEnumerable<Line> Lines { get { return Items; } }
+    }
+
+    public class CacheTests
+    {
+        private class Helper : CacheHelperBase { }
+
+        [Fact]
+        public void CacheItem_LoadsOnceAndRefreshReloads()
+        {
+            var loads = 0;
+            var item = new CacheItem<int>
+            {
+                Key = "tests.cache." + Guid.NewGuid(),
+                LoadCacheDelegate = p => { loads++; return new SynchronizedCollection<int> { loads * 10 }; }
+            };
+            var list = new CacheItemList<int> { item };
+
+            list.LoadCache();
+            Assert.Equal(new[] { 10 }, item.GetFromCache());
+            Assert.Equal(1, loads);
+
+            item.Refresh();
+            Assert.Equal(new[] { 20 }, item.GetFromCache());
+            Assert.Same(item, list.Get<int>(item.Key));
+
+            new Helper().Remove(item.Key);
+            Assert.Throws<CacheEntryNotFoundException>(() => new Helper().Get<SynchronizedCollection<int>>(item.Key));
+        }
+    }
+
+    public class LinqHelperTests
+    {
+        private static readonly List<Order> Orders = new List<Order>
+        {
+            new Order { Id = 1, Name = "b", Amount = 10, Items = new List<Line> { new Line { Qty = 1 } } },
+            new Order { Id = 2, Name = "a", Amount = 3, Items = new List<Line> { new Line { Qty = 5 } } },
+            new Order { Id = 3, Name = "a", Amount = 7, Items = new List<Line>() },
+        };
+
+        [Fact]
+        public void ReplaceProperty_MapsAnInterfaceLambdaOntoTheClass()
+        {
+            Expression<Func<IOrder, bool>> filter = o => o.Total > 5 && o.Lines.Any(l => l.Qty > 0);
+            var mapped = (Expression<Func<Order, bool>>)EntityFrameworkHelper.ReplaceProperty(filter,
+                new Dictionary<string, string> { { "Total", "Amount" }, { "Lines", "Items" } },
+                Expression.Parameter(typeof(Order), "j"), new Dictionary<Type, Type> { { typeof(IOrder), typeof(Order) } });
+
+            Assert.Equal(new[] { 1 }, Orders.Where(mapped.Compile()).Select(o => o.Id));
+        }
+
+        [Fact]
+        public void ReflectionExtensions_BuildEnumerableCallsAndInsensitiveMatches()
+        {
+            var o = Expression.Parameter(typeof(Order), "o");
+            Expression<Func<Line, bool>> big = l => l.Qty > 2;
+            var any = Expression.Lambda<Func<Order, bool>>(Expression.Property(o, "Items").CallAny(big), o).Compile();
+            var named = Expression.Lambda<Func<Order, bool>>(Expression.Property(o, "Name").EqualsInsensitive(Expression.Constant("A")), o).Compile();
+
+            Assert.Equal(new[] { 2 }, Orders.Where(any).Select(x => x.Id));
+            Assert.Equal(new[] { 2, 3 }, Orders.Where(named).Select(x => x.Id));
+            Assert.Equal(5, Orders[0].PublicGetProperty("Amount") is int a ? a / 2 : 0);
+            Assert.True(LinqExtensions.StartsWithInsensitive("Order", null));
+            Assert.False(LinqExtensions.FirstMatchPredicate(new string[0], s => true));
+        }
+
+        [Fact]
+        public void SelectDynamic_ProjectsTheNamedFields()
+        {
+            var rows = Orders.AsQueryable().SelectDynamic(new[] { "Id", "Name" }).Cast<object>().ToList();
+
+            var type = rows[0].GetType();
+            Assert.Equal(new[] { "Id", "Name" }, type.GetFields().Select(f => f.Name).OrderBy(n => n));
+            Assert.Equal("1b,2a,3a", string.Join(",", rows.Select(r => "" + type.GetField("Id").GetValue(r) + type.GetField("Name").GetValue(r))));
+        }
+
+        [Fact]
+        public void OrderbyBuilder_OrdersByRuntimeKeys()
+        {
+            Expression<Func<Order, string>> byName = x => x.Name;
+            Expression<Func<Order, int>> byId = x => x.Id;
+            IOrderbyBuilder<Order> first = new OrderbyBuilder<Order, string>();
+            IOrderbyBuilder<Order> then = new OrderbyBuilder<Order, int>();
+
+            var q = first.AddOrderBy(Orders.AsQueryable(), byName, true);
+            q = then.AddThenOrderBy((IOrderedQueryable<Order>)q, byId, false);
+
+            Assert.Equal(new[] { 3, 2, 1 }, q.Select(x => x.Id));
+            Assert.Throws<InvalidCastException>(() => then.AddOrderBy(Orders.AsQueryable(), byName, true));
+        }
+
+        [Fact]
+        public void TreeNode_AddPathReusesTheCommonPrefix()
+        {
+            var root = new TreeNode<string>("root");
+            root.AddPath(new[] { "A", "B" });
+            root.AddPath(new[] { "A", "C", "D" });
+
+            var a = Assert.Single(root.Children);
+            Assert.Equal("A", a.Item);
+            Assert.Equal(new[] { "B", "C" }, a.Children.Select(c => c.Item).OrderBy(s => s));
+            Assert.Equal("D", a.Children.Single(c => c.Item == "C").Children.Single().Item);
+            Assert.Same(root, a.Parent);
+        }
+    }
+}
