@@ -4,8 +4,7 @@ using System.Threading.Tasks;
 using Gateway.ListeningService.Model;
 using Gateway.RegistrationService.Model;
 using Gateway.ReportingService.Model;
-using ServiceStack.ServiceClient.Web;
-using ServiceStack.ServiceHost;
+using ServiceStack;
 
 namespace Workflow.Common.Activities
 {

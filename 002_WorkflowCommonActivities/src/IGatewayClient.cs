@@ -2,7 +2,7 @@ namespace Workflow.Common.Activities
 {
     using System;
 
-    using ServiceStack.ServiceHost;
+    using ServiceStack;
 
     public interface IGatewayClient : IDisposable
     {

@@ -10,7 +10,6 @@ using System.Text;
 using System.Xaml;
 using Workflow.Common.Activities.Helpers;
 using Workflow.Common.Activities.Interfaces;
-using Workflow.Common.Activities.Repository;
 
 namespace Workflow.Common.Activities.Hosting
 {

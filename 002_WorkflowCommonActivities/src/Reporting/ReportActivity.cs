@@ -2,7 +2,6 @@ using System;
 using System.Activities;
 using System.Collections.Generic;
 using ProjectBase.Configuration;
-using Workflow.Common.Properties;
 using Gateway.ReportingService.Model;
 
 namespace Workflow.Common.Activities.Reporting
