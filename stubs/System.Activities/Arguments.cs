@@ -1,0 +1,255 @@
+// Stand-in for the .NET Framework's System.Activities (WF 4.5), written for this project: arguments, variables, locations.
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq.Expressions;
+using System.Windows.Markup;
+using System.Xaml;
+using System.Activities.Expressions;
+
+namespace System.Activities
+{
+  public enum ArgumentDirection { In, Out, InOut }
+
+  [AttributeUsage(AttributeTargets.Property)]
+  public sealed class RequiredArgumentAttribute : Attribute { }
+
+  public abstract class LocationReference
+  {
+    public string Name { get { return NameCore; } }
+    public Type Type { get { return TypeCore; } }
+    protected abstract string NameCore { get; }
+    protected abstract Type TypeCore { get; }
+    public abstract Location GetLocation(ActivityContext context);
+  }
+
+  public abstract class Location
+  {
+    public abstract Type LocationType { get; }
+    public object Value { get { return ValueCore; } set { ValueCore = value; } }
+    protected abstract object ValueCore { get; set; }
+
+    internal static Location Create(Type t, object value)
+    {
+      var l = (Location)Activator.CreateInstance(typeof(Location<>).MakeGenericType(t));
+      if (value != null) l.Value = value;
+      return l;
+    }
+  }
+
+  public class Location<T> : Location
+  {
+    T value;
+    public override Type LocationType { get { return typeof(T); } }
+    public virtual new T Value { get { return value; } set { this.value = value; } }
+    protected sealed override object ValueCore
+    {
+      get { return Value; }
+      set { Value = value == null ? default(T) : (T)value; }
+    }
+  }
+
+  // A location read and written through delegates (C# references, compiled data contexts).
+  internal sealed class FuncLocation<T> : Location<T>
+  {
+    readonly Func<T> get; readonly Action<T> set;
+    internal FuncLocation(Func<T> get, Action<T> set) { this.get = get; this.set = set; }
+    public override T Value { get { return get(); } set { set(value); } }
+  }
+
+  public sealed class RuntimeArgument : LocationReference
+  {
+    readonly string name; readonly Type type;
+    internal Argument Bound;
+    internal Func<Argument> Getter;
+
+    public RuntimeArgument(string name, Type argumentType, ArgumentDirection direction) : this(name, argumentType, direction, false) { }
+    public RuntimeArgument(string name, Type argumentType, ArgumentDirection direction, bool isRequired)
+    {
+      this.name = name; type = argumentType; Direction = direction; IsRequired = isRequired;
+    }
+
+    public ArgumentDirection Direction { get; private set; }
+    public bool IsRequired { get; private set; }
+    protected override string NameCore { get { return name; } }
+    protected override Type TypeCore { get { return type; } }
+    internal Argument Current { get { return Getter != null ? Getter() : Bound; } }
+
+    public override Location GetLocation(ActivityContext context) { return context.Find(this, true); }
+    public object Get(ActivityContext context) { return GetLocation(context).Value; }
+    public void Set(ActivityContext context, object value) { GetLocation(context).Value = value; }
+  }
+
+  public abstract class Argument
+  {
+    internal Argument() { }
+    public ArgumentDirection Direction { get; internal set; }
+    public Type ArgumentType { get; internal set; }
+    public ActivityWithResult Expression { get { return ExpressionCore; } set { ExpressionCore = value; } }
+    internal abstract ActivityWithResult ExpressionCore { get; set; }
+
+    public object Get(ActivityContext context) { return context.GetLocation(this).Value; }
+    public T Get<T>(ActivityContext context) { return (T)Get(context); }
+    public void Set(ActivityContext context, object value) { context.GetLocation(this).Value = value; }
+
+    internal static ArgumentDirection DirectionOf(Type t)
+    {
+      if (typeof(InArgument).IsAssignableFrom(t)) return ArgumentDirection.In;
+      if (typeof(OutArgument).IsAssignableFrom(t)) return ArgumentDirection.Out;
+      return ArgumentDirection.InOut;
+    }
+  }
+
+  public abstract class InArgument : Argument { internal InArgument() { Direction = ArgumentDirection.In; } }
+  public abstract class OutArgument : Argument { internal OutArgument() { Direction = ArgumentDirection.Out; } }
+  public abstract class InOutArgument : Argument { internal InOutArgument() { Direction = ArgumentDirection.InOut; } }
+
+  [ContentProperty("Expression")]
+  public sealed class InArgument<T> : InArgument
+  {
+    public InArgument() { ArgumentType = typeof(T); }
+    public InArgument(T constValue) : this() { Expression = new Literal<T>(constValue); }
+    public InArgument(Variable variable) : this() { if (variable != null) Expression = new LocationValue<T>(variable); }
+    public InArgument(DelegateArgument delegateArgument) : this() { if (delegateArgument != null) Expression = new LocationValue<T>(delegateArgument); }
+    public InArgument(Activity<T> expression) : this() { Expression = expression; }
+    public InArgument(Expression<Func<ActivityContext, T>> expression) : this() { Expression = new LambdaValue<T>(expression); }
+
+    public new Activity<T> Expression { get; set; }
+    internal override ActivityWithResult ExpressionCore { get { return Expression; } set { Expression = (Activity<T>)value; } }
+
+    public new T Get(ActivityContext context) { return (T)base.Get(context); }
+    public void Set(ActivityContext context, T value) { base.Set(context, value); }
+
+    public static implicit operator InArgument<T>(T constValue) { return new InArgument<T>(constValue); }
+    public static implicit operator InArgument<T>(Variable variable) { return new InArgument<T>(variable); }
+    public static implicit operator InArgument<T>(DelegateArgument delegateArgument) { return new InArgument<T>(delegateArgument); }
+    public static implicit operator InArgument<T>(Activity<T> expression) { return new InArgument<T>(expression); }
+  }
+
+  [ContentProperty("Expression")]
+  public sealed class OutArgument<T> : OutArgument
+  {
+    public OutArgument() { ArgumentType = typeof(T); }
+    public OutArgument(Variable variable) : this() { if (variable != null) Expression = new LocationRef<T>(variable); }
+    public OutArgument(DelegateArgument delegateArgument) : this() { if (delegateArgument != null) Expression = new LocationRef<T>(delegateArgument); }
+    public OutArgument(Activity<Location<T>> expression) : this() { Expression = expression; }
+    public OutArgument(Expression<Func<ActivityContext, T>> expression) : this() { Expression = new LambdaReference<T>(expression); }
+
+    public new Activity<Location<T>> Expression { get; set; }
+    internal override ActivityWithResult ExpressionCore { get { return Expression; } set { Expression = (Activity<Location<T>>)value; } }
+
+    public new T Get(ActivityContext context) { return (T)base.Get(context); }
+    public void Set(ActivityContext context, T value) { base.Set(context, value); }
+
+    public static implicit operator OutArgument<T>(Variable variable) { return new OutArgument<T>(variable); }
+    public static implicit operator OutArgument<T>(DelegateArgument delegateArgument) { return new OutArgument<T>(delegateArgument); }
+    public static implicit operator OutArgument<T>(Activity<Location<T>> expression) { return new OutArgument<T>(expression); }
+  }
+
+  [ContentProperty("Expression")]
+  public sealed class InOutArgument<T> : InOutArgument
+  {
+    public InOutArgument() { ArgumentType = typeof(T); }
+    public InOutArgument(Variable variable) : this() { if (variable != null) Expression = new LocationRef<T>(variable); }
+    public InOutArgument(Activity<Location<T>> expression) : this() { Expression = expression; }
+    public InOutArgument(Expression<Func<ActivityContext, T>> expression) : this() { Expression = new LambdaReference<T>(expression); }
+
+    public new Activity<Location<T>> Expression { get; set; }
+    internal override ActivityWithResult ExpressionCore { get { return Expression; } set { Expression = (Activity<Location<T>>)value; } }
+
+    public new T Get(ActivityContext context) { return (T)base.Get(context); }
+    public void Set(ActivityContext context, T value) { base.Set(context, value); }
+
+    public static implicit operator InOutArgument<T>(Variable variable) { return new InOutArgument<T>(variable); }
+  }
+
+  public abstract class Variable : LocationReference
+  {
+    internal Variable() { }
+    public new string Name { get; set; }
+    protected override string NameCore { get { return Name; } }
+    public ActivityWithResult Default { get { return DefaultCore; } set { DefaultCore = value; } }
+    internal abstract ActivityWithResult DefaultCore { get; set; }
+
+    public override Location GetLocation(ActivityContext context) { return context.Find(this, true); }
+    public object Get(ActivityContext context) { return GetLocation(context).Value; }
+    public void Set(ActivityContext context, object value) { GetLocation(context).Value = value; }
+  }
+
+  public sealed class Variable<T> : Variable
+  {
+    public Variable() { }
+    public Variable(string name) { Name = name; }
+    public Variable(string name, T defaultValue) { Name = name; Default = new Literal<T>(defaultValue); }
+    public Variable(Expression<Func<ActivityContext, T>> defaultExpression) { Default = new LambdaValue<T>(defaultExpression); }
+    public Variable(string name, Expression<Func<ActivityContext, T>> defaultExpression) : this(defaultExpression) { Name = name; }
+
+    public new Activity<T> Default { get; set; }
+    internal override ActivityWithResult DefaultCore { get { return Default; } set { Default = (Activity<T>)value; } }
+    protected override Type TypeCore { get { return typeof(T); } }
+
+    public new Location<T> GetLocation(ActivityContext context) { return (Location<T>)base.GetLocation(context); }
+    public new T Get(ActivityContext context) { return (T)base.Get(context); }
+    public void Set(ActivityContext context, T value) { base.Set(context, value); }
+  }
+
+  public abstract class DelegateArgument : LocationReference
+  {
+    internal DelegateArgument() { }
+    public new string Name { get; set; }
+    protected override string NameCore { get { return Name; } }
+    public ArgumentDirection Direction { get; internal set; }
+
+    public override Location GetLocation(ActivityContext context) { return context.Find(this, true); }
+    public object Get(ActivityContext context) { return GetLocation(context).Value; }
+  }
+
+  public sealed class DelegateInArgument<T> : DelegateArgument
+  {
+    public DelegateInArgument() { Direction = ArgumentDirection.In; }
+    public DelegateInArgument(string name) : this() { Name = name; }
+    protected override Type TypeCore { get { return typeof(T); } }
+    public new T Get(ActivityContext context) { return (T)base.Get(context); }
+    public void Set(ActivityContext context, T value) { GetLocation(context).Value = value; }
+  }
+
+  public sealed class DelegateOutArgument<T> : DelegateArgument
+  {
+    public DelegateOutArgument() { Direction = ArgumentDirection.Out; }
+    public DelegateOutArgument(string name) : this() { Name = name; }
+    protected override Type TypeCore { get { return typeof(T); } }
+    public new T Get(ActivityContext context) { return (T)base.Get(context); }
+    public void Set(ActivityContext context, T value) { GetLocation(context).Value = value; }
+  }
+
+  // Turns XAML text content ("0", "False", "[expr]") into a literal expression of the target argument's type.
+  public sealed class ExpressionTextConverter : TypeConverter
+  {
+    public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) { return sourceType == typeof(string); }
+
+    public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+    {
+      var t = TargetType(context);
+      if (t == null) throw new NotSupportedException("Cannot tell the type of expression text '" + value + "'.");
+      var text = (string)value;
+      object v = t == typeof(string) ? text : TypeDescriptor.GetConverter(t).ConvertFromInvariantString(text);
+      return Activator.CreateInstance(typeof(Literal<>).MakeGenericType(t), v);
+    }
+
+    static Type TargetType(ITypeDescriptorContext context)
+    {
+      if (context == null) return null;
+      var target = context.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget;
+      if (target != null)
+      {
+        var arg = target.TargetObject as Argument;
+        if (arg != null) return arg.ArgumentType;
+        var v = target.TargetObject as Variable;
+        if (v != null) return v.Type;
+      }
+      var dest = context.GetService(typeof(IDestinationTypeProvider)) as IDestinationTypeProvider;
+      var dt = dest == null ? null : dest.GetDestinationType();
+      if (dt != null && dt.IsGenericType) return dt.GetGenericArguments()[0];
+      return null;
+    }
+  }
+}

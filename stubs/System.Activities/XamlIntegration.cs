@@ -1,0 +1,325 @@
+// Stand-in for the .NET Framework's System.Activities (WF 4.5), written for this project: x:Class activities loaded from
+// embedded XAML, compiled C# expression roots, and the C# expression compiler (CodeDom's CSharpCodeProvider).
+using System.Activities.Expressions;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Xaml;
+using System.Xml.Linq;
+
+namespace System.Activities.XamlIntegration
+{
+  public interface ICompiledExpressionRoot
+  {
+    string GetLanguage();
+    bool CanExecuteExpression(string expressionText, bool isReference, IList<LocationReference> locations, out int expressionId);
+    object InvokeExpression(int expressionId, IList<LocationReference> locations, ActivityContext activityContext);
+    object InvokeExpression(int expressionId, IList<Location> locations);
+    IList<string> GetRequiredLocations(int expressionId);
+    System.Linq.Expressions.Expression GetExpressionTreeForExpression(int expressionId, IList<LocationReference> locationReferences);
+  }
+
+  public static class CompiledExpressionInvoker
+  {
+    public static void SetCompiledExpressionRoot(Activity expression, ICompiledExpressionRoot compiledExpressionRoot)
+    {
+      lock (expression) { expression.compiledRoot = compiledExpressionRoot; expression.exprScopesPublic = null; }
+    }
+
+    public static void SetCompiledExpressionRootForImplementation(Activity target, ICompiledExpressionRoot compiledExpressionRoot)
+    {
+      lock (target) { target.compiledRootImpl = compiledExpressionRoot; target.exprScopes = null; }
+    }
+  }
+
+  // Typed access to the locations a compiled expression sees (the generated data context classes derive from it).
+  public abstract class CompiledDataContext
+  {
+    readonly IList<LocationReference> references;
+    readonly IList<Location> locations;
+    readonly ActivityContext context;
+
+    protected CompiledDataContext(IList<LocationReference> locations, ActivityContext activityContext) { references = locations; context = activityContext; }
+    protected CompiledDataContext(IList<Location> locations) { this.locations = locations; }
+    protected CompiledDataContext(IList<LocationReference> locationReferences) { references = locationReferences; }
+
+    Location At(int index)
+    {
+      if (locations != null) return locations[index];
+      if (context == null) throw new InvalidOperationException("This data context has no activity context.");
+      return references[index].GetLocation(context);
+    }
+
+    protected object GetVariableValue(int index) { return At(index).Value; }
+    protected void SetVariableValue(int index, object value) { At(index).Value = value; }
+    protected virtual void GetValueTypeValues() { }
+    protected virtual void SetValueTypeValues() { }
+
+    protected Location<T> GetLocation<T>(Func<T> getMethod, Action<T> setMethod, int expressionId, Activity compiledRootActivity, ActivityContext activityContext)
+    {
+      return new FuncLocation<T>(getMethod, setMethod);
+    }
+
+    protected Location<T> GetLocation<T>(Func<T> getMethod, Action<T> setMethod) { return new FuncLocation<T>(getMethod, setMethod); }
+
+    protected System.Linq.Expressions.Expression RewriteExpressionTree(System.Linq.Expressions.Expression originalExpression) { return originalExpression; }
+
+    protected static object GetDataContextActivities(Activity compiledRoot, bool forImplementation) { return compiledRoot; }
+
+    protected static CompiledDataContext[] GetCompiledDataContextCache(object dataContextActivities, ActivityContext activityContext, Activity compiledRoot, bool forImplementation, int compiledDataContextCount)
+    {
+      return new CompiledDataContext[compiledDataContextCount];
+    }
+  }
+
+  public static class ActivityXamlServices
+  {
+    [ThreadStatic] static Activity loadingRoot;
+    const string X = "http://schemas.microsoft.com/winfx/2006/xaml";
+    const string Mc = "http://schemas.openxmlformats.org/markup-compatibility/2006";
+
+    // The x:Class activity whose XAML is being loaded on this thread (owner of the C# expressions created meanwhile).
+    internal static Activity LoadingRoot { get { return loadingRoot; } }
+
+    // Loads the x:Class XAML embedded next to componentType ("<Name>.g.xaml" or "<Name>.xaml") into componentInstance:
+    // x:Members give the argument order, property elements of the root set its defaults, the single body element
+    // becomes its implementation.
+    public static void InitializeComponent(Type componentType, object componentInstance)
+    {
+      var activity = (Activity)componentInstance;
+      var asm = componentType.Assembly;
+      var names = asm.GetManifestResourceNames();
+      var name = names.FirstOrDefault(n => n.EndsWith("." + componentType.Name + ".g.xaml") || n == componentType.Name + ".g.xaml")
+        ?? names.FirstOrDefault(n => n.EndsWith("." + componentType.Name + ".xaml") || n == componentType.Name + ".xaml");
+      if (name == null) throw new InvalidOperationException("No XAML resource for '" + componentType.FullName + "'.");
+      XDocument doc;
+      using (var s = asm.GetManifestResourceStream(name)) doc = XDocument.Load(s);
+
+      var root = doc.Root;
+      var members = root.Element(XName.Get("Members", X));
+      if (members != null)
+      {
+        activity.memberOrder = members.Elements(XName.Get("Property", X)).Select(p => (string)p.Attribute("Name")).ToArray();
+        members.Remove();
+      }
+      root.Attributes(XName.Get("Class", X)).Remove();
+      var ignorable = ((string)root.Attribute(XName.Get("Ignorable", Mc)) ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+        .Select(p => root.GetNamespaceOfPrefix(p)).Where(n => n != null).Select(n => n.NamespaceName).Concat(new[] { Mc }).ToList();
+      foreach (var e in root.DescendantsAndSelf().ToList())
+      {
+        e.Attributes().Where(a => !a.IsNamespaceDeclaration && ignorable.Contains(a.Name.NamespaceName)).Remove();
+        if (ignorable.Contains(e.Name.NamespaceName)) e.Remove();
+      }
+
+      var body = root.Elements().FirstOrDefault(e => !e.Name.LocalName.Contains("."));
+      if (body != null)
+      {
+        foreach (var ns in root.Attributes().Where(a => a.IsNamespaceDeclaration))
+          if (body.Attribute(ns.Name) == null) body.SetAttributeValue(ns.Name, ns.Value);
+        body.Remove();
+      }
+      var props = root.Elements().ToList();
+      var typeNs = props.Select(p => p.Name.Namespace).FirstOrDefault(n => n.NamespaceName.StartsWith("clr-namespace:" + componentType.Namespace + ";") || n.NamespaceName == "clr-namespace:" + componentType.Namespace)
+        ?? XNamespace.Get("clr-namespace:" + componentType.Namespace + ";assembly=" + asm.GetName().Name);
+      root.Name = typeNs + componentType.Name;
+
+      var saved = loadingRoot;
+      loadingRoot = activity;
+      try
+      {
+        var schema = new XamlSchemaContext();
+        var settings = new XamlXmlReaderSettings { LocalAssembly = asm };
+        if (props.Count > 0)
+        {
+          using (var reader = new XamlXmlReader(root.CreateReader(), schema, settings))
+          {
+            var writer = new XamlObjectWriter(schema, new XamlObjectWriterSettings { RootObjectInstance = componentInstance });
+            XamlServices.Transform(reader, writer);
+          }
+        }
+        if (body != null)
+          using (var reader = new XamlXmlReader(body.CreateReader(), schema, settings))
+            activity.SetImplementation((Activity)XamlServices.Load(reader));
+      }
+      finally { loadingRoot = saved; }
+    }
+  }
+
+  public class TextExpressionCompilerSettings
+  {
+    public Activity Activity { get; set; }
+    public string Language { get; set; }
+    public string ActivityName { get; set; }
+    public string ActivityNamespace { get; set; }
+    public string RootNamespace { get; set; }
+    public bool GenerateAsPartialClass { get; set; }
+    public bool AlwaysGenerateSource { get; set; }
+    public bool ForImplementation { get; set; }
+  }
+
+  public class TextExpressionCompilerError
+  {
+    internal TextExpressionCompilerError(string message, bool isWarning) { Message = message; IsWarning = isWarning; }
+    public string Message { get; private set; }
+    public bool IsWarning { get; private set; }
+  }
+
+  public class TextExpressionCompilerResults
+  {
+    internal TextExpressionCompilerResults() { }
+    public Type ResultType { get; internal set; }
+    public bool HasErrors { get; internal set; }
+    public ReadOnlyCollection<TextExpressionCompilerError> CompilerMessages { get; internal set; }
+  }
+
+  // Compiles the C# expressions of an activity tree into one class implementing ICompiledExpressionRoot: each
+  // expression reads the locations it sees by name (innermost first) through LocationReference.GetLocation.
+  public class TextExpressionCompiler
+  {
+    readonly TextExpressionCompilerSettings settings;
+
+    public TextExpressionCompiler(TextExpressionCompilerSettings settings)
+    {
+      if (settings == null || settings.Activity == null) throw new ArgumentNullException("settings");
+      this.settings = settings;
+    }
+
+    public TextExpressionCompilerResults Compile()
+    {
+      var activity = settings.Activity;
+      var found = ExpressionWalker.Collect(activity, settings.ForImplementation);
+      var types = new HashSet<Type>();
+      var namespaces = new SortedSet<string> { "System", "System.Collections.Generic", "System.Linq" };
+      var assemblies = new HashSet<Assembly> { typeof(object).Assembly, typeof(Uri).Assembly, typeof(Enumerable).Assembly, typeof(Activity).Assembly, activity.GetType().Assembly };
+      foreach (var n in TextExpression.GetNamespacesForImplementation(activity)) namespaces.Add(n);
+      foreach (var r in TextExpression.GetReferencesForImplementation(activity)) { var a = r.Resolve(); if (a != null) assemblies.Add(a); }
+
+      var name = settings.ActivityName ?? "CompiledExpressionRoot";
+      var ns = settings.ActivityNamespace ?? "CompiledExpressions";
+      var src = new StringBuilder();
+      var table = new StringBuilder();
+      var cases = new StringBuilder();
+      for (var i = 0; i < found.Count; i++)
+      {
+        var e = found[i];
+        var expr = (ITextExpr)e.Expression;
+        var resultType = e.Expression.ResultType;
+        if (expr.IsReference) resultType = resultType.GetGenericArguments()[0];
+        types.Add(resultType);
+        var visible = new List<LocationReference>();
+        foreach (var l in e.Locations.Reverse())
+          if (IsIdentifier(l.Name) && !visible.Any(v => v.Name == l.Name)) visible.Add(l);
+        foreach (var l in visible) types.Add(l.Type);
+        table.AppendFormat("      new E({0}, {1}, new string[] {{ {2} }}, new System.Type[] {{ {3} }}),\n", Quote(expr.Text), expr.IsReference ? "true" : "false",
+          string.Join(", ", visible.Select(v => Quote(v.Name))), string.Join(", ", visible.Select(v => "typeof(" + CSharpName(v.Type) + ")")));
+        var locals = string.Concat(visible.Select(v => string.Format("var {0} = ({1})F(l, \"{0}\").GetLocation(c).Value; ", v.Name, CSharpName(v.Type))));
+        var rt = CSharpName(resultType);
+        if (!expr.IsReference)
+          cases.AppendFormat("        case {0}: {{ {1}return ({2})({3}); }}\n", i, locals, rt, expr.Text);
+        else if (IsIdentifier(expr.Text.Trim()) && visible.Any(v => v.Name == expr.Text.Trim()))
+          cases.AppendFormat("        case {0}: {{ var loc = F(l, \"{1}\").GetLocation(c); return new L<{2}>(() => ({2})loc.Value, v => loc.Value = v); }}\n", i, expr.Text.Trim(), rt);
+        else
+          cases.AppendFormat("        case {0}: return new L<{1}>(() => {{ {2}return ({1})({3}); }}, v => {{ {2}{3} = v; {4}}});\n", i, rt, locals, expr.Text,
+            string.Concat(visible.Select(v => string.Format("F(l, \"{0}\").GetLocation(c).Value = {0}; ", v.Name))));
+      }
+      foreach (var t in types) AddType(t, namespaces, assemblies);
+
+      foreach (var n in namespaces) src.AppendFormat("using {0};\n", n);
+      src.AppendFormat(@"namespace {0} {{
+  public class {1} : System.Activities.XamlIntegration.ICompiledExpressionRoot {{
+    sealed class E {{ public string T; public bool R; public string[] N; public System.Type[] Y;
+      public E(string t, bool r, string[] n, System.Type[] y) {{ T = t; R = r; N = n; Y = y; }} }}
+    sealed class L<X> : System.Activities.Location<X> {{
+      readonly System.Func<X> g; readonly System.Action<X> s;
+      public L(System.Func<X> g, System.Action<X> s) {{ this.g = g; this.s = s; }}
+      public override X Value {{ get {{ return g(); }} set {{ s(value); }} }} }}
+    static readonly E[] all = new E[] {{
+{2}    }};
+    public {1}(System.Activities.Activity root) {{ }}
+    public string GetLanguage() {{ return ""C#""; }}
+    static System.Activities.LocationReference F(IList<System.Activities.LocationReference> l, string n) {{
+      for (int k = l.Count - 1; k >= 0; k--) if (l[k].Name == n) return l[k];
+      return null; }}
+    public bool CanExecuteExpression(string text, bool isReference, IList<System.Activities.LocationReference> locations, out int expressionId) {{
+      for (int i = 0; i < all.Length; i++) {{
+        if (all[i].T != text || all[i].R != isReference) continue;
+        bool ok = true;
+        for (int k = 0; k < all[i].N.Length && ok; k++) {{ var r = F(locations, all[i].N[k]); ok = r != null && r.Type == all[i].Y[k]; }}
+        if (ok) {{ expressionId = i; return true; }}
+      }}
+      expressionId = -1; return false; }}
+    public object InvokeExpression(int id, IList<System.Activities.LocationReference> l, System.Activities.ActivityContext c) {{
+      switch (id) {{
+{3}        default: return null;
+      }} }}
+    public object InvokeExpression(int expressionId, IList<System.Activities.Location> locations) {{ throw new System.NotSupportedException(); }}
+    public IList<string> GetRequiredLocations(int expressionId) {{ return null; }}
+    public System.Linq.Expressions.Expression GetExpressionTreeForExpression(int expressionId, IList<System.Activities.LocationReference> locationReferences) {{ return null; }}
+  }}
+}}
+", ns, name, table, cases);
+
+      var parameters = new CompilerParameters { GenerateInMemory = true, TreatWarningsAsErrors = false };
+      foreach (var a in Closure(assemblies)) parameters.ReferencedAssemblies.Add(a);
+      CompilerResults cr;
+      using (var provider = new Microsoft.CSharp.CSharpCodeProvider()) cr = provider.CompileAssemblyFromSource(parameters, src.ToString());
+      var errors = cr.Errors.Cast<CompilerError>().Select(e => new TextExpressionCompilerError(e.ErrorText, e.IsWarning)).ToList();
+      var hasErrors = cr.Errors.HasErrors;
+      return new TextExpressionCompilerResults
+      {
+        HasErrors = hasErrors,
+        CompilerMessages = errors.Where(e => !e.IsWarning || hasErrors).ToList().AsReadOnly(),
+        ResultType = hasErrors ? null : cr.CompiledAssembly.GetType(ns + "." + name)
+      };
+    }
+
+    static bool IsIdentifier(string s) { return !string.IsNullOrEmpty(s) && Regex.IsMatch(s, @"^[A-Za-z_][A-Za-z0-9_]*$"); }
+
+    static string Quote(string s) { return "@\"" + s.Replace("\"", "\"\"") + "\""; }
+
+    static void AddType(Type t, ISet<string> namespaces, ISet<Assembly> assemblies)
+    {
+      if (t.IsArray || t.IsByRef) { AddType(t.GetElementType(), namespaces, assemblies); return; }
+      assemblies.Add(t.Assembly);
+      if (t.IsGenericType) foreach (var g in t.GetGenericArguments()) AddType(g, namespaces, assemblies);
+    }
+
+    static IEnumerable<string> Closure(IEnumerable<Assembly> roots)
+    {
+      var paths = new Dictionary<string, string>();
+      foreach (var a in roots)
+      {
+        Add(paths, a);
+        foreach (var r in a.GetReferencedAssemblies())
+        {
+          try { Add(paths, Assembly.Load(r)); } catch (Exception) { }
+        }
+      }
+      return paths.Values;
+    }
+
+    static void Add(Dictionary<string, string> paths, Assembly a)
+    {
+      if (a.IsDynamic || string.IsNullOrEmpty(a.Location)) return;
+      var n = a.GetName().Name;
+      if (!paths.ContainsKey(n)) paths[n] = a.Location;
+    }
+
+    internal static string CSharpName(Type t)
+    {
+      if (t.IsArray) return CSharpName(t.GetElementType()) + "[" + new string(',', t.GetArrayRank() - 1) + "]";
+      if (t.IsGenericParameter) return t.Name;
+      var prefix = t.IsNested ? CSharpName(t.DeclaringType) + "." : "global::" + (string.IsNullOrEmpty(t.Namespace) ? "" : t.Namespace + ".");
+      var n = Md.TypeName(t);
+      if (!t.IsGenericType) return prefix + n;
+      var args = t.GetGenericArguments();
+      if (t.IsNested) args = args.Skip(t.DeclaringType.GetGenericArguments().Length).ToArray();
+      return args.Length == 0 ? prefix + n : prefix + n + "<" + string.Join(", ", args.Select(CSharpName)) + ">";
+    }
+  }
+}
