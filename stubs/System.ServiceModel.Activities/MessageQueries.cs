@@ -1,10 +1,11 @@
-// Stand-in written for this project for MessageQuerySet / XPathMessageQuery of System.ServiceModel.Dispatcher,
-// which Mono lacks. Mono's XPathMessageContext has no sm:body() function: a leading sm:body() is read here
-// as the SOAP body element of the message.
+// Stand-in written for this project for MessageQuerySet and XPathMessageQuery (namespace System.ServiceModel), which
+// Mono's runtime lacks (its 4.8 reference assemblies name XPathMessageQuery: callers compile against the runtime's
+// System.ServiceModel). Mono's XPathMessageContext has no sm:body() function: a leading sm:body() is read here as
+// the SOAP body element of the message.
 using System.Collections.Generic;
 using System.Xml;
 
-namespace System.ServiceModel.Dispatcher
+namespace System.ServiceModel
 {
     public class MessageQuerySet : Dictionary<string, XPathMessageQuery>
     {

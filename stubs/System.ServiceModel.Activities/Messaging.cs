@@ -3,7 +3,6 @@
 using System.Activities;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.ServiceModel.Dispatcher;
 using System.Windows.Markup;
 using System.Xml.Linq;
 

@@ -369,7 +369,7 @@ namespace System.ServiceModel.Activities
             lock (_host.Sync)
             {
                 var queries = receive.CorrelationInitializers.OfType<QueryCorrelationInitializer>().Where(i => i.MessageQuerySet != null).SelectMany(i => i.MessageQuerySet.Values);
-                foreach (var query in queries.Concat(receive.CorrelatesOn == null ? Enumerable.Empty<Dispatcher.XPathMessageQuery>() : receive.CorrelatesOn.Values))
+                foreach (var query in queries.Concat(receive.CorrelatesOn == null ? Enumerable.Empty<XPathMessageQuery>() : receive.CorrelatesOn.Values))
                 {
                     var key = query.Evaluate(request.Body);
                     if (key != null)
