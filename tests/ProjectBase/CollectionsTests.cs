@@ -76,6 +76,12 @@ namespace Tests.ProjectBase
         }
 
         [Fact]
+        public void PersistedQueueManager_StopBeforeStartDoesNothing()
+        {
+            new PersistedQueueManager<string>(new ListStore<string>(), item => true, 10).Stop();
+        }
+
+        [Fact]
         public void InMemoryAndPersistedList_RetriesAFailedWriteWhileTheHandlerDoesNotSkip()
         {
             var store = new ListStore<int> { FailuresLeft = 1 };

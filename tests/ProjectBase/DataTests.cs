@@ -52,7 +52,7 @@ namespace Tests.ProjectBase
 
     public class LinqHelperTests
     {
-        private static readonly List<Order> Orders = new List<Order>
+        internal static readonly List<Order> Orders = new List<Order>
         {
             new Order { Id = 1, Name = "b", Amount = 10, Items = new List<Line> { new Line { Qty = 1 } } },
             new Order { Id = 2, Name = "a", Amount = 3, Items = new List<Line> { new Line { Qty = 5 } } },

@@ -138,8 +138,9 @@ namespace Tests.ProjectBase
         private class CountingTask : Task
         {
             public readonly List<object> Arguments = new List<object>();
+            public readonly List<DateTime> Times = new List<DateTime>();
             public CountingTask(string name) : base(name) { }
-            public override void Run(object argument) { lock (Arguments) Arguments.Add(argument); }
+            public override void Run(object argument) { lock (Arguments) { Arguments.Add(argument); Times.Add(DateTime.Now); } }
         }
 
         [Fact]
@@ -150,9 +151,8 @@ namespace Tests.ProjectBase
             Scheduler.ScheduleTask(task, trigger, "arg");
             try
             {
-                Thread.Sleep(50);
-                Assert.Empty(task.Arguments);
                 Assert.True(Wait.For(() => task.Arguments.Count >= 3));
+                Assert.True(task.Times[0] >= trigger.Begin.AddMilliseconds(-20));
                 Assert.All(task.Arguments.ToArray(), a => Assert.Equal("arg", a));
                 Assert.Throws<Exception>(() => Scheduler.ScheduleTask(new CountingTask("tests.scheduler.repeat"), trigger, null));
             }

@@ -140,7 +140,7 @@ namespace ProjectBase.Collections
             this.stop = true;
             // Setting the event wakes a worker parked in WaitOne so it can see stop; a worker in
             // the retry sleep exits only after the sleep ends, and Join waits that long.
-            this.mre.Set();
+            if (this.mre != null) this.mre.Set();
             if (this.thread != null)
                 this.thread.Join();
         }

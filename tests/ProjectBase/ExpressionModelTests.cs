@@ -1,0 +1,38 @@
+using System.IO;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Runtime.Serialization;
+using WCF.Expression.Model;
+using Xunit;
+
+namespace Tests.ProjectBase
+{
+    public class ExpressionModelTests
+    {
+        [Fact]
+        public void ExpressionVisitor_BuildsAFilterFromTheTransferredModel()
+        {
+            var order = new ParameterExpr { Name = "o", Type = typeof(Order).FullName };
+            ExpressionBase model = new LambdaExpr
+            {
+                ParameterName = new[] { "o" },
+                Expression = new LogicalFuncExpr
+                {
+                    Operator = ELogicalOperator.And,
+                    Left = new CompareExpr { Operator = ECompareOperator.Equal, Left = new PropertyExpr { Expression = order, Name = "Name" }, Right = new ConstantExpr { Value = "A" } },
+                    Right = new CollectionExpr { Operation = ECollectionOperation.Any, Expression = new PropertyExpr { Expression = order, Name = "Items" },
+                        ParameterName = "l", Condition = new CompareExpr { Operator = ECompareOperator.GreaterThan, Left = new PropertyExpr { Expression = new ParameterExpr { Name = "l", Type = typeof(Line).FullName }, Name = "Qty" }, Right = new ConstantExpr { Value = 2 } } }
+                }
+            };
+            var serializer = new DataContractSerializer(typeof(ExpressionBase));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, model);
+            stream.Position = 0;
+            model = (ExpressionBase)serializer.ReadObject(stream);
+
+            var filter = (Expression<System.Func<Order, bool>>)model.Accept(new global::ProjectBase.WCF.Expression.Business.ExpressionVisitor(typeof(Order).Assembly));
+
+            Assert.Equal(new[] { 2 }, LinqHelperTests.Orders.Where(filter.Compile()).Select(o => o.Id));
+        }
+    }
+}
