@@ -24,6 +24,11 @@ namespace System.ServiceModel.Activities
             return _host.Handle(action, body, out status);
         }
 
+        public bool IsAlive()
+        {
+            return true;
+        }
+
         public override object InitializeLifetimeService()
         {
             return null;
@@ -66,7 +71,8 @@ namespace System.ServiceModel.Activities
         {
             lock (_routes)
             {
-                if (_routes.ContainsKey(Key(address)))
+                SoapEndpoint existing;
+                if (_routes.TryGetValue(Key(address), out existing) && IsAlive(existing))
                 {
                     throw new InvalidOperationException("An endpoint is already listening at " + address);
                 }
@@ -86,7 +92,20 @@ namespace System.ServiceModel.Activities
                     new Thread(() => Listen(listener)) { IsBackground = true }.Start();
                 }
 
-                _routes.Add(Key(address), endpoint);
+                _routes[Key(address)] = endpoint;
+            }
+        }
+
+        // False once the endpoint's AppDomain is gone (unloaded without closing its host).
+        private static bool IsAlive(SoapEndpoint endpoint)
+        {
+            try
+            {
+                return endpoint.IsAlive();
+            }
+            catch (Exception)
+            {
+                return false;
             }
         }
 
