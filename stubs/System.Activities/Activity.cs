@@ -66,6 +66,7 @@ namespace System.Activities
     public override string ToString() { return DisplayName; }
   }
 
+  [System.ComponentModel.TypeConverter(typeof(ExpressionTextConverter))]
   public abstract class ActivityWithResult : Activity
   {
     internal ActivityWithResult() { }

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq.Expressions;
 using System.Windows.Markup;
-using System.Xaml;
 using System.Activities.Expressions;
 
 namespace System.Activities
@@ -114,7 +113,7 @@ namespace System.Activities
     public InArgument(Expression<Func<ActivityContext, T>> expression) : this() { Expression = new LambdaValue<T>(expression); }
 
     public new Activity<T> Expression { get; set; }
-    internal override ActivityWithResult ExpressionCore { get { return Expression; } set { Expression = (Activity<T>)value; } }
+    internal override ActivityWithResult ExpressionCore { get { return Expression; } set { Expression = (Activity<T>)TextLiteral.To<T>(value); } }
 
     public new T Get(ActivityContext context) { return (T)base.Get(context); }
     public void Set(ActivityContext context, T value) { base.Set(context, value); }
@@ -184,7 +183,7 @@ namespace System.Activities
     public Variable(string name, Expression<Func<ActivityContext, T>> defaultExpression) : this(defaultExpression) { Name = name; }
 
     public new Activity<T> Default { get; set; }
-    internal override ActivityWithResult DefaultCore { get { return Default; } set { Default = (Activity<T>)value; } }
+    internal override ActivityWithResult DefaultCore { get { return Default; } set { Default = (Activity<T>)TextLiteral.To<T>(value); } }
     protected override Type TypeCore { get { return typeof(T); } }
 
     public new Location<T> GetLocation(ActivityContext context) { return (Location<T>)base.GetLocation(context); }
@@ -221,35 +220,26 @@ namespace System.Activities
     public void Set(ActivityContext context, T value) { GetLocation(context).Value = value; }
   }
 
-  // Turns XAML text content ("0", "False", "[expr]") into a literal expression of the target argument's type.
+  // XAML text content ("0", "False", "00:00:05") of an argument or variable default; the argument knows its type and
+  // turns it into a literal when it is set.
   public sealed class ExpressionTextConverter : TypeConverter
   {
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) { return sourceType == typeof(string); }
+    public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) { return new TextLiteral((string)value); }
+  }
 
-    public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
-    {
-      var t = TargetType(context);
-      if (t == null) throw new NotSupportedException("Cannot tell the type of expression text '" + value + "'.");
-      var text = (string)value;
-      object v = t == typeof(string) ? text : TypeDescriptor.GetConverter(t).ConvertFromInvariantString(text);
-      return Activator.CreateInstance(typeof(Literal<>).MakeGenericType(t), v);
-    }
+  internal sealed class TextLiteral : ActivityWithResult
+  {
+    readonly string text;
+    internal TextLiteral(string text) { this.text = text; }
+    internal override Type ResultTypeCore { get { return typeof(string); } }
 
-    static Type TargetType(ITypeDescriptorContext context)
+    internal static ActivityWithResult To<T>(ActivityWithResult value)
     {
-      if (context == null) return null;
-      var target = context.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget;
-      if (target != null)
-      {
-        var arg = target.TargetObject as Argument;
-        if (arg != null) return arg.ArgumentType;
-        var v = target.TargetObject as Variable;
-        if (v != null) return v.Type;
-      }
-      var dest = context.GetService(typeof(IDestinationTypeProvider)) as IDestinationTypeProvider;
-      var dt = dest == null ? null : dest.GetDestinationType();
-      if (dt != null && dt.IsGenericType) return dt.GetGenericArguments()[0];
-      return null;
+      var t = value as TextLiteral;
+      if (t == null) return value;
+      object v = typeof(T) == typeof(string) ? t.text : TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(t.text);
+      return new Literal<T>((T)v);
     }
   }
 }

@@ -10,7 +10,9 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xaml;
+using System.Xml;
 using System.Xml.Linq;
+using System.Windows.Markup;
 
 namespace System.Activities.XamlIntegration
 {
@@ -60,12 +62,12 @@ namespace System.Activities.XamlIntegration
     protected virtual void GetValueTypeValues() { }
     protected virtual void SetValueTypeValues() { }
 
-    protected Location<T> GetLocation<T>(Func<T> getMethod, Action<T> setMethod, int expressionId, Activity compiledRootActivity, ActivityContext activityContext)
+    public Location<T> GetLocation<T>(Func<T> getMethod, Action<T> setMethod, int expressionId, Activity compiledRootActivity, ActivityContext activityContext)
     {
       return new FuncLocation<T>(getMethod, setMethod);
     }
 
-    protected Location<T> GetLocation<T>(Func<T> getMethod, Action<T> setMethod) { return new FuncLocation<T>(getMethod, setMethod); }
+    public Location<T> GetLocation<T>(Func<T> getMethod, Action<T> setMethod) { return new FuncLocation<T>(getMethod, setMethod); }
 
     protected System.Linq.Expressions.Expression RewriteExpressionTree(System.Linq.Expressions.Expression originalExpression) { return originalExpression; }
 
@@ -74,6 +76,51 @@ namespace System.Activities.XamlIntegration
     protected static CompiledDataContext[] GetCompiledDataContextCache(object dataContextActivities, ActivityContext activityContext, Activity compiledRoot, bool forImplementation, int compiledDataContextCount)
     {
       return new CompiledDataContext[compiledDataContextCount];
+    }
+  }
+
+  // Mono's schema context finds generic types only under clr-namespace; this one also finds them through XmlnsDefinition.
+  // Mono's fills its namespace table with Dictionary.Add and breaks on assemblies that map one CLR namespace twice
+  // (WindowsBase does): load WindowsBase first and fill the table here, first mapping wins.
+  internal sealed class ActivityXamlSchemaContext : XamlSchemaContext
+  {
+    static readonly FieldInfo namespacesField = typeof(XamlSchemaContext).GetField("xaml_nss", BindingFlags.NonPublic | BindingFlags.Instance);
+
+    internal ActivityXamlSchemaContext() { GC.KeepAlive(typeof(System.Windows.DependencyObject)); }
+
+    public override IEnumerable<string> GetAllXamlNamespaces()
+    {
+      if (namespacesField != null && namespacesField.GetValue(this) == null)
+      {
+        var map = new Dictionary<string, string>();
+        foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+          foreach (var d in Definitions(asm))
+            if (!map.ContainsKey(d.ClrNamespace)) map[d.ClrNamespace] = d.XmlNamespace;
+        namespacesField.SetValue(this, map);
+      }
+      return base.GetAllXamlNamespaces();
+    }
+
+    static IEnumerable<XmlnsDefinitionAttribute> Definitions(Assembly asm)
+    {
+      try { return asm.GetCustomAttributes(typeof(XmlnsDefinitionAttribute), false).Cast<XmlnsDefinitionAttribute>(); }
+      catch (Exception) { return new XmlnsDefinitionAttribute[0]; }
+    }
+
+    protected override XamlType GetXamlType(string xamlNamespace, string name, params XamlType[] typeArguments)
+    {
+      var t = base.GetXamlType(xamlNamespace, name, typeArguments);
+      if (t != null || typeArguments == null || typeArguments.Length == 0 || typeArguments.Any(a => a == null || a.UnderlyingType == null)) return t;
+      foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+      {
+        foreach (var d in Definitions(asm))
+        {
+          if (d.XmlNamespace != xamlNamespace) continue;
+          var open = asm.GetType(d.ClrNamespace + "." + name + "`" + typeArguments.Length);
+          if (open != null) return GetXamlType(open.MakeGenericType(typeArguments.Select(a => a.UnderlyingType).ToArray()));
+        }
+      }
+      return null;
     }
   }
 
@@ -89,6 +136,11 @@ namespace System.Activities.XamlIntegration
     // Loads the x:Class XAML embedded next to componentType ("<Name>.g.xaml" or "<Name>.xaml") into componentInstance:
     // x:Members give the argument order, property elements of the root set its defaults, the single body element
     // becomes its implementation.
+    // A XAML reader over the stream that knows the generic activity types (InArgument(x:Int32) and the like).
+    public static XamlReader CreateReader(Stream stream) { return new XamlXmlReader(stream, new ActivityXamlSchemaContext()); }
+
+    static bool IsLocal(string ns) { return ns.StartsWith("clr-namespace:") && !ns.Contains(";"); }
+
     public static void InitializeComponent(Type componentType, object componentInstance)
     {
       var activity = (Activity)componentInstance;
@@ -116,6 +168,18 @@ namespace System.Activities.XamlIntegration
         if (ignorable.Contains(e.Name.NamespaceName)) e.Remove();
       }
 
+      // clr-namespace without assembly= means the component's own assembly
+      var local = ";assembly=" + asm.GetName().Name;
+      foreach (var e in root.DescendantsAndSelf().ToList())
+      {
+        if (IsLocal(e.Name.NamespaceName)) e.Name = XName.Get(e.Name.LocalName, e.Name.NamespaceName + local);
+        foreach (var a in e.Attributes().ToList())
+        {
+          if (a.IsNamespaceDeclaration && IsLocal(a.Value)) a.Value += local;
+          else if (IsLocal(a.Name.NamespaceName)) { a.Remove(); e.SetAttributeValue(XName.Get(a.Name.LocalName, a.Name.NamespaceName + local), a.Value); }
+        }
+      }
+
       var body = root.Elements().FirstOrDefault(e => !e.Name.LocalName.Contains("."));
       if (body != null)
       {
@@ -124,26 +188,24 @@ namespace System.Activities.XamlIntegration
         body.Remove();
       }
       var props = root.Elements().ToList();
-      var typeNs = props.Select(p => p.Name.Namespace).FirstOrDefault(n => n.NamespaceName.StartsWith("clr-namespace:" + componentType.Namespace + ";") || n.NamespaceName == "clr-namespace:" + componentType.Namespace)
-        ?? XNamespace.Get("clr-namespace:" + componentType.Namespace + ";assembly=" + asm.GetName().Name);
-      root.Name = typeNs + componentType.Name;
+      root.Name = XNamespace.Get("clr-namespace:" + componentType.Namespace + local) + componentType.Name;
 
       var saved = loadingRoot;
       loadingRoot = activity;
       try
       {
-        var schema = new XamlSchemaContext();
-        var settings = new XamlXmlReaderSettings { LocalAssembly = asm };
+        var schema = new ActivityXamlSchemaContext();
+        var settings = new XamlXmlReaderSettings();
         if (props.Count > 0)
         {
-          using (var reader = new XamlXmlReader(root.CreateReader(), schema, settings))
+          using (var reader = new XamlXmlReader(XmlReader.Create(new StringReader(root.ToString())), schema, settings))
           {
             var writer = new XamlObjectWriter(schema, new XamlObjectWriterSettings { RootObjectInstance = componentInstance });
             XamlServices.Transform(reader, writer);
           }
         }
         if (body != null)
-          using (var reader = new XamlXmlReader(body.CreateReader(), schema, settings))
+          using (var reader = new XamlXmlReader(XmlReader.Create(new StringReader(body.ToString())), schema, settings))
             activity.SetImplementation((Activity)XamlServices.Load(reader));
       }
       finally { loadingRoot = saved; }
