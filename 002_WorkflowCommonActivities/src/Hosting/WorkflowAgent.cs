@@ -182,7 +182,7 @@ namespace Workflow.Common.Activities.Hosting
 
     public static WorkflowService LoadWorkflowService(string file)
     {
-      var xamlDoc = new XamlXmlReader(file);
+      var xamlDoc = System.Activities.XamlIntegration.ActivityXamlServices.CreateReader(System.IO.File.OpenRead(file));
       var service = (WorkflowService)XamlServices.Load(xamlDoc);
       
       CompileHelper.CompileExpressions(service.Body);
