@@ -243,3 +243,4 @@ namespace System.Activities
     }
   }
 }
+

@@ -86,7 +86,47 @@ namespace System.Activities.XamlIntegration
   {
     static readonly FieldInfo namespacesField = typeof(XamlSchemaContext).GetField("xaml_nss", BindingFlags.NonPublic | BindingFlags.Instance);
 
+    readonly Dictionary<Type, XamlType> argumentTypes = new Dictionary<Type, XamlType>();
+
     internal ActivityXamlSchemaContext() { GC.KeepAlive(typeof(System.Windows.DependencyObject)); }
+
+    // InArgument(T) from attribute text (Condition="True"): Mono gives converters no context, so each closed
+    // InArgument type gets a converter that knows its T.
+    public override XamlType GetXamlType(Type type)
+    {
+      if (!type.IsGenericType || type.GetGenericTypeDefinition() != typeof(InArgument<>)) return base.GetXamlType(type);
+      lock (argumentTypes)
+      {
+        XamlType t;
+        if (!argumentTypes.TryGetValue(type, out t)) argumentTypes[type] = t = new ArgumentXamlType(type, this);
+        return t;
+      }
+    }
+
+    sealed class ArgumentXamlType : XamlType
+    {
+      internal ArgumentXamlType(Type type, XamlSchemaContext context) : base(type, context) { }
+      protected override System.Xaml.Schema.XamlValueConverter<System.ComponentModel.TypeConverter> LookupTypeConverter() { return new Converter(this); }
+    }
+
+    sealed class Converter : System.Xaml.Schema.XamlValueConverter<System.ComponentModel.TypeConverter>
+    {
+      internal Converter(XamlType target) : base(typeof(TextConverter), target) { }
+      protected override System.ComponentModel.TypeConverter CreateInstance() { return new TextConverter(TargetType.UnderlyingType); }
+    }
+
+    sealed class TextConverter : System.ComponentModel.TypeConverter
+    {
+      readonly Type argumentType;
+      internal TextConverter(Type argumentType) { this.argumentType = argumentType; }
+      public override bool CanConvertFrom(System.ComponentModel.ITypeDescriptorContext context, Type sourceType) { return sourceType == typeof(string); }
+      public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+      {
+        var arg = (Argument)Activator.CreateInstance(argumentType);
+        arg.Expression = new TextLiteral((string)value);
+        return arg;
+      }
+    }
 
     public override IEnumerable<string> GetAllXamlNamespaces()
     {
