@@ -80,7 +80,7 @@ namespace Tests.ProjectBase
 
             Assert.Equal(new[] { 2 }, Orders.Where(any).Select(x => x.Id));
             Assert.Equal(new[] { 2, 3 }, Orders.Where(named).Select(x => x.Id));
-            Assert.Equal(5, Orders[0].PublicGetProperty("Amount") is int a ? a / 2 : 0);
+            Assert.Equal(10, Orders[0].PublicGetProperty("Amount"));
             Assert.True(LinqExtensions.StartsWithInsensitive("Order", null));
             Assert.False(LinqExtensions.FirstMatchPredicate(new string[0], s => true));
         }

@@ -110,7 +110,7 @@ namespace Tests.ProjectBase
             var disabled = 0;
             using (var monitor = new EventBasedStatusMonitor(accessor))
             {
-                monitor.Start(t => { enabled.Set(); cancelled.Set(); t.WaitHandle.WaitOne(5000); if (!t.IsCancellationRequested) cancelled.Reset(); },
+                monitor.Start(t => { enabled.Set(); if (t.WaitHandle.WaitOne(5000)) cancelled.Set(); },
                               t => Interlocked.Increment(ref disabled));
                 Assert.False(enabled.WaitOne(200));
 
