@@ -165,8 +165,8 @@ namespace System.ServiceModel.Activities
             var request = new ServiceRequest(action, body);
             ServiceInstance instance = null;
             string bookmark = null;
-            var receive = _receives.FirstOrDefault(r => r.EffectiveAction == action);
-            var key = receive == null || receive.CorrelatesOn == null ? null : receive.CorrelatesOn.Values.Select(q => q.Evaluate(body)).FirstOrDefault();
+            var receives = _receives.Where(r => r.EffectiveAction == action).ToList();
+            var key = receives.Where(r => r.CorrelatesOn != null).SelectMany(r => r.CorrelatesOn.Values).Select(q => q.Evaluate(body)).FirstOrDefault();
             var until = DateTime.UtcNow + RequestTimeout;
             lock (Sync)
             {
@@ -180,7 +180,7 @@ namespace System.ServiceModel.Activities
 
             if (instance == null)
             {
-                if (receive == null)
+                if (receives.Count == 0)
                 {
                     var handler = UnknownMessageReceived;
                     if (handler != null)
@@ -193,7 +193,7 @@ namespace System.ServiceModel.Activities
                     return Soap.Fault("Client", "The message with Action '" + action + "' cannot be processed at the receiver: no operation of the service takes it.");
                 }
 
-                if (!receive.CanCreateInstance)
+                if (!receives.Any(r => r.CanCreateInstance))
                 {
                     return Soap.Fault("Client", "No workflow instance waits for the message with Action '" + action + "' and correlation key '" + key + "'.");
                 }
