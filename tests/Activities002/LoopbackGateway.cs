@@ -62,9 +62,9 @@ namespace Tests.Activities002
         Requests.Add(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + body);
         Thread.Sleep(Delay);
         var reply = System.Text.Encoding.UTF8.GetBytes("{}");
-        context.Response.ContentType = "application/json";
         try
         {
+          context.Response.ContentType = "application/json";
           context.Response.OutputStream.Write(reply, 0, reply.Length);
           context.Response.Close();
         }
