@@ -58,7 +58,7 @@ namespace ProjectBase.Collections
 
         public int Count
         {
-            get { return this.persister.Count(); }
+            get { lock (this.persisterLock) { return this.persister.Count(); } }
         }
 
     #endregion
