@@ -96,6 +96,8 @@ namespace System.Activities.Expressions
   // Namespaces and assemblies that C# expression text is compiled with, attached to the root activity in XAML.
   public static class TextExpression
   {
+    // What XAML loaded through ActivityXamlServices.CreateReader imports.
+    internal static readonly object Ambient = new object();
     static readonly ConditionalWeakTable<object, IList<string>> namespaces = new ConditionalWeakTable<object, IList<string>>();
     static readonly ConditionalWeakTable<object, IList<AssemblyReference>> references = new ConditionalWeakTable<object, IList<AssemblyReference>>();
 
@@ -116,7 +118,7 @@ namespace System.Activities.Expressions
 
     static void Set<T>(ConditionalWeakTable<object, IList<T>> table, object target, IList<T> values)
     {
-      var all = Get(table, target).Concat(values ?? new T[0]).ToList();
+      var all = Get(table, target).Concat(values ?? new T[0]).Distinct().ToList();
       table.Remove(target);
       table.Add(target, all);
     }

@@ -177,7 +177,32 @@ namespace System.Activities.XamlIntegration
     // x:Members give the argument order, property elements of the root set its defaults, the single body element
     // becomes its implementation.
     // A XAML reader over the stream that knows the generic activity types (InArgument(x:Int32) and the like).
-    public static XamlReader CreateReader(Stream stream) { return new XamlXmlReader(stream, new ActivityXamlSchemaContext()); }
+    public static XamlReader CreateReader(Stream stream)
+    {
+      var root = XDocument.Load(stream).Root;
+      Prepare(root, TextExpression.Ambient);
+      return new XamlXmlReader(XmlReader.Create(new StringReader(root.ToString())), new ActivityXamlSchemaContext());
+    }
+
+    // Drops what mc:Ignorable marks; takes TextExpression.Namespaces/References property elements out (Mono's reader
+    // takes them for members of the element they sit on) and keeps them for the expression compiler.
+    static void Prepare(XElement root, object settingsTarget)
+    {
+      var ignorable = ((string)root.Attribute(XName.Get("Ignorable", Mc)) ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+        .Select(p => root.GetNamespaceOfPrefix(p)).Where(n => n != null).Select(n => n.NamespaceName).Concat(new[] { Mc }).ToList();
+      foreach (var e in root.DescendantsAndSelf().ToList())
+      {
+        e.Attributes().Where(a => !a.IsNamespaceDeclaration && ignorable.Contains(a.Name.NamespaceName)).Remove();
+        if (ignorable.Contains(e.Name.NamespaceName)) e.Remove();
+      }
+      foreach (var e in root.Descendants().Where(d => d.Name.LocalName.StartsWith("TextExpression.")).ToList())
+      {
+        var values = e.Descendants().Where(d => !d.HasElements).Select(d => d.Value.Trim()).Where(v => v.Length > 0).ToList();
+        if (e.Name.LocalName.Contains("Namespaces")) TextExpression.SetNamespaces(settingsTarget, values);
+        else TextExpression.SetReferences(settingsTarget, values.Select(v => new AssemblyReference { AssemblyName = new AssemblyName(v) }).ToList());
+        e.Remove();
+      }
+    }
 
     static bool IsLocal(string ns) { return ns.StartsWith("clr-namespace:") && !ns.Contains(";"); }
 
@@ -200,13 +225,7 @@ namespace System.Activities.XamlIntegration
         members.Remove();
       }
       root.Attributes(XName.Get("Class", X)).Remove();
-      var ignorable = ((string)root.Attribute(XName.Get("Ignorable", Mc)) ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
-        .Select(p => root.GetNamespaceOfPrefix(p)).Where(n => n != null).Select(n => n.NamespaceName).Concat(new[] { Mc }).ToList();
-      foreach (var e in root.DescendantsAndSelf().ToList())
-      {
-        e.Attributes().Where(a => !a.IsNamespaceDeclaration && ignorable.Contains(a.Name.NamespaceName)).Remove();
-        if (ignorable.Contains(e.Name.NamespaceName)) e.Remove();
-      }
+      Prepare(root, activity);
 
       // clr-namespace without assembly= means the component's own assembly
       var local = ";assembly=" + asm.GetName().Name;
@@ -298,8 +317,8 @@ namespace System.Activities.XamlIntegration
       var types = new HashSet<Type>();
       var namespaces = new SortedSet<string> { "System", "System.Collections.Generic", "System.Linq" };
       var assemblies = new HashSet<Assembly> { typeof(object).Assembly, typeof(Uri).Assembly, typeof(Enumerable).Assembly, typeof(Activity).Assembly, activity.GetType().Assembly };
-      foreach (var n in TextExpression.GetNamespacesForImplementation(activity)) namespaces.Add(n);
-      foreach (var r in TextExpression.GetReferencesForImplementation(activity)) { var a = r.Resolve(); if (a != null) assemblies.Add(a); }
+      foreach (var n in TextExpression.GetNamespaces(activity).Concat(TextExpression.GetNamespaces(TextExpression.Ambient))) namespaces.Add(n);
+      foreach (var r in TextExpression.GetReferences(activity).Concat(TextExpression.GetReferences(TextExpression.Ambient))) { var a = r.Resolve(); if (a != null) assemblies.Add(a); }
 
       var name = settings.ActivityName ?? "CompiledExpressionRoot";
       var ns = settings.ActivityNamespace ?? "CompiledExpressions";
@@ -313,9 +332,11 @@ namespace System.Activities.XamlIntegration
         var resultType = e.Expression.ResultType;
         if (expr.IsReference) resultType = resultType.GetGenericArguments()[0];
         types.Add(resultType);
+        // the locations the text names (innermost first), read when the expression runs
+        var words = new HashSet<string>(Regex.Matches(expr.Text, @"[A-Za-z_][A-Za-z0-9_]*").Cast<Match>().Select(m => m.Value));
         var visible = new List<LocationReference>();
         foreach (var l in e.Locations.Reverse())
-          if (IsIdentifier(l.Name) && !visible.Any(v => v.Name == l.Name)) visible.Add(l);
+          if (IsIdentifier(l.Name) && words.Contains(l.Name) && !visible.Any(v => v.Name == l.Name)) visible.Add(l);
         foreach (var l in visible) types.Add(l.Type);
         table.AppendFormat("      new E({0}, {1}, new string[] {{ {2} }}, new System.Type[] {{ {3} }}),\n", Quote(expr.Text), expr.IsReference ? "true" : "false",
           string.Join(", ", visible.Select(v => Quote(v.Name))), string.Join(", ", visible.Select(v => "typeof(" + CSharpName(v.Type) + ")")));
