@@ -127,7 +127,6 @@ namespace System.Activities
       if (context.GetChildren().Count > 0) context.CancelChildren();
       else { context.RemoveAllBookmarks(); context.MarkCanceled(); }
     }
-    protected virtual void Abort(NativeActivityAbortContext context) { }
     protected sealed override Func<Activity> Implementation { get { return null; } set { } }
     protected virtual bool CanInduceIdle { get { return false; } }
     protected virtual void CacheMetadata(NativeActivityMetadata metadata) { Md.Reflect(this, metadata.md); }
@@ -211,10 +210,7 @@ namespace System.Activities
     internal ActivityMetadata(Md m) { md = m; }
     public void AddArgument(RuntimeArgument argument) { md.Args.Add(argument); }
     public void Bind(Argument binding, RuntimeArgument argument) { argument.Bound = binding; }
-    public void AddImportedChild(Activity child) { md.Children.Add(child); }
-    public void AddImplementationVariable(Variable variable) { md.Variables.Add(variable); }
     public void RequireExtension<T>() where T : class { }
-    public void AddDefaultExtensionProvider<T>(Func<T> extensionProvider) where T : class { md.Providers.Add(typeof(T), () => extensionProvider()); }
   }
 
   public struct CodeActivityMetadata
@@ -224,7 +220,6 @@ namespace System.Activities
     public void AddArgument(RuntimeArgument argument) { md.Args.Add(argument); }
     public void Bind(Argument binding, RuntimeArgument argument) { argument.Bound = binding; }
     public void RequireExtension<T>() where T : class { }
-    public void AddDefaultExtensionProvider<T>(Func<T> extensionProvider) where T : class { md.Providers.Add(typeof(T), () => extensionProvider()); }
   }
 
   public struct NativeActivityMetadata
@@ -233,19 +228,8 @@ namespace System.Activities
     internal NativeActivityMetadata(Md m) { md = m; }
     public void AddArgument(RuntimeArgument argument) { md.Args.Add(argument); }
     public void Bind(Argument binding, RuntimeArgument argument) { argument.Bound = binding; }
-    public void AddChild(Activity child) { if (child != null) md.Children.Add(child); }
-    public void AddImplementationChild(Activity child) { if (child != null) md.Children.Add(child); }
     public void AddDelegate(ActivityDelegate activityDelegate) { if (activityDelegate != null) md.Delegates.Add(activityDelegate); }
-    public void AddVariable(Variable variable) { md.Variables.Add(variable); }
-    public void AddImplementationVariable(Variable variable) { md.Variables.Add(variable); }
     public void RequireExtension<T>() where T : class { }
-    public void AddDefaultExtensionProvider<T>(Func<T> extensionProvider) where T : class { md.Providers.Add(typeof(T), () => extensionProvider()); }
-  }
-
-  public sealed class NativeActivityAbortContext : ActivityContext
-  {
-    internal NativeActivityAbortContext(ActivityInstance inst) : base(inst, inst.Env) { }
-    public Exception Reason { get; internal set; }
   }
 
   // What the runner knows of an activity: arguments, children, delegates, variables (from its properties or CacheMetadata).
@@ -258,8 +242,6 @@ namespace System.Activities
     internal readonly List<Variable> Variables = new List<Variable>();
     internal readonly List<IEnumerable<Variable>> VariableSources = new List<IEnumerable<Variable>>();
     internal IEnumerable<Variable> AllVariables { get { return Variables.Concat(VariableSources.SelectMany(v => v)); } }
-    internal readonly List<object> Others = new List<object>();
-    internal readonly Dictionary<Type, Func<object>> Providers = new Dictionary<Type, Func<object>>();
     internal RuntimeArgument Result;
 
     internal Md(Activity owner) { Owner = owner; }

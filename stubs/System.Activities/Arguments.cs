@@ -222,7 +222,7 @@ namespace System.Activities
 
   // XAML text content ("0", "False", "00:00:05") of an argument or variable default; the argument knows its type and
   // turns it into a literal when it is set.
-  public sealed class ExpressionTextConverter : TypeConverter
+  internal sealed class ExpressionTextConverter : TypeConverter
   {
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) { return sourceType == typeof(string); }
     public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) { return new TextLiteral((string)value); }

@@ -89,13 +89,9 @@ namespace System.Activities
 
     public T GetValue<T>(InArgument<T> argument) { return argument == null ? default(T) : argument.Get(this); }
     public T GetValue<T>(OutArgument<T> argument) { return argument == null ? default(T) : argument.Get(this); }
-    public T GetValue<T>(InOutArgument<T> argument) { return argument == null ? default(T) : argument.Get(this); }
     public object GetValue(Argument argument) { return argument.Get(this); }
-    public T GetValue<T>(LocationReference locationReference) { return (T)locationReference.GetLocation(this).Value; }
     public void SetValue<T>(OutArgument<T> argument, T value) { if (argument != null) argument.Set(this, value); }
-    public void SetValue<T>(InOutArgument<T> argument, T value) { if (argument != null) argument.Set(this, value); }
     public void SetValue(Argument argument, object value) { argument.Set(this, value); }
-    public void SetValue<T>(LocationReference locationReference, T value) { locationReference.GetLocation(this).Value = value; }
 
     internal Location Find(object key, bool required)
     {
@@ -125,8 +121,6 @@ namespace System.Activities
   {
     internal AsyncCodeActivityContext(ActivityInstance inst) : base(inst) { }
     public object UserState { get; set; }
-    public bool IsCancellationRequested { get { return Instance.CancelRequested; } }
-    public void MarkCanceled() { Instance.MarkedCanceled = true; }
   }
 
   public class NativeActivityContext : ActivityContext
@@ -136,7 +130,6 @@ namespace System.Activities
     public bool IsCancellationRequested { get { return Instance.CancelRequested; } }
     public void MarkCanceled() { Instance.MarkedCanceled = true; }
     public void CancelChildren() { Executor.CancelChildren(Instance); }
-    public void CancelChild(ActivityInstance activityInstance) { Executor.Cancel(activityInstance); }
     public ReadOnlyCollection<ActivityInstance> GetChildren() { return Instance.Children.ToList().AsReadOnly(); }
 
     public ActivityInstance ScheduleActivity(Activity activity) { return ScheduleActivity(activity, (CompletionCallback)null, null); }
@@ -214,8 +207,6 @@ namespace System.Activities
     }
 
     public Bookmark CreateBookmark() { return CreateBookmark(null, null, BookmarkOptions.None); }
-    public Bookmark CreateBookmark(BookmarkCallback callback) { return CreateBookmark(null, callback, BookmarkOptions.None); }
-    public Bookmark CreateBookmark(string name) { return CreateBookmark(name, null, BookmarkOptions.None); }
     public Bookmark CreateBookmark(string name, BookmarkCallback callback) { return CreateBookmark(name, callback, BookmarkOptions.None); }
     public Bookmark CreateBookmark(string name, BookmarkCallback callback, BookmarkOptions options)
     {
@@ -224,10 +215,7 @@ namespace System.Activities
       Executor.AddBookmark(b);
       return b;
     }
-    public bool RemoveBookmark(string name) { return Executor.RemoveBookmark(Instance, name); }
-    public bool RemoveBookmark(Bookmark bookmark) { return Executor.RemoveBookmark(bookmark); }
     public void RemoveAllBookmarks() { Executor.RemoveBookmarks(Instance); }
-    public BookmarkResumptionResult ResumeBookmark(Bookmark bookmark, object value) { return Executor.ResumeBookmark(bookmark, value, false); }
   }
 
   public sealed class NativeActivityFaultContext : NativeActivityContext

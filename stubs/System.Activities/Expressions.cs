@@ -84,7 +84,7 @@ namespace System.Activities.Expressions
     }
   }
 
-  public sealed class AssemblyReferenceConverter : TypeConverter
+  internal sealed class AssemblyReferenceConverter : TypeConverter
   {
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) { return sourceType == typeof(string); }
     public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
@@ -93,7 +93,7 @@ namespace System.Activities.Expressions
     }
   }
 
-  // Namespaces and assemblies that C# expression text is compiled with, attached to the root activity in XAML.
+  // Namespaces and assemblies that C# expression text is compiled with (ActivityXamlServices reads them from the XAML).
   public static class TextExpression
   {
     // What XAML loaded through ActivityXamlServices.CreateReader imports.
@@ -101,12 +101,8 @@ namespace System.Activities.Expressions
     static readonly ConditionalWeakTable<object, IList<string>> namespaces = new ConditionalWeakTable<object, IList<string>>();
     static readonly ConditionalWeakTable<object, IList<AssemblyReference>> references = new ConditionalWeakTable<object, IList<AssemblyReference>>();
 
-    public static IList<string> GetNamespacesForImplementation(object target) { return Get(namespaces, target); }
-    public static void SetNamespacesForImplementation(object target, IList<string> namespaceNames) { Set(namespaces, target, namespaceNames); }
     public static IList<string> GetNamespaces(object target) { return Get(namespaces, target); }
     public static void SetNamespaces(object target, IList<string> namespaceNames) { Set(namespaces, target, namespaceNames); }
-    public static IList<AssemblyReference> GetReferencesForImplementation(object target) { return Get(references, target); }
-    public static void SetReferencesForImplementation(object target, IList<AssemblyReference> references) { Set(TextExpression.references, target, references); }
     public static IList<AssemblyReference> GetReferences(object target) { return Get(references, target); }
     public static void SetReferences(object target, IList<AssemblyReference> references) { Set(TextExpression.references, target, references); }
 

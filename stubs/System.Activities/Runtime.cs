@@ -52,17 +52,7 @@ namespace System.Activities
 
     internal T GetExtension<T>(ActivityInstance inst) where T : class
     {
-      lock (extensions)
-      {
-        var found = extensions.OfType<T>().FirstOrDefault();
-        if (found != null) return found;
-        for (var i = inst; i != null; i = i.Parent)
-        {
-          Func<object> f;
-          if (i.Activity.Metadata.Providers.TryGetValue(typeof(T), out f)) { var e = f(); extensions.Add(e); return (T)e; }
-        }
-        return null;
-      }
+      return extensions.OfType<T>().FirstOrDefault();
     }
 
     // ---- the work queue
@@ -286,13 +276,6 @@ namespace System.Activities
       }
     }
 
-    internal bool RemoveBookmark(ActivityInstance inst, string name)
-    {
-      Bookmark b;
-      lock (sync) b = bookmarks.FirstOrDefault(x => x.Owner == inst && x.Name == name);
-      return b != null && RemoveBookmark(b);
-    }
-
     internal void RemoveBookmarks(ActivityInstance inst)
     {
       List<Bookmark> mine;
@@ -324,11 +307,6 @@ namespace System.Activities
         });
       }
       return BookmarkResumptionResult.Success;
-    }
-
-    internal ReadOnlyCollection<BookmarkInfo> GetBookmarks()
-    {
-      lock (sync) return bookmarks.Where(b => b.Name != null).Select(b => new BookmarkInfo(b.Name)).ToList().AsReadOnly();
     }
   }
 
@@ -456,18 +434,10 @@ namespace System.Activities
       }
     }
 
-    public BookmarkResumptionResult ResumeBookmark(string bookmarkName, object value) { return ResumeBookmark(new Bookmark(bookmarkName), value); }
-
-    public BookmarkResumptionResult ResumeBookmark(Bookmark bookmark, object value)
+    public BookmarkResumptionResult ResumeBookmark(string bookmarkName, object value)
     {
       var ex = executor;
-      return ex == null ? BookmarkResumptionResult.NotReady : ex.ResumeBookmark(bookmark, value, true);
-    }
-
-    public ReadOnlyCollection<BookmarkInfo> GetBookmarks()
-    {
-      var ex = executor;
-      return ex == null ? new List<BookmarkInfo>().AsReadOnly() : ex.GetBookmarks();
+      return ex == null ? BookmarkResumptionResult.NotReady : ex.ResumeBookmark(new Bookmark(bookmarkName), value, true);
     }
 
     public void Cancel()
@@ -476,12 +446,10 @@ namespace System.Activities
       if (ex != null && ex.RootInstance != null) ex.Post(ex.RootInstance, () => ex.Cancel(ex.RootInstance));
     }
 
-    public void Abort() { Abort("The workflow was aborted."); }
-
-    public void Abort(string reason)
+    public void Abort()
     {
       var ex = executor;
-      if (ex != null) ex.Abort(new WorkflowApplicationAbortedException(reason));
+      if (ex != null) ex.Abort(new WorkflowApplicationAbortedException("The workflow was aborted."));
     }
   }
 

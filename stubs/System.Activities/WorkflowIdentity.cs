@@ -36,13 +36,6 @@ namespace System.Activities
       return true;
     }
 
-    public static WorkflowIdentity Parse(string identity)
-    {
-      WorkflowIdentity r;
-      if (!TryParse(identity, out r)) throw new ArgumentException("Not a workflow identity: '" + identity + "'.", "identity");
-      return r;
-    }
-
     public override string ToString()
     {
       return Name + (Version != null ? "; Version=" + Version : "") + (string.IsNullOrEmpty(Package) ? "" : "; Package=" + Package);

@@ -32,11 +32,6 @@ namespace System.Activities.XamlIntegration
     {
       lock (expression) { expression.compiledRoot = compiledExpressionRoot; expression.exprScopesPublic = null; }
     }
-
-    public static void SetCompiledExpressionRootForImplementation(Activity target, ICompiledExpressionRoot compiledExpressionRoot)
-    {
-      lock (target) { target.compiledRootImpl = compiledExpressionRoot; target.exprScopes = null; }
-    }
   }
 
   // Typed access to the locations a compiled expression sees (the generated data context classes derive from it).
