@@ -37,8 +37,11 @@ namespace System.Activities
     {
       get
       {
-        if (!bodyBuilt) { var f = Implementation; body = f == null ? null : f(); bodyBuilt = true; }
-        return body;
+        lock (this)
+        {
+          if (!bodyBuilt) { var f = Implementation; body = f == null ? null : f(); bodyBuilt = true; }
+          return body;
+        }
       }
     }
 
@@ -50,8 +53,11 @@ namespace System.Activities
     {
       get
       {
-        if (md == null) { var m = new Md(this); OnCacheMetadata(m); m.Finish(); md = m; }
-        return md;
+        lock (this)
+        {
+          if (md == null) { var m = new Md(this); OnCacheMetadata(m); m.Finish(); md = m; }
+          return md;
+        }
       }
     }
 
