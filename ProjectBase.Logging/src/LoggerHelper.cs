@@ -29,7 +29,8 @@ namespace ProjectBase.Logging
         {
             public ILogger GetLogger(string name)
             {
-                return new Logger(name);
+                // an activity that names no logger logs under the empty name, below the root logger
+                return new Logger(name ?? string.Empty);
             }
 
             public ILogger GetLogger(Type type)
