@@ -5,4 +5,11 @@ cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 dotnet build Workflow.slnx -nologo -v:q
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-mono "$runner" build/Tests/Tests.dll -noshadow "$@"
+xml="$(mktemp)"
+rc=0
+mono "$runner" build/Tests/Tests.dll -noshadow -xml "$xml" "$@" || rc=$?
+passed=$(grep -o 'passed="[0-9]*"' "$xml" | head -1 | tr -dc 0-9)
+failed=$(grep -o 'failed="[0-9]*"' "$xml" | head -1 | tr -dc 0-9)
+echo "${passed:-0} passed, ${failed:-0} failed"
+rm -f "$xml"
+exit "$rc"
