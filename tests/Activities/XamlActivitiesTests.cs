@@ -6,10 +6,14 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using ProjectBase.Configuration;
-using ProjectBase.Tools.Logging.Wrapper;
+using log4net;
+using log4net.Appender;
+using log4net.Repository.Hierarchy;
+using ProjectBase.Logging;
 using Tests.Activities002;
 using Workflow.Common.Activities;
 using Workflow.Common.Activities.Hosting;
+using Workflow.Common.Activities.Logging;
 using Workflow.Common.Activities.Reporting;
 using Workflow.Common.Activities.Statements;
 using Xunit;
@@ -62,19 +66,25 @@ namespace Tests.Activities
       }
     }
 
-    private sealed class Loggers : ILoggerFactory, ILogger
+    // The log lines about reporting that reach log4net through the factory LoggingExtensionFactory exports.
+    private sealed class ReportLog : IDisposable
     {
-      public readonly List<string> Lines = new List<string>();
-      public ILogger GetLogger(string name) { return this; }
-      public ILogger GetLogger(Type type) { return this; }
-      public void Log(LogLevel level, string message) { lock (Lines) Lines.Add(level + " " + message); }
-      public void LogDebugFormat(string format, params object[] args) { }
-      public void LogInfo(string message) { }
-      public void LogInfoFormat(string format, params object[] args) { }
-      public void LogWarn(string message) { }
-      public void LogWarnFormat(string format, params object[] args) { }
-      public void LogErrorFormat(string format, params object[] args) { }
-      public void LogFatalFormat(string format, params object[] args) { }
+      private readonly Hierarchy _hierarchy = (Hierarchy)LogManager.GetRepository(typeof(LoggerHelper).Assembly);
+      private readonly MemoryAppender _appender = new MemoryAppender();
+
+      public ReportLog()
+      {
+        _hierarchy.Root.AddAppender(_appender);
+        _hierarchy.Root.Level = log4net.Core.Level.All;
+        _hierarchy.Configured = true;
+      }
+
+      public List<string> Lines
+      {
+        get { return _appender.GetEvents().Select(e => e.Level.Name + " " + e.RenderedMessage).Where(l => l.Contains("to report") || l.Contains("reported (")).ToList(); }
+      }
+
+      public void Dispose() { _hierarchy.Root.RemoveAppender(_appender); }
     }
 
     // The gateway service whose first clients fail with the given exceptions.
@@ -162,11 +172,11 @@ namespace Tests.Activities
       }
     }
 
-    private static IDictionary<string, object> Report(IGatewayService gateway, Loggers loggers, int maxAttempts)
+    private static IDictionary<string, object> Report(IGatewayService gateway, int maxAttempts)
     {
       var invoker = new WorkflowInvoker(new ReportWithRetryActivity());
       invoker.Extensions.Add(gateway);
-      invoker.Extensions.Add(loggers);
+      invoker.Extensions.Add(new LoggingExtensionFactory().GetExtension(null));
       var info = new Dictionary();
       info.Add("level", "low");
       return invoker.Invoke(new Dictionary<string, object>
@@ -180,20 +190,20 @@ namespace Tests.Activities
     public void ReportWithRetryActivityRetriesAfterWebExceptionsAndLogsEachAttempt()
     {
       using (var endpoint = new LoopbackGateway())
+      using (var log = new ReportLog())
       {
-        var loggers = new Loggers();
         var watch = Stopwatch.StartNew();
 
-        Report(new FailingGateway(endpoint.Uri, new WebException("down"), new WebException("still down")), loggers, 3);
+        Report(new FailingGateway(endpoint.Uri, new WebException("down"), new WebException("still down")), 3);
 
         Assert.True(watch.ElapsedMilliseconds >= 100, "two delays between attempts");
         var uri = endpoint.Uri.ToString();
         Assert.Equal(new[]
         {
-          "Info Trying to report (1/3) to " + uri + "...", "Info Got an expected exception while trying to report (down).",
-          "Info Trying to report (2/3) to " + uri + "...", "Info Got an expected exception while trying to report (still down).",
-          "Info Trying to report (3/3) to " + uri + "...", "Info Successfully reported (3/3) to " + uri + "."
-        }, loggers.Lines);
+          "INFO Trying to report (1/3) to " + uri + "...", "INFO Got an expected exception while trying to report (down).",
+          "INFO Trying to report (2/3) to " + uri + "...", "INFO Got an expected exception while trying to report (still down).",
+          "INFO Trying to report (3/3) to " + uri + "...", "INFO Successfully reported (3/3) to " + uri + "."
+        }, log.Lines);
         var report = endpoint.Next();
         Assert.StartsWith("POST /report ", report);
         Assert.Contains("Stock", report);
@@ -204,11 +214,13 @@ namespace Tests.Activities
     [Fact]
     public void ReportWithRetryActivityRethrowsAnUnexpectedException()
     {
-      var loggers = new Loggers();
-      var e = Assert.Throws<InvalidOperationException>(() => Report(new FailingGateway(new Uri("http://127.0.0.1:9/"), new InvalidOperationException("no client")), loggers, 3));
-      Assert.Equal("no client", e.Message);
-      Assert.Equal(2, loggers.Lines.Count);
-      Assert.StartsWith("Error Got an unexpected exception while trying to report: System.InvalidOperationException: no client", loggers.Lines[1]);
+      using (var log = new ReportLog())
+      {
+        var e = Assert.Throws<InvalidOperationException>(() => Report(new FailingGateway(new Uri("http://127.0.0.1:9/"), new InvalidOperationException("no client")), 3));
+        Assert.Equal("no client", e.Message);
+        Assert.Equal(2, log.Lines.Count);
+        Assert.StartsWith("ERROR Got an unexpected exception while trying to report: System.InvalidOperationException: no client", log.Lines[1]);
+      }
     }
 
     private const string Xamlx = @"<WorkflowService Name='Words' xmlns='http://schemas.microsoft.com/netfx/2009/xaml/servicemodel'
