@@ -136,7 +136,7 @@ namespace Workflow.Hosting
                   {
                      Logger.LogErrorFormat("Could not send unregistration for agent '{0}': {1}", environment.AgentId, ex.Message);
                   }
-                  catch (ServiceStack.ServiceClient.Web.WebServiceException ex)
+                  catch (ServiceStack.WebServiceException ex)
                   {
                      Logger.LogErrorFormat("Could not send unregistration for agent '{0}': {1}", environment.AgentId, ex.ErrorMessage);
                   }
@@ -220,7 +220,7 @@ namespace Workflow.Hosting
          {
             exception = ex;
          }
-         catch (ServiceStack.ServiceClient.Web.WebServiceException ex)
+         catch (ServiceStack.WebServiceException ex)
          {
             exception = ex;
          }
