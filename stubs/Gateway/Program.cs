@@ -33,6 +33,8 @@ namespace Gateway
         {
             _log = log;
             _listener.Prefixes.Add(string.Format(CultureInfo.InvariantCulture, "http://127.0.0.1:{0}/", port));
+            // the host service calls http://localhost:<port>/ (Mono's listener matches the Host header against the prefixes)
+            _listener.Prefixes.Add(string.Format(CultureInfo.InvariantCulture, "http://localhost:{0}/", port));
             _listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }

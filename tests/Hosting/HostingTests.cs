@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Gateway;
+using Tests.Activities002;
+using Workflow.Common.Activities;
+using Workflow.Hosting;
+using Xunit;
+
+namespace Tests.Hosting
+{
+  /// <summary>Workflow packs made from the README's example pack, with the agent assemblies beside them, as start.sh lays them out.</summary>
+  internal static class Packs
+  {
+    private static readonly string[] AgentFiles =
+    {
+      "Workflow.Common.Activities.dll", "ProjectBase.dll", "ProjectBase.Logging.dll", "log4net.dll", "System.Activities.dll",
+      "System.ServiceModel.Activities.dll", "ServiceStack.Client.dll", "ServiceStack.Interfaces.dll", "ServiceStack.Text.dll", "Gateway.exe"
+    };
+
+    public static string Base => AppDomain.CurrentDomain.BaseDirectory;
+
+    public static string NewFolder()
+    {
+      var path = Path.Combine(Path.GetTempPath(), "hosting-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(path);
+      return path;
+    }
+
+    /// <summary>The example pack under another name in repository/folder; its .xamlx.config only when asked.</summary>
+    public static void Write(string repository, string folder, string name, bool withConfig)
+    {
+      var dir = Path.Combine(repository, folder);
+      Directory.CreateDirectory(dir);
+      var example = Path.Combine(Base, "Hosting", "example", "Reception.xamlx");
+      File.WriteAllText(Path.Combine(dir, name + ".xamlx"), File.ReadAllText(example).Replace("\"Reception", "\"" + name));
+      if (withConfig)
+      {
+        File.Copy(example + ".config", Path.Combine(dir, name + ".xamlx.config"));
+      }
+
+      foreach (var file in AgentFiles)
+      {
+        File.Copy(Path.Combine(Base, file), Path.Combine(dir, file));
+      }
+    }
+
+    /// <summary>SOAP 1.1 Execute for the key, as curl sends it; answers the status code.</summary>
+    public static int Execute(Uri agent, string key)
+    {
+      var body = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><OperationParameters xmlns=\"http://www.vendor.example/XMLSchema/Worflow\">" +
+        "<WorkflowInstanceKey>" + key + "</WorkflowInstanceKey><Dictionary xmlns=\"http://www.configuration.example/XMLSchema/Configuration/\"><Raw xmlns=\"\">" +
+        "<item><key>Key</key><value>" + key + "</value></item></Raw></Dictionary></OperationParameters></s:Body></s:Envelope>";
+      var request = (HttpWebRequest)WebRequest.Create(agent);
+      request.Method = "POST";
+      request.ContentType = "text/xml; charset=utf-8";
+      request.Headers["SOAPAction"] = "\"http://www.vendor.example/XMLSchema/Worflow/IWorkflowReceptionService/Execute\"";
+      var bytes = Encoding.UTF8.GetBytes(body);
+      request.GetRequestStream().Write(bytes, 0, bytes.Length);
+      try
+      {
+        using (var response = (HttpWebResponse)request.GetResponse()) return (int)response.StatusCode;
+      }
+      catch (WebException ex) when (ex.Response != null)
+      {
+        return (int)((HttpWebResponse)ex.Response).StatusCode;
+      }
+    }
+
+    public static void WaitFor(Func<bool> condition, string what)
+    {
+      for (var i = 0; i < 200 && !condition(); i++) Thread.Sleep(100);
+      Assert.True(condition(), "timed out waiting for " + what);
+    }
+  }
+
+  public class HostingTests
+  {
+    private static WorkflowAgentManager Manager(string repository, int port, Uri gateway)
+    {
+      return new WorkflowAgentManager(new DirectoryWorkflowAgentDiscoverer(repository), new Uri("http://localhost:" + port + "/"), gateway,
+        new GatewayService(gateway), Path.Combine(Packs.Base, "Tests.dll.config"), false);
+    }
+
+    [Fact] // S3
+    public void DiscovererFindsEveryPackUnderTheRepositoryWithIdentityAndConfiguration()
+    {
+      var repository = Packs.NewFolder();
+      Packs.Write(repository, "Alpha", "Alpha", true);
+      Packs.Write(repository, Path.Combine("nested", "Beta"), "Beta", false);
+
+      var packs = new DirectoryWorkflowAgentDiscoverer(repository).GetWorkflowPacks(false).OrderBy(p => p.Name).ToList();
+
+      Assert.Equal(new[] { "Alpha", "Beta" }, packs.Select(p => p.Name));
+      Assert.All(packs, p => Assert.Equal("1.0.0.0", p.Version));
+      Assert.Equal(Path.Combine(repository, "nested", "Beta"), packs[1].AssemblyPath);
+      string department;
+      Assert.True(packs[0].Configuration.TryGetParameter("Department", out department));
+      Assert.Equal("Sales", department);
+      Assert.Equal("n.a.", packs[1].Configuration.Description);
+    }
+
+    [Fact] // S3: two packs of one name
+    public void PacksOfOneNameAreRefused()
+    {
+      var repository = Packs.NewFolder();
+      Packs.Write(repository, "One", "Same", false);
+      Packs.Write(repository, "Two", "Same", false);
+      var gateway = new Uri("http://localhost:" + LoopbackGateway.FreePort() + "/");
+
+      using (var manager = Manager(repository, LoopbackGateway.FreePort(), gateway))
+      {
+        var ex = Assert.Throws<InvalidOperationException>(() => manager.Start());
+        Assert.Contains("more than one workflow with the name 'Same'", ex.Message);
+        Assert.Empty(manager.WorkflowEnvironments);
+      }
+    }
+
+    [Fact] // S4 + S5
+    public void PacksAreHostedInTheirOwnDomainsOnOnePortAndRegisteredAtTheGatewayUntilStopped()
+    {
+      var repository = Packs.NewFolder();
+      Packs.Write(repository, "Alpha", "Alpha", true);
+      Packs.Write(repository, "Beta", "Beta", false);
+      int port = LoopbackGateway.FreePort(), gatewayPort = LoopbackGateway.FreePort();
+      var log = new StringWriter();
+      GatewayServer gateway = null;
+      try
+      {
+        using (var manager = Manager(repository, port, new Uri("http://localhost:" + gatewayPort + "/")))
+        {
+          manager.Start(); // the gateway is down: registrations are retried
+          Assert.Equal(new[] { "Alpha", "Beta" }, manager.WorkflowEnvironments.Select(e => e.Domain.FriendlyName).OrderBy(n => n));
+          Thread.Sleep(1500);
+          gateway = new GatewayServer(gatewayPort, log);
+          Packs.WaitFor(() => gateway.Agents.Count == 2, "both registrations");
+          Assert.Equal(new[] { "http://localhost:" + port + "/WorkflowAgents/Alpha", "http://localhost:" + port + "/WorkflowAgents/Beta" },
+            gateway.Agents.Values.Select(a => a.Registration.RootUrl).OrderBy(u => u));
+
+          foreach (var name in new[] { "Alpha", "Beta" })
+          {
+            Assert.Equal(200, Packs.Execute(new Uri("http://localhost:" + port + "/WorkflowAgents/" + name), name + "-1"));
+          }
+
+          Packs.WaitFor(() => gateway.Reports.Count == 2, "both reports");
+          Assert.Equal(new[] { "Alpha", "Beta" }, gateway.Reports.Select(r => r.AgentName).OrderBy(n => n));
+        }
+
+        Assert.All(gateway.Agents.Values, a => Assert.False(a.IsUp));
+      }
+      finally
+      {
+        gateway?.Dispose();
+      }
+    }
+
+    [Fact] // S4: a faulted agent
+    public void FaultedAgentIsStartedAgainInANewDomain()
+    {
+      var repository = Packs.NewFolder();
+      Packs.Write(repository, "Gamma", "Gamma", false);
+      int port = LoopbackGateway.FreePort(), gatewayPort = LoopbackGateway.FreePort();
+      using (var gateway = new GatewayServer(gatewayPort, new StringWriter()))
+      using (var manager = Manager(repository, port, new Uri("http://localhost:" + gatewayPort + "/")))
+      {
+        manager.Start();
+        var first = manager.WorkflowEnvironments.Single();
+
+        manager.WorkflowAgentFaulted(first.WorkflowWrapper);
+
+        Packs.WaitFor(() => manager.WorkflowEnvironments.Any(e => e != first) && gateway.Agents.Count == 2, "the agent started again");
+        Assert.Equal(200, Packs.Execute(new Uri("http://localhost:" + port + "/WorkflowAgents/Gamma"), "G-1"));
+      }
+    }
+  }
+}
