@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Threading;
+using Tests.Activities002;
+using Topshelf;
+using Workflow.Hosting.Service;
+using Xunit;
+
+namespace Tests.Hosting
+{
+  /// <summary>WorkflowHostService as Topshelf drives it, in an AppDomain whose config file holds the service's settings.</summary>
+  public sealed class ServiceRunner : MarshalByRefObject, HostControl
+  {
+    private readonly WorkflowHostService _service = new WorkflowHostService("Test");
+
+    public bool StopRequested { get; private set; }
+
+    public bool Start() => _service.Start(this);
+
+    public bool Stop() => _service.Stop(this);
+
+    void HostControl.RequestAdditionalTime(TimeSpan timeRemaining) { }
+
+    void HostControl.Restart() { }
+
+    void HostControl.Stop() => StopRequested = true;
+  }
+
+  internal sealed class ServiceDomain : IDisposable
+  {
+    private readonly AppDomain _domain;
+    private readonly string _logFile;
+
+    public ServiceDomain(string folder, int sqlPort, params string[] settings)
+    {
+      _logFile = Path.Combine(folder, "service.log");
+      var config = Path.Combine(folder, "service.config");
+      var appSettings = "";
+      for (var i = 0; i < settings.Length; i += 2) appSettings += "<add key=\"" + settings[i] + "\" value=\"" + settings[i + 1] + "\" />";
+      File.WriteAllText(config, "<configuration><configSections><section name=\"log4net\" type=\"log4net.Config.Log4NetConfigurationSectionHandler, log4net\" /></configSections>" +
+        "<appSettings>" + appSettings + "</appSettings><connectionStrings><add name=\"WorkflowInstanceStore\" providerName=\"System.Data.SqlClient\" " +
+        "connectionString=\"Data Source=127.0.0.1," + sqlPort + ";User ID=workflow;Password=workflow;Connect Timeout=2\" /></connectionStrings>" +
+        "<log4net><appender name=\"File\" type=\"log4net.Appender.FileAppender\"><file value=\"" + _logFile + "\" />" +
+        "<lockingModel type=\"log4net.Appender.FileAppender+MinimalLock\" /><layout type=\"log4net.Layout.PatternLayout\"><conversionPattern value=\"%message%newline\" /></layout></appender>" +
+        "<root><level value=\"INFO\" /><appender-ref ref=\"File\" /></root></log4net></configuration>");
+      _domain = AppDomain.CreateDomain("service", null, new AppDomainSetup { ApplicationBase = Packs.Base, ConfigurationFile = config });
+      Runner = (ServiceRunner)_domain.CreateInstanceAndUnwrap(typeof(ServiceRunner).Assembly.FullName, typeof(ServiceRunner).FullName);
+    }
+
+    public ServiceRunner Runner { get; private set; }
+
+    public string Log
+    {
+      get
+      {
+        if (!File.Exists(_logFile)) return "";
+        using (var stream = new FileStream(_logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) return new StreamReader(stream).ReadToEnd();
+      }
+    }
+
+    public void Dispose() => AppDomain.Unload(_domain);
+  }
+
+  public class ServiceTests
+  {
+    [Fact] // S1
+    public void ServiceStartsAndStopsWithTheSettingsOfItsConfig()
+    {
+      var folder = Packs.NewFolder();
+      var repository = Path.Combine(folder, "repository");
+      using (var service = new ServiceDomain(folder, LoopbackGateway.FreePort(), "RepositoryPath", repository, "EventStatusName", "Tests.Hosting." + Guid.NewGuid(),
+        "WorkflowServicePort", LoopbackGateway.FreePort().ToString(), "GatewayServicePort", "8099"))
+      {
+        Assert.True(service.Runner.Start());
+        Assert.True(Directory.Exists(repository));
+        Assert.Contains("Using the following Uri for the gateway service: 'http://localhost:8099/'.", service.Log);
+        Assert.Contains("Service Test started.", service.Log);
+
+        Assert.True(service.Runner.Stop());
+        Assert.Contains("Service Test stopped.", service.Log);
+        Assert.False(service.Runner.StopRequested);
+      }
+    }
+
+    [Fact] // S1: a missing setting
+    public void MissingSettingIsReportedByName()
+    {
+      var folder = Packs.NewFolder();
+      using (var service = new ServiceDomain(folder, LoopbackGateway.FreePort(), "RepositoryPath", folder, "EventStatusName", "Tests.Hosting." + Guid.NewGuid(), "GatewayServicePort", "8099"))
+      {
+        var ex = Assert.Throws<InvalidOperationException>(() => service.Runner.Start());
+        Assert.Equal("Could not find the setting 'WorkflowServicePort'", ex.Message);
+      }
+    }
+  }
+}
