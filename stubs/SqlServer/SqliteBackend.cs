@@ -1,5 +1,5 @@
 // Stand-in for SQL Server: runs the T-SQL a client sends against a SQLite file (one per catalog), after
-// translating the few T-SQL forms SQLite reads otherwise ([dbo]., TOP (n), N'..', insert without into,
+// translating the few T-SQL forms SQLite reads otherwise ([dbo]., TOP (n), N'..', insert/delete without into/from,
 // scope_identity(), @@ROWCOUNT), and writes the results as TDS tokens.
 using System;
 using System.Collections.Generic;
@@ -71,13 +71,14 @@ namespace SqlServer
             foreach (var p in parameters)
               if (Regex.IsMatch(statement, Regex.Escape(p.Key) + @"\b"))
                 command.Parameters.AddWithValue(p.Key, p.Value is decimal ? Convert.ToDouble(p.Value) : p.Value ?? DBNull.Value);
+            var verb = Regex.Match(statement, @"^\s*(insert|delete|update)", RegexOptions.IgnoreCase).Groups[1].Value.ToLowerInvariant();
+            if (verb.Length > 0)
+            {
+              reply.Done(done, 0x11, command.ExecuteNonQuery(), verb == "insert" ? 0xC3 : verb == "delete" ? 0xC4 : 0xC5);
+              continue;
+            }
             using (var reader = command.ExecuteReader())
             {
-              if (reader.FieldCount == 0)
-              {
-                reply.Done(done, 0x11, Math.Max(0, reader.RecordsAffected));
-                continue;
-              }
               var rows = new List<object[]>();
               while (reader.Read())
               {
@@ -134,6 +135,7 @@ namespace SqlServer
       sql = Regex.Replace(sql, @"scope_identity\(\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
       sql = Regex.Replace(sql, @"@@ROWCOUNT", "changes()", RegexOptions.IgnoreCase);
       sql = Regex.Replace(sql, @"\binsert\s+(?!into\b)", "insert into ", RegexOptions.IgnoreCase);
+      sql = Regex.Replace(sql, @"\bdelete\s+(?!from\b)", "delete from ", RegexOptions.IgnoreCase);
       sql = Regex.Replace(sql, @"(?<![\w'])N'", "'");
       Match top;
       while ((top = Regex.Match(sql, @"\bTOP\s*\(\s*(\d+)\s*\)\s*", RegexOptions.IgnoreCase)).Success)

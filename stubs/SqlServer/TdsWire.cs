@@ -64,9 +64,9 @@ namespace SqlServer
       Int(number); B(1); B(16); UsVarChar(message); BVarChar(server); B(0); Int(1);
     }
 
-    public void Done(int token, int status, long count)
+    public void Done(int token, int status, long count, int command = 0xC1)
     {
-      B(token); UShort(status); UShort(0xC1); Bytes(BitConverter.GetBytes(count));
+      B(token); UShort(status); UShort(command); Bytes(BitConverter.GetBytes(count));
     }
 
     public void ReturnStatus(int value) { B(0x79); Int(value); }
