@@ -54,7 +54,7 @@ namespace Tests.Data
         public static string ConnectionString(string catalog)
         {
             EntityResources.EntityResources.Register();
-            var dir = AppDomain.CurrentDomain.BaseDirectory + "/Data/";
+            var dir = Path.GetDirectoryName(new Uri(typeof(ShopContext).Assembly.CodeBase).LocalPath) + "/Data/";
             lock (typeof(ShopContext))
                 if (server == null)
                 {
