@@ -92,5 +92,37 @@ namespace Tests.Hosting
         Assert.Equal("Could not find the setting 'WorkflowServicePort'", ex.Message);
       }
     }
+    [Fact] // S2
+    public void ServiceIsEnabledOnceTheDatabaseAnswersAndDisabledOnTheStatusEvent()
+    {
+      var folder = Packs.NewFolder();
+      var statusEvent = "Tests.Hosting." + Guid.NewGuid();
+      var sqlPort = LoopbackGateway.FreePort();
+      var database = new SqlServer.TdsServer(folder);
+      using (var service = new ServiceDomain(folder, sqlPort, "RepositoryPath", Path.Combine(folder, "repository"), "EventStatusName", statusEvent,
+        "WorkflowServicePort", LoopbackGateway.FreePort().ToString(), "GatewayServicePort", LoopbackGateway.FreePort().ToString()))
+      {
+        service.Runner.Start();
+        Packs.WaitFor(() => service.Log.Contains("The database for persisting the workflow is not available"), "the database retry");
+        Assert.DoesNotContain("Service Test enabled.", service.Log);
+
+        database.Start(sqlPort);
+        try
+        {
+          Packs.WaitFor(() => service.Log.Contains("Service Test enabled."), "the service enabled");
+          using (var disable = new EventWaitHandle(false, EventResetMode.ManualReset, statusEvent + ".Disable"))
+          {
+            disable.Set();
+            Packs.WaitFor(() => service.Log.Contains("Service Test disabled."), "the service disabled");
+          }
+
+          Assert.True(service.Runner.Stop());
+        }
+        finally
+        {
+          database.Stop();
+        }
+      }
+    }
   }
 }
