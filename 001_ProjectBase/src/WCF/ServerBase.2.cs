@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ServiceProcess;
 using System.ServiceModel;
 using System.ComponentModel;
@@ -38,7 +39,10 @@ namespace ProjectBase.WCF
             var host = _baseAddresses != null ? new ServiceHost(_service, _baseAddresses) : new ServiceHost(_service);
             if (host.Description.Endpoints.Count == 0)
             {
-                host.AddDefaultEndpoints();
+                // Mono's ServiceHostBase has no AddDefaultEndpoints: add its endpoints (BasicHttp for http, NetTcp for net.tcp) here.
+                foreach (var contract in typeof(T).GetInterfaces().Where(i => Attribute.IsDefined(i, typeof(ServiceContractAttribute))))
+                    foreach (var address in host.BaseAddresses)
+                        host.AddServiceEndpoint(contract, address.Scheme == Uri.UriSchemeNetTcp ? (System.ServiceModel.Channels.Binding)new NetTcpBinding() : new BasicHttpBinding(), address);
             }
 
             if (_service != null)
