@@ -26,7 +26,9 @@ namespace Tests.Hosting
     void HostControl.Stop() => StopRequested = true;
   }
 
-  internal sealed class ServiceDomain : IDisposable
+  /// <summary>Not unloaded: under Mono 6.8 a generic type built in an unloaded domain (NotificationSender of the service's manager)
+  /// crashes the runtime when the test domain builds it again ("mono_class_from_mono_type_internal: implement me").</summary>
+  internal sealed class ServiceDomain
   {
     private readonly AppDomain _domain;
     private readonly string _logFile;
@@ -57,8 +59,6 @@ namespace Tests.Hosting
         using (var stream = new FileStream(_logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) return new StreamReader(stream).ReadToEnd();
       }
     }
-
-    public void Dispose() => AppDomain.Unload(_domain);
   }
 
   public class ServiceTests
@@ -68,30 +68,29 @@ namespace Tests.Hosting
     {
       var folder = Packs.NewFolder();
       var repository = Path.Combine(folder, "repository");
-      using (var service = new ServiceDomain(folder, LoopbackGateway.FreePort(), "RepositoryPath", repository, "EventStatusName", "Tests.Hosting." + Guid.NewGuid(),
-        "WorkflowServicePort", LoopbackGateway.FreePort().ToString(), "GatewayServicePort", "8099"))
-      {
-        Assert.True(service.Runner.Start());
-        Assert.True(Directory.Exists(repository));
-        Assert.Contains("Using the following Uri for the gateway service: 'http://localhost:8099/'.", service.Log);
-        Assert.Contains("Service Test started.", service.Log);
+      var service = new ServiceDomain(folder, LoopbackGateway.FreePort(), "RepositoryPath", repository, "EventStatusName", "Tests.Hosting." + Guid.NewGuid(),
+        "WorkflowServicePort", LoopbackGateway.FreePort().ToString(), "GatewayServicePort", "8099");
 
-        Assert.True(service.Runner.Stop());
-        Assert.Contains("Service Test stopped.", service.Log);
-        Assert.False(service.Runner.StopRequested);
-      }
+      Assert.True(service.Runner.Start());
+      Assert.True(Directory.Exists(repository));
+      Assert.Contains("Using the following Uri for the gateway service: 'http://localhost:8099/'.", service.Log);
+      Assert.Contains("Service Test started.", service.Log);
+
+      Assert.True(service.Runner.Stop());
+      Assert.Contains("Service Test stopped.", service.Log);
+      Assert.False(service.Runner.StopRequested);
     }
 
     [Fact] // S1: a missing setting
     public void MissingSettingIsReportedByName()
     {
       var folder = Packs.NewFolder();
-      using (var service = new ServiceDomain(folder, LoopbackGateway.FreePort(), "RepositoryPath", folder, "EventStatusName", "Tests.Hosting." + Guid.NewGuid(), "GatewayServicePort", "8099"))
-      {
-        var ex = Assert.Throws<InvalidOperationException>(() => service.Runner.Start());
-        Assert.Equal("Could not find the setting 'WorkflowServicePort'", ex.Message);
-      }
+      var service = new ServiceDomain(folder, LoopbackGateway.FreePort(), "RepositoryPath", folder, "EventStatusName", "Tests.Hosting." + Guid.NewGuid(), "GatewayServicePort", "8099");
+
+      var ex = Assert.Throws<InvalidOperationException>(() => service.Runner.Start());
+      Assert.Equal("Could not find the setting 'WorkflowServicePort'", ex.Message);
     }
+
     [Fact] // S2
     public void ServiceIsEnabledOnceTheDatabaseAnswersAndDisabledOnTheStatusEvent()
     {
@@ -99,29 +98,28 @@ namespace Tests.Hosting
       var statusEvent = "Tests.Hosting." + Guid.NewGuid();
       var sqlPort = LoopbackGateway.FreePort();
       var database = new SqlServer.TdsServer(folder);
-      using (var service = new ServiceDomain(folder, sqlPort, "RepositoryPath", Path.Combine(folder, "repository"), "EventStatusName", statusEvent,
-        "WorkflowServicePort", LoopbackGateway.FreePort().ToString(), "GatewayServicePort", LoopbackGateway.FreePort().ToString()))
+      var service = new ServiceDomain(folder, sqlPort, "RepositoryPath", Path.Combine(folder, "repository"), "EventStatusName", statusEvent,
+        "WorkflowServicePort", LoopbackGateway.FreePort().ToString(), "GatewayServicePort", LoopbackGateway.FreePort().ToString());
+
+      service.Runner.Start();
+      Packs.WaitFor(() => service.Log.Contains("The database for persisting the workflow is not available"), "the database retry");
+      Assert.DoesNotContain("Service Test enabled.", service.Log);
+
+      database.Start(sqlPort);
+      try
       {
-        service.Runner.Start();
-        Packs.WaitFor(() => service.Log.Contains("The database for persisting the workflow is not available"), "the database retry");
-        Assert.DoesNotContain("Service Test enabled.", service.Log);
-
-        database.Start(sqlPort);
-        try
+        Packs.WaitFor(() => service.Log.Contains("Service Test enabled."), "the service enabled");
+        using (var disable = new EventWaitHandle(false, EventResetMode.ManualReset, statusEvent + ".Disable"))
         {
-          Packs.WaitFor(() => service.Log.Contains("Service Test enabled."), "the service enabled");
-          using (var disable = new EventWaitHandle(false, EventResetMode.ManualReset, statusEvent + ".Disable"))
-          {
-            disable.Set();
-            Packs.WaitFor(() => service.Log.Contains("Service Test disabled."), "the service disabled");
-          }
+          disable.Set();
+          Packs.WaitFor(() => service.Log.Contains("Service Test disabled."), "the service disabled");
+        }
 
-          Assert.True(service.Runner.Stop());
-        }
-        finally
-        {
-          database.Stop();
-        }
+        Assert.True(service.Runner.Stop());
+      }
+      finally
+      {
+        database.Stop();
       }
     }
   }
