@@ -11,10 +11,10 @@ namespace Tests.Data
     public class RepositoryTests
     {
         private readonly ShopContext context;
+        private readonly string catalog = "shop" + Guid.NewGuid().ToString("N");
 
         public RepositoryTests()
         {
-            var catalog = "shop" + Guid.NewGuid().ToString("N");
             context = new ShopContext(catalog);
             using (var c = new SqlConnection(((System.Data.EntityClient.EntityConnection)context.Connection).StoreConnection.ConnectionString))
             {
@@ -82,14 +82,20 @@ namespace Tests.Data
 
             context.SaveChanges();
             Assert.Equal(3, carl.Id);
+            var stored = new BaseRepository<Patron>(new ShopContext(catalog)).GetFirstOrDefault(p => p.Id == 2);
+            Assert.Equal(3.25, stored.Rating);
 
             repository.Delete(bob);
             Assert.Equal(EntityState.Deleted, context.ObjectStateManager.GetObjectStateEntry(bob).State);
             repository.MarkAsDelete(carl);
             Assert.Equal(EntityState.Deleted, context.ObjectStateManager.GetObjectStateEntry(carl).State);
+            var ann = repository.GetFirstOrDefault(p => p.Id == 1);
+            ann.EntityState = EEntityState.Deleted;
+            repository.Save(ann);
+            Assert.Equal(EntityState.Deleted, context.ObjectStateManager.GetObjectStateEntry(ann).State);
             context.SaveChanges();
 
-            Assert.Equal(new[] { "Ann" }, repository.GetAll().Select(p => p.Name));
+            Assert.Empty(repository.GetAll());
         }
     
         [Fact]
