@@ -2,10 +2,14 @@ using System;
 using System.Activities;
 using System.Activities.Statements;
 using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Workflow.Common.Activities;
 using Workflow.Common.Activities.Fault;
+using Workflow.Common.Activities.Interfaces;
+using Workflow.Common.Activities.Logging;
 using Xunit;
 
 namespace Tests.Activities
@@ -123,6 +127,30 @@ namespace Tests.Activities
       Assert.True(completed.Wait(TimeSpan.FromSeconds(10)));
       Assert.Equal(ActivityInstanceState.Canceled, state);
       Assert.True(tokenCancelled);
+    }
+
+    [Fact]
+    public void LogActivityWritesThroughTheLoggerFactoryFoundByMef()
+    {
+      // as WorkflowAgent does: the extension factories exported by the agent assembly, asked for their extension
+      var container = new CompositionContainer(new AssemblyCatalog(typeof(LogActivity).Assembly));
+      var invoker = new WorkflowInvoker(new LogActivity
+      {
+        LoggerName = "Workflow.Order", Message = "order 42 accepted",
+        LogLevel = new InArgument<global::ProjectBase.Tools.Logging.Wrapper.LogLevel>(global::ProjectBase.Tools.Logging.Wrapper.LogLevel.Warn)
+      });
+      foreach (var factory in container.GetExportedValues<IWorkflowExtensionFactory>()) invoker.Extensions.Add(factory.GetExtension(null));
+      var hierarchy = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository(typeof(global::ProjectBase.Logging.LoggerHelper).Assembly);
+      var appender = new log4net.Appender.MemoryAppender();
+      hierarchy.Root.AddAppender(appender);
+      hierarchy.Configured = true;
+      try
+      {
+        invoker.Invoke();
+        var logged = appender.GetEvents().Single(e => e.LoggerName == "Workflow.Order");
+        Assert.Equal("WARN order 42 accepted", logged.Level.Name + " " + logged.RenderedMessage);
+      }
+      finally { hierarchy.Root.RemoveAppender(appender); }
     }
 
     [Fact]
