@@ -4,7 +4,6 @@
 # Ports and RepositoryPath come from 004_WorkflowHostingService/App.config (copied as Workflow.Hosting.Service.exe.config).
 set -euo pipefail
 cd "$(dirname "$0")"
-export MONO_IOMAP=all
 dotnet build 004_WorkflowHostingService/Workflow.Hosting.Service.csproj -nologo -v:q
 dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v:q
 
