@@ -168,9 +168,6 @@ namespace System.Activities.XamlIntegration
     // The x:Class activity whose XAML is being loaded on this thread (owner of the C# expressions created meanwhile).
     internal static Activity LoadingRoot { get { return loadingRoot; } }
 
-    // Loads the x:Class XAML embedded next to componentType ("<Name>.g.xaml" or "<Name>.xaml") into componentInstance:
-    // x:Members give the argument order, property elements of the root set its defaults, the single body element
-    // becomes its implementation.
     // A XAML reader over the stream that knows the generic activity types (InArgument(x:Int32) and the like).
     public static XamlReader CreateReader(Stream stream)
     {
@@ -201,6 +198,9 @@ namespace System.Activities.XamlIntegration
 
     static bool IsLocal(string ns) { return ns.StartsWith("clr-namespace:") && !ns.Contains(";"); }
 
+    // Loads the x:Class XAML embedded next to componentType ("<Name>.g.xaml" or "<Name>.xaml") into componentInstance:
+    // x:Members give the argument order, property elements of the root set its defaults, the single body element
+    // becomes its implementation.
     public static void InitializeComponent(Type componentType, object componentInstance)
     {
       var activity = (Activity)componentInstance;
