@@ -23,8 +23,6 @@ namespace System.Activities
       set { displayName = value; }
     }
 
-    public string Id { get; internal set; }
-
     protected virtual Func<Activity> Implementation
     {
       get { return implementation; }
@@ -91,8 +89,6 @@ namespace System.Activities
   {
     public OutArgument<TResult> Result { get; set; }
     internal override Type ResultTypeCore { get { return typeof(TResult); } }
-
-    public static implicit operator Activity<TResult>(TResult constValue) { return new Expressions.Literal<TResult>(constValue); }
   }
 
   public abstract class CodeActivity : Activity
@@ -214,17 +210,12 @@ namespace System.Activities
   {
     internal Md md;
     internal ActivityMetadata(Md m) { md = m; }
-    public void AddArgument(RuntimeArgument argument) { md.Args.Add(argument); }
-    public void Bind(Argument binding, RuntimeArgument argument) { argument.Bound = binding; }
-    public void RequireExtension<T>() where T : class { }
   }
 
   public struct CodeActivityMetadata
   {
     internal Md md;
     internal CodeActivityMetadata(Md m) { md = m; }
-    public void AddArgument(RuntimeArgument argument) { md.Args.Add(argument); }
-    public void Bind(Argument binding, RuntimeArgument argument) { argument.Bound = binding; }
     public void RequireExtension<T>() where T : class { }
   }
 
@@ -235,7 +226,6 @@ namespace System.Activities
     public void AddArgument(RuntimeArgument argument) { md.Args.Add(argument); }
     public void Bind(Argument binding, RuntimeArgument argument) { argument.Bound = binding; }
     public void AddDelegate(ActivityDelegate activityDelegate) { if (activityDelegate != null) md.Delegates.Add(activityDelegate); }
-    public void RequireExtension<T>() where T : class { }
   }
 
   // What the runner knows of an activity: arguments, children, delegates, variables (from its properties or CacheMetadata).

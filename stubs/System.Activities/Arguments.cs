@@ -23,7 +23,6 @@ namespace System.Activities
 
   public abstract class Location
   {
-    public abstract Type LocationType { get; }
     public object Value { get { return ValueCore; } set { ValueCore = value; } }
     protected abstract object ValueCore { get; set; }
 
@@ -38,7 +37,6 @@ namespace System.Activities
   public class Location<T> : Location
   {
     T value;
-    public override Type LocationType { get { return typeof(T); } }
     public virtual new T Value { get { return value; } set { this.value = value; } }
     protected sealed override object ValueCore
     {
@@ -61,21 +59,17 @@ namespace System.Activities
     internal Argument Bound;
     internal Func<Argument> Getter;
 
-    public RuntimeArgument(string name, Type argumentType, ArgumentDirection direction) : this(name, argumentType, direction, false) { }
-    public RuntimeArgument(string name, Type argumentType, ArgumentDirection direction, bool isRequired)
+    public RuntimeArgument(string name, Type argumentType, ArgumentDirection direction)
     {
-      this.name = name; type = argumentType; Direction = direction; IsRequired = isRequired;
+      this.name = name; type = argumentType; Direction = direction;
     }
 
     public ArgumentDirection Direction { get; private set; }
-    public bool IsRequired { get; private set; }
     protected override string NameCore { get { return name; } }
     protected override Type TypeCore { get { return type; } }
     internal Argument Current { get { return Getter != null ? Getter() : Bound; } }
 
     public override Location GetLocation(ActivityContext context) { return context.Find(this, true); }
-    public object Get(ActivityContext context) { return GetLocation(context).Value; }
-    public void Set(ActivityContext context, object value) { GetLocation(context).Value = value; }
   }
 
   public abstract class Argument
@@ -100,7 +94,6 @@ namespace System.Activities
 
   public abstract class InArgument : Argument { internal InArgument() { Direction = ArgumentDirection.In; } }
   public abstract class OutArgument : Argument { internal OutArgument() { Direction = ArgumentDirection.Out; } }
-  public abstract class InOutArgument : Argument { internal InOutArgument() { Direction = ArgumentDirection.InOut; } }
 
   [ContentProperty("Expression")]
   public sealed class InArgument<T> : InArgument
@@ -109,19 +102,15 @@ namespace System.Activities
     public InArgument(T constValue) : this() { Expression = new Literal<T>(constValue); }
     public InArgument(Variable variable) : this() { if (variable != null) Expression = new LocationValue<T>(variable); }
     public InArgument(DelegateArgument delegateArgument) : this() { if (delegateArgument != null) Expression = new LocationValue<T>(delegateArgument); }
-    public InArgument(Activity<T> expression) : this() { Expression = expression; }
     public InArgument(Expression<Func<ActivityContext, T>> expression) : this() { Expression = new LambdaValue<T>(expression); }
 
     public new Activity<T> Expression { get; set; }
     internal override ActivityWithResult ExpressionCore { get { return Expression; } set { Expression = (Activity<T>)TextLiteral.To<T>(value); } }
 
     public new T Get(ActivityContext context) { return (T)base.Get(context); }
-    public void Set(ActivityContext context, T value) { base.Set(context, value); }
 
     public static implicit operator InArgument<T>(T constValue) { return new InArgument<T>(constValue); }
-    public static implicit operator InArgument<T>(Variable variable) { return new InArgument<T>(variable); }
     public static implicit operator InArgument<T>(DelegateArgument delegateArgument) { return new InArgument<T>(delegateArgument); }
-    public static implicit operator InArgument<T>(Activity<T> expression) { return new InArgument<T>(expression); }
   }
 
   [ContentProperty("Expression")]
@@ -130,7 +119,6 @@ namespace System.Activities
     public OutArgument() { ArgumentType = typeof(T); }
     public OutArgument(Variable variable) : this() { if (variable != null) Expression = new LocationRef<T>(variable); }
     public OutArgument(DelegateArgument delegateArgument) : this() { if (delegateArgument != null) Expression = new LocationRef<T>(delegateArgument); }
-    public OutArgument(Activity<Location<T>> expression) : this() { Expression = expression; }
     public OutArgument(Expression<Func<ActivityContext, T>> expression) : this() { Expression = new LambdaReference<T>(expression); }
 
     public new Activity<Location<T>> Expression { get; set; }
@@ -139,26 +127,7 @@ namespace System.Activities
     public new T Get(ActivityContext context) { return (T)base.Get(context); }
     public void Set(ActivityContext context, T value) { base.Set(context, value); }
 
-    public static implicit operator OutArgument<T>(Variable variable) { return new OutArgument<T>(variable); }
     public static implicit operator OutArgument<T>(DelegateArgument delegateArgument) { return new OutArgument<T>(delegateArgument); }
-    public static implicit operator OutArgument<T>(Activity<Location<T>> expression) { return new OutArgument<T>(expression); }
-  }
-
-  [ContentProperty("Expression")]
-  public sealed class InOutArgument<T> : InOutArgument
-  {
-    public InOutArgument() { ArgumentType = typeof(T); }
-    public InOutArgument(Variable variable) : this() { if (variable != null) Expression = new LocationRef<T>(variable); }
-    public InOutArgument(Activity<Location<T>> expression) : this() { Expression = expression; }
-    public InOutArgument(Expression<Func<ActivityContext, T>> expression) : this() { Expression = new LambdaReference<T>(expression); }
-
-    public new Activity<Location<T>> Expression { get; set; }
-    internal override ActivityWithResult ExpressionCore { get { return Expression; } set { Expression = (Activity<Location<T>>)value; } }
-
-    public new T Get(ActivityContext context) { return (T)base.Get(context); }
-    public void Set(ActivityContext context, T value) { base.Set(context, value); }
-
-    public static implicit operator InOutArgument<T>(Variable variable) { return new InOutArgument<T>(variable); }
   }
 
   public abstract class Variable : LocationReference
@@ -171,24 +140,18 @@ namespace System.Activities
 
     public override Location GetLocation(ActivityContext context) { return context.Find(this, true); }
     public object Get(ActivityContext context) { return GetLocation(context).Value; }
-    public void Set(ActivityContext context, object value) { GetLocation(context).Value = value; }
   }
 
   public sealed class Variable<T> : Variable
   {
     public Variable() { }
-    public Variable(string name) { Name = name; }
-    public Variable(string name, T defaultValue) { Name = name; Default = new Literal<T>(defaultValue); }
     public Variable(Expression<Func<ActivityContext, T>> defaultExpression) { Default = new LambdaValue<T>(defaultExpression); }
-    public Variable(string name, Expression<Func<ActivityContext, T>> defaultExpression) : this(defaultExpression) { Name = name; }
 
     public new Activity<T> Default { get; set; }
     internal override ActivityWithResult DefaultCore { get { return Default; } set { Default = (Activity<T>)TextLiteral.To<T>(value); } }
     protected override Type TypeCore { get { return typeof(T); } }
 
-    public new Location<T> GetLocation(ActivityContext context) { return (Location<T>)base.GetLocation(context); }
     public new T Get(ActivityContext context) { return (T)base.Get(context); }
-    public void Set(ActivityContext context, T value) { base.Set(context, value); }
   }
 
   public abstract class DelegateArgument : LocationReference
@@ -208,7 +171,6 @@ namespace System.Activities
     public DelegateInArgument(string name) : this() { Name = name; }
     protected override Type TypeCore { get { return typeof(T); } }
     public new T Get(ActivityContext context) { return (T)base.Get(context); }
-    public void Set(ActivityContext context, T value) { GetLocation(context).Value = value; }
   }
 
   public sealed class DelegateOutArgument<T> : DelegateArgument
@@ -217,7 +179,6 @@ namespace System.Activities
     public DelegateOutArgument(string name) : this() { Name = name; }
     protected override Type TypeCore { get { return typeof(T); } }
     public new T Get(ActivityContext context) { return (T)base.Get(context); }
-    public void Set(ActivityContext context, T value) { GetLocation(context).Value = value; }
   }
 
   // XAML text content ("0", "False", "00:00:05") of an argument or variable default; the argument knows its type and

@@ -31,12 +31,6 @@ namespace System.Activities
     public override string ToString() { return Name ?? "(unnamed)"; }
   }
 
-  public sealed class BookmarkInfo
-  {
-    internal BookmarkInfo(string name) { BookmarkName = name; }
-    public string BookmarkName { get; private set; }
-  }
-
   // Where arguments, variables and delegate arguments of one activity instance keep their values.
   internal sealed class Env
   {
@@ -71,7 +65,6 @@ namespace System.Activities
     public Activity Activity { get; internal set; }
     public string Id { get; internal set; }
     public ActivityInstanceState State { get; internal set; }
-    public bool IsCompleted { get { return State != ActivityInstanceState.Executing; } }
     public override string ToString() { return Activity.DisplayName + " #" + Id; }
   }
 
@@ -88,8 +81,6 @@ namespace System.Activities
     public T GetExtension<T>() where T : class { return Executor.GetExtension<T>(Instance); }
 
     public T GetValue<T>(InArgument<T> argument) { return argument == null ? default(T) : argument.Get(this); }
-    public T GetValue<T>(OutArgument<T> argument) { return argument == null ? default(T) : argument.Get(this); }
-    public object GetValue(Argument argument) { return argument.Get(this); }
     public void SetValue<T>(OutArgument<T> argument, T value) { if (argument != null) argument.Set(this, value); }
     public void SetValue(Argument argument, object value) { argument.Set(this, value); }
 
@@ -139,10 +130,6 @@ namespace System.Activities
     {
       return Executor.Schedule(Instance, activity, Instance.Env, Wrap(onCompleted), onFaulted);
     }
-    public ActivityInstance ScheduleActivity<TResult>(Activity<TResult> activity, CompletionCallback<TResult> onCompleted, FaultCallback onFaulted = null)
-    {
-      return Executor.Schedule(Instance, activity, Instance.Env, Wrap(onCompleted, i => i.ResultLocation), onFaulted);
-    }
 
     public ActivityInstance ScheduleAction(ActivityAction activityAction, CompletionCallback onCompleted = null, FaultCallback onFaulted = null)
     {
@@ -156,17 +143,13 @@ namespace System.Activities
     {
       return ScheduleDelegate(activityAction, new object[] { argument1, argument2 }, Wrap(onCompleted), onFaulted);
     }
-    public ActivityInstance ScheduleFunc<TResult>(ActivityFunc<TResult> activityFunc, CompletionCallback<TResult> onCompleted = null, FaultCallback onFaulted = null)
-    {
-      return ScheduleDelegate(activityFunc, new object[0], Wrap(onCompleted, i => i.ResultLocation), onFaulted);
-    }
     public ActivityInstance ScheduleFunc<T, TResult>(ActivityFunc<T, TResult> activityFunc, T argument, CompletionCallback<TResult> onCompleted = null, FaultCallback onFaulted = null)
     {
-      return ScheduleDelegate(activityFunc, new object[] { argument }, Wrap(onCompleted, i => i.ResultLocation), onFaulted);
+      return ScheduleDelegate(activityFunc, new object[] { argument }, Wrap(onCompleted), onFaulted);
     }
     public ActivityInstance ScheduleFunc<T1, T2, TResult>(ActivityFunc<T1, T2, TResult> activityFunc, T1 argument1, T2 argument2, CompletionCallback<TResult> onCompleted = null, FaultCallback onFaulted = null)
     {
-      return ScheduleDelegate(activityFunc, new object[] { argument1, argument2 }, Wrap(onCompleted, i => i.ResultLocation), onFaulted);
+      return ScheduleDelegate(activityFunc, new object[] { argument1, argument2 }, Wrap(onCompleted), onFaulted);
     }
 
     ActivityInstance ScheduleDelegate(ActivityDelegate d, object[] values, Action<ActivityInstance> onCompleted, FaultCallback onFaulted)
@@ -195,13 +178,13 @@ namespace System.Activities
       return i => cb(new NativeActivityContext(self), i);
     }
 
-    Action<ActivityInstance> Wrap<T>(CompletionCallback<T> cb, Func<ActivityInstance, Location> result)
+    Action<ActivityInstance> Wrap<T>(CompletionCallback<T> cb)
     {
       if (cb == null) return null;
       var self = Instance;
       return i =>
       {
-        var l = i.DelegateResult ?? result(i);
+        var l = i.DelegateResult;
         cb(new NativeActivityContext(self), i, l == null || i.State != ActivityInstanceState.Closed ? default(T) : (T)l.Value);
       };
     }

@@ -10,7 +10,6 @@ namespace System.Activities
     internal object RefRoot;
     internal string RefName;
 
-    public string DisplayName { get; set; }
     public Activity Handler { get; set; }
     internal abstract IList<DelegateArgument> Arguments();
 
@@ -42,12 +41,6 @@ namespace System.Activities
     {
       return new DelegateArgument[] { Argument1 ?? (Argument1 = new DelegateInArgument<T1>()), Argument2 ?? (Argument2 = new DelegateInArgument<T2>()) };
     }
-  }
-
-  public sealed class ActivityFunc<TResult> : ActivityDelegate
-  {
-    public DelegateOutArgument<TResult> Result { get; set; }
-    internal override IList<DelegateArgument> Arguments() { return new DelegateArgument[] { Result ?? (Result = new DelegateOutArgument<TResult>()) }; }
   }
 
   public sealed class ActivityFunc<T, TResult> : ActivityDelegate

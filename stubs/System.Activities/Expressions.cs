@@ -227,8 +227,6 @@ namespace System.Activities.Expressions
   // Binds a delegate of the XAML to the property of that name on the root (x:Class) activity.
   public sealed class PropertyReferenceExtension<T> : MarkupExtension
   {
-    public PropertyReferenceExtension() { }
-    public PropertyReferenceExtension(string propertyName) { PropertyName = propertyName; }
     public string PropertyName { get; set; }
 
     public override object ProvideValue(IServiceProvider serviceProvider)
@@ -254,10 +252,7 @@ namespace Microsoft.CSharp.Activities
   public class CSharpValue<TResult> : CodeActivity<TResult>, ITextExpr
   {
     readonly Activity owner = ActivityXamlServices.LoadingRoot;
-    public CSharpValue() { }
-    public CSharpValue(string expressionText) { ExpressionText = expressionText; }
     public string ExpressionText { get; set; }
-    public string Language { get { return "C#"; } }
     string ITextExpr.Text { get { return ExpressionText; } }
     bool ITextExpr.IsReference { get { return false; } }
     Activity ITextExpr.Owner { get { return owner; } }
@@ -269,10 +264,7 @@ namespace Microsoft.CSharp.Activities
   public class CSharpReference<TResult> : CodeActivity<Location<TResult>>, ITextExpr
   {
     readonly Activity owner = ActivityXamlServices.LoadingRoot;
-    public CSharpReference() { }
-    public CSharpReference(string expressionText) { ExpressionText = expressionText; }
     public string ExpressionText { get; set; }
-    public string Language { get { return "C#"; } }
     string ITextExpr.Text { get { return ExpressionText; } }
     bool ITextExpr.IsReference { get { return true; } }
     Activity ITextExpr.Owner { get { return owner; } }

@@ -1,7 +1,6 @@
 // Stand-in for the .NET Framework's System.Activities (WF 4.5), written for this project: the scheduler that runs one
 // workflow instance (a work queue pumped by one thread at a time), WorkflowInvoker and WorkflowApplication.
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -14,7 +13,6 @@ namespace System.Activities
   {
     internal readonly List<Func<object>> Items = new List<Func<object>>();
     public virtual void Add(object singletonExtension) { if (singletonExtension == null) throw new ArgumentNullException("singletonExtension"); Items.Add(() => singletonExtension); }
-    public virtual void Add<T>(Func<T> extensionCreationFunction) where T : class { Items.Add(() => extensionCreationFunction()); }
   }
 
   internal sealed class Executor
@@ -33,9 +31,8 @@ namespace System.Activities
     internal ActivityInstance RootInstance;
     internal bool Async, Done;
     internal Action<ActivityInstanceState, IDictionary<string, object>, Exception> Finished;
-    internal Func<Exception, ActivityInstance, UnhandledExceptionAction> Unhandled;
+    internal Func<Exception, UnhandledExceptionAction> Unhandled;
     internal Action<Exception> Aborted;
-    internal Action<ReadOnlyCollection<BookmarkInfo>> Idle;
 
     internal Executor(Guid id, Activity root, WorkflowInstanceExtensionManager ext)
     {
@@ -83,13 +80,6 @@ namespace System.Activities
           a = queue.Dequeue();
         }
         a();
-      }
-      var idle = Idle;
-      if (!Done && idle != null)
-      {
-        ReadOnlyCollection<BookmarkInfo> infos;
-        lock (sync) { if (queue.Count > 0) return; infos = bookmarks.Where(b => b.Name != null).Select(b => new BookmarkInfo(b.Name)).ToList().AsReadOnly(); }
-        idle(infos);
       }
     }
 
@@ -226,7 +216,7 @@ namespace System.Activities
         }
       }
       AbortTree(RootInstance);
-      var action = Unhandled == null ? UnhandledExceptionAction.Terminate : Unhandled(ex, source);
+      var action = Unhandled == null ? UnhandledExceptionAction.Terminate : Unhandled(ex);
       if (action == UnhandledExceptionAction.Abort)
       {
         lock (sync) { Done = true; queue.Clear(); Monitor.PulseAll(sync); }
@@ -348,42 +338,25 @@ namespace System.Activities
     public static IDictionary<string, object> Invoke(Activity workflow, IDictionary<string, object> inputs) { return new WorkflowInvoker(workflow).Invoke(inputs); }
 
     public static TResult Invoke<TResult>(Activity<TResult> workflow) { return (TResult)new WorkflowInvoker(workflow).Invoke()["Result"]; }
-
-    public static TResult Invoke<TResult>(Activity<TResult> workflow, IDictionary<string, object> inputs) { return (TResult)new WorkflowInvoker(workflow).Invoke(inputs)["Result"]; }
   }
 
-  public abstract class WorkflowApplicationEventArgs : EventArgs
+  public sealed class WorkflowApplicationCompletedEventArgs : EventArgs
   {
-    internal WorkflowApplicationEventArgs(Guid id) { InstanceId = id; }
-    public Guid InstanceId { get; private set; }
-  }
-
-  public sealed class WorkflowApplicationCompletedEventArgs : WorkflowApplicationEventArgs
-  {
-    internal WorkflowApplicationCompletedEventArgs(Guid id) : base(id) { }
+    internal WorkflowApplicationCompletedEventArgs() { }
     public ActivityInstanceState CompletionState { get; internal set; }
-    public IDictionary<string, object> Outputs { get; internal set; }
     public Exception TerminationException { get; internal set; }
   }
 
-  public sealed class WorkflowApplicationUnhandledExceptionEventArgs : WorkflowApplicationEventArgs
+  public sealed class WorkflowApplicationUnhandledExceptionEventArgs : EventArgs
   {
-    internal WorkflowApplicationUnhandledExceptionEventArgs(Guid id) : base(id) { }
+    internal WorkflowApplicationUnhandledExceptionEventArgs() { }
     public Exception UnhandledException { get; internal set; }
-    public Activity ExceptionSource { get; internal set; }
-    public string ExceptionSourceInstanceId { get; internal set; }
   }
 
-  public sealed class WorkflowApplicationAbortedEventArgs : WorkflowApplicationEventArgs
+  public sealed class WorkflowApplicationAbortedEventArgs : EventArgs
   {
-    internal WorkflowApplicationAbortedEventArgs(Guid id) : base(id) { }
+    internal WorkflowApplicationAbortedEventArgs() { }
     public Exception Reason { get; internal set; }
-  }
-
-  public sealed class WorkflowApplicationIdleEventArgs : WorkflowApplicationEventArgs
-  {
-    internal WorkflowApplicationIdleEventArgs(Guid id) : base(id) { }
-    public ReadOnlyCollection<BookmarkInfo> Bookmarks { get; internal set; }
   }
 
   public sealed class WorkflowApplication
@@ -408,7 +381,6 @@ namespace System.Activities
     public Action<WorkflowApplicationCompletedEventArgs> Completed { get; set; }
     public Func<WorkflowApplicationUnhandledExceptionEventArgs, UnhandledExceptionAction> OnUnhandledException { get; set; }
     public Action<WorkflowApplicationAbortedEventArgs> Aborted { get; set; }
-    public Action<WorkflowApplicationIdleEventArgs> Idle { get; set; }
 
     public void Run()
     {
@@ -419,16 +391,14 @@ namespace System.Activities
         ex.Finished = (state, outputs, error) =>
         {
           var c = Completed;
-          if (c != null) c(new WorkflowApplicationCompletedEventArgs(Id) { CompletionState = state, Outputs = outputs ?? new Dictionary<string, object>(), TerminationException = error });
+          if (c != null) c(new WorkflowApplicationCompletedEventArgs { CompletionState = state, TerminationException = error });
         };
-        ex.Unhandled = (error, source) =>
+        ex.Unhandled = error =>
         {
           var h = OnUnhandledException;
-          return h == null ? UnhandledExceptionAction.Terminate
-            : h(new WorkflowApplicationUnhandledExceptionEventArgs(Id) { UnhandledException = error, ExceptionSource = source.Activity, ExceptionSourceInstanceId = source.Id });
+          return h == null ? UnhandledExceptionAction.Terminate : h(new WorkflowApplicationUnhandledExceptionEventArgs { UnhandledException = error });
         };
-        ex.Aborted = reason => { var a = Aborted; if (a != null) a(new WorkflowApplicationAbortedEventArgs(Id) { Reason = reason }); };
-        ex.Idle = bookmarks => { var i = Idle; if (i != null) i(new WorkflowApplicationIdleEventArgs(Id) { Bookmarks = bookmarks }); };
+        ex.Aborted = reason => { var a = Aborted; if (a != null) a(new WorkflowApplicationAbortedEventArgs { Reason = reason }); };
         executor = ex;
         ex.Start(inputs);
       }

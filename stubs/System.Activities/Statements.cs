@@ -31,8 +31,6 @@ namespace System.Activities.Statements
 
   public sealed class If : NativeActivity
   {
-    public If() { }
-    public If(InArgument<bool> condition) { Condition = condition; }
     [RequiredArgument]
     public InArgument<bool> Condition { get; set; }
     public Activity Then { get; set; }
@@ -68,13 +66,11 @@ namespace System.Activities.Statements
 
   public sealed class TryCatch : NativeActivity
   {
-    sealed class State { internal Catch Catch; internal Exception Exception; internal bool InFinally; }
+    sealed class State { internal Catch Catch; internal Exception Exception; }
 
-    public TryCatch() { Catches = new Collection<Catch>(); Variables = new Collection<Variable>(); }
+    public TryCatch() { Catches = new Collection<Catch>(); }
     public Activity Try { get; set; }
     public Collection<Catch> Catches { get; private set; }
-    public Activity Finally { get; set; }
-    public Collection<Variable> Variables { get; private set; }
 
     protected override void CacheMetadata(NativeActivityMetadata metadata)
     {
@@ -86,7 +82,6 @@ namespace System.Activities.Statements
     {
       context.Instance.Tag = new State();
       if (Try != null) context.ScheduleActivity(Try, OnTryCompleted, OnTryFaulted);
-      else RunFinally(context);
     }
 
     void OnTryFaulted(NativeActivityFaultContext context, Exception exception, ActivityInstance source)
@@ -104,17 +99,13 @@ namespace System.Activities.Statements
     void OnTryCompleted(NativeActivityContext context, ActivityInstance completed)
     {
       var s = (State)context.Instance.Tag;
-      if (s.Catch != null && !context.IsCancellationRequested) s.Catch.Schedule(context, s.Exception, (c, i) => RunFinally(c));
-      else RunFinally(context);
+      if (s.Catch != null && !context.IsCancellationRequested) s.Catch.Schedule(context, s.Exception, (c, i) => Finish(c));
+      else Finish(context);
     }
 
-    void RunFinally(NativeActivityContext context)
+    void Finish(NativeActivityContext context)
     {
-      var s = (State)context.Instance.Tag;
       if (context.IsCancellationRequested) context.MarkCanceled();
-      if (Finally == null || s.InFinally) return;
-      s.InFinally = true;
-      context.ScheduleActivity(Finally);
     }
   }
 
@@ -141,16 +132,6 @@ namespace System.Activities.Statements
     protected override void Execute(CodeActivityContext context) { To.Set(context, Value.Get(context)); }
   }
 
-  public sealed class Assign<T> : CodeActivity
-  {
-    [RequiredArgument]
-    public OutArgument<T> To { get; set; }
-    [RequiredArgument]
-    public InArgument<T> Value { get; set; }
-
-    protected override void Execute(CodeActivityContext context) { To.Set(context, Value.Get(context)); }
-  }
-
   public sealed class InvokeAction : NativeActivity
   {
     public ActivityAction Action { get; set; }
@@ -170,12 +151,6 @@ namespace System.Activities.Statements
     public InArgument<T2> Argument2 { get; set; }
     public ActivityAction<T1, T2> Action { get; set; }
     protected override void Execute(NativeActivityContext context) { context.ScheduleAction(Action, Argument1.Get(context), Argument2.Get(context)); }
-  }
-
-  public sealed class InvokeFunc<TResult> : NativeActivity<TResult>
-  {
-    public ActivityFunc<TResult> Func { get; set; }
-    protected override void Execute(NativeActivityContext context) { context.ScheduleFunc(Func, (c, i, r) => Result.Set(c, r)); }
   }
 
   public sealed class InvokeFunc<T, TResult> : NativeActivity<TResult>
@@ -199,12 +174,9 @@ namespace System.Activities.Statements
   [ContentProperty("Body")]
   public sealed class DoWhile : NativeActivity
   {
-    public DoWhile() { Variables = new Collection<Variable>(); }
-    public DoWhile(Activity<bool> condition) : this() { Condition = condition; }
     [RequiredArgument]
     public Activity<bool> Condition { get; set; }
     public Activity Body { get; set; }
-    public Collection<Variable> Variables { get; private set; }
 
     protected override void Execute(NativeActivityContext context)
     {

@@ -4,8 +4,6 @@ namespace System.Activities
   // "Name; Version=1.0.0.0; Package=Pkg" (Version and Package optional).
   public class WorkflowIdentity
   {
-    public WorkflowIdentity() { }
-
     public WorkflowIdentity(string name, Version version, string package)
     {
       Name = name; Version = version; Package = package;

@@ -18,12 +18,8 @@ namespace System.Activities.XamlIntegration
 {
   public interface ICompiledExpressionRoot
   {
-    string GetLanguage();
     bool CanExecuteExpression(string expressionText, bool isReference, IList<LocationReference> locations, out int expressionId);
     object InvokeExpression(int expressionId, IList<LocationReference> locations, ActivityContext activityContext);
-    object InvokeExpression(int expressionId, IList<Location> locations);
-    IList<string> GetRequiredLocations(int expressionId);
-    System.Linq.Expressions.Expression GetExpressionTreeForExpression(int expressionId, IList<LocationReference> locationReferences);
   }
 
   public static class CompiledExpressionInvoker
@@ -359,7 +355,6 @@ namespace System.Activities.XamlIntegration
     static readonly E[] all = new E[] {{
 {2}    }};
     public {1}(System.Activities.Activity root) {{ }}
-    public string GetLanguage() {{ return ""C#""; }}
     static System.Activities.LocationReference F(IList<System.Activities.LocationReference> l, string n) {{
       for (int k = l.Count - 1; k >= 0; k--) if (l[k].Name == n) return l[k];
       return null; }}
@@ -375,9 +370,6 @@ namespace System.Activities.XamlIntegration
       switch (id) {{
 {3}        default: return null;
       }} }}
-    public object InvokeExpression(int expressionId, IList<System.Activities.Location> locations) {{ throw new System.NotSupportedException(); }}
-    public IList<string> GetRequiredLocations(int expressionId) {{ return null; }}
-    public System.Linq.Expressions.Expression GetExpressionTreeForExpression(int expressionId, IList<System.Activities.LocationReference> locationReferences) {{ return null; }}
   }}
 }}
 ", ns, name, table, cases);
