@@ -12,16 +12,12 @@ namespace System.Activities
   public delegate void FaultCallback(NativeActivityFaultContext faultContext, Exception propagatedException, ActivityInstance propagatedFrom);
   public delegate void BookmarkCallback(NativeActivityContext context, Bookmark bookmark, object value);
 
-  [Flags]
-  public enum BookmarkOptions { None = 0, MultipleResume = 1, NonBlocking = 2 }
-
   public enum BookmarkResumptionResult { Success, NotFound, NotReady }
 
   public class Bookmark : IEquatable<Bookmark>
   {
     internal ActivityInstance Owner;
     internal BookmarkCallback Callback;
-    internal BookmarkOptions Options;
     public Bookmark(string name) { Name = name; }
     internal Bookmark() { }
     public string Name { get; private set; }
@@ -189,12 +185,11 @@ namespace System.Activities
       };
     }
 
-    public Bookmark CreateBookmark() { return CreateBookmark(null, null, BookmarkOptions.None); }
-    public Bookmark CreateBookmark(string name, BookmarkCallback callback) { return CreateBookmark(name, callback, BookmarkOptions.None); }
-    public Bookmark CreateBookmark(string name, BookmarkCallback callback, BookmarkOptions options)
+    public Bookmark CreateBookmark() { return CreateBookmark(null, null); }
+    public Bookmark CreateBookmark(string name, BookmarkCallback callback)
     {
       var b = name == null ? new Bookmark() : new Bookmark(name);
-      b.Owner = Instance; b.Callback = callback; b.Options = options;
+      b.Owner = Instance; b.Callback = callback;
       Executor.AddBookmark(b);
       return b;
     }

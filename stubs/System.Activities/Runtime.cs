@@ -250,7 +250,7 @@ namespace System.Activities
       {
         if (b.Name != null && bookmarks.Any(x => x.Name == b.Name)) throw new InvalidOperationException("A bookmark named '" + b.Name + "' already exists.");
         bookmarks.Add(b);
-        if ((b.Options & BookmarkOptions.NonBlocking) == 0) b.Owner.Blocking++;
+        b.Owner.Blocking++;
       }
     }
 
@@ -261,7 +261,7 @@ namespace System.Activities
         var found = bookmarks.FirstOrDefault(x => x.Equals(b));
         if (found == null) return false;
         bookmarks.Remove(found);
-        if ((found.Options & BookmarkOptions.NonBlocking) == 0) found.Owner.Blocking--;
+        found.Owner.Blocking--;
         return true;
       }
     }
@@ -287,12 +287,11 @@ namespace System.Activities
           if (!wait || RootInstance == null || Thread.CurrentThread == pumpThread || (!pumping && queue.Count == 0)) return BookmarkResumptionResult.NotFound;
           Monitor.Wait(sync, 50);
         }
-        var multiple = (b.Options & BookmarkOptions.MultipleResume) != 0;
-        if (!multiple) bookmarks.Remove(b);
+        bookmarks.Remove(b);
         var owner = b.Owner;
         Post(owner, () =>
         {
-          if (!multiple && (b.Options & BookmarkOptions.NonBlocking) == 0) owner.Blocking--;
+          owner.Blocking--;
           if (b.Callback != null) b.Callback(new NativeActivityContext(owner), b, value);
         });
       }
