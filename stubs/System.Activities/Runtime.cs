@@ -235,14 +235,6 @@ namespace System.Activities
 
     internal void CancelChildren(ActivityInstance inst) { foreach (var c in inst.Children.ToList()) Cancel(c); }
 
-    internal void Abort(Exception reason)
-    {
-      lock (sync) { if (Done) return; Done = true; queue.Clear(); bookmarks.Clear(); Monitor.PulseAll(sync); }
-      Signal.Set();
-      if (RootInstance != null) AbortTree(RootInstance);
-      if (Aborted != null) Aborted(reason);
-    }
-
     // ---- bookmarks
     internal void AddBookmark(Bookmark b)
     {
@@ -414,17 +406,5 @@ namespace System.Activities
       var ex = executor;
       if (ex != null && ex.RootInstance != null) ex.Post(ex.RootInstance, () => ex.Cancel(ex.RootInstance));
     }
-
-    public void Abort()
-    {
-      var ex = executor;
-      if (ex != null) ex.Abort(new WorkflowApplicationAbortedException("The workflow was aborted."));
-    }
-  }
-
-  [Serializable]
-  public class WorkflowApplicationAbortedException : Exception
-  {
-    public WorkflowApplicationAbortedException(string message) : base(message) { }
   }
 }
