@@ -153,18 +153,6 @@ namespace System.Activities
     internal override void InternalCancel(ActivityInstance inst) { Cancel(new NativeActivityContext(inst)); }
   }
 
-  public abstract class AsyncCodeActivity : Activity
-  {
-    protected abstract IAsyncResult BeginExecute(AsyncCodeActivityContext context, AsyncCallback callback, object state);
-    protected abstract void EndExecute(AsyncCodeActivityContext context, IAsyncResult result);
-    protected virtual void Cancel(AsyncCodeActivityContext context) { }
-    protected sealed override Func<Activity> Implementation { get { return null; } set { } }
-    protected virtual void CacheMetadata(CodeActivityMetadata metadata) { Md.Reflect(this, metadata.md); }
-    internal override void OnCacheMetadata(Md m) { CacheMetadata(new CodeActivityMetadata(m)); }
-    internal override void InternalExecute(ActivityInstance inst) { AsyncRunner.Begin(inst, BeginExecute, (c, r) => { EndExecute(c, r); return null; }, false); }
-    internal override void InternalCancel(ActivityInstance inst) { AsyncRunner.Cancel(inst, Cancel); }
-  }
-
   public abstract class AsyncCodeActivity<TResult> : Activity<TResult>
   {
     protected abstract IAsyncResult BeginExecute(AsyncCodeActivityContext context, AsyncCallback callback, object state);
