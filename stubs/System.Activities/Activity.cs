@@ -130,7 +130,6 @@ namespace System.Activities
       else { context.RemoveAllBookmarks(); context.MarkCanceled(); }
     }
     protected sealed override Func<Activity> Implementation { get { return null; } set { } }
-    protected virtual bool CanInduceIdle { get { return false; } }
     protected virtual void CacheMetadata(NativeActivityMetadata metadata) { Md.Reflect(this, metadata.md); }
     internal override void OnCacheMetadata(Md m) { CacheMetadata(new NativeActivityMetadata(m)); }
     internal override void InternalExecute(ActivityInstance inst) { Execute(new NativeActivityContext(inst)); }
@@ -146,7 +145,6 @@ namespace System.Activities
       else { context.RemoveAllBookmarks(); context.MarkCanceled(); }
     }
     protected sealed override Func<Activity> Implementation { get { return null; } set { } }
-    protected virtual bool CanInduceIdle { get { return false; } }
     protected virtual void CacheMetadata(NativeActivityMetadata metadata) { Md.Reflect(this, metadata.md); }
     internal override void OnCacheMetadata(Md m) { CacheMetadata(new NativeActivityMetadata(m)); }
     internal override void InternalExecute(ActivityInstance inst) { Execute(new NativeActivityContext(inst)); }

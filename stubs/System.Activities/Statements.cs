@@ -195,7 +195,6 @@ namespace System.Activities.Statements
   {
     [RequiredArgument]
     public InArgument<TimeSpan> Duration { get; set; }
-    protected override bool CanInduceIdle { get { return true; } }
 
     protected override void Execute(NativeActivityContext context)
     {

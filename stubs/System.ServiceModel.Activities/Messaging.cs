@@ -88,11 +88,6 @@ namespace System.ServiceModel.Activities
             }
         }
 
-        protected override bool CanInduceIdle
-        {
-            get { return true; }
-        }
-
         protected override void CacheMetadata(NativeActivityMetadata metadata)
         {
             if (Content != null && Content.Message != null)
