@@ -41,8 +41,6 @@ namespace System.ServiceModel.Activities
 
     public class SendMessageContent
     {
-        public Type DeclaredMessageType { get; set; }
-
         public InArgument Message { get; set; }
     }
 

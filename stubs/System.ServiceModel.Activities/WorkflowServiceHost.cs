@@ -162,7 +162,7 @@ namespace System.ServiceModel.Activities
                 return Soap.Fault("Client", ex.Message);
             }
 
-            var request = new ServiceRequest(action, body);
+            var request = new ServiceRequest(body);
             ServiceInstance instance = null;
             string bookmark = null;
             var receives = _receives.Where(r => r.EffectiveAction == action).ToList();
@@ -275,14 +275,11 @@ namespace System.ServiceModel.Activities
     // One request while it crosses the workflow: what the Receive reads and what SendReply answers.
     internal sealed class ServiceRequest
     {
-        public ServiceRequest(string action, XmlElement body)
+        public ServiceRequest(XmlElement body)
         {
-            Action = action;
             Body = body;
             Done = new ManualResetEventSlim();
         }
-
-        public string Action { get; private set; }
 
         public XmlElement Body { get; private set; }
 
