@@ -23,8 +23,6 @@ namespace System.Activities
       set { displayName = value; }
     }
 
-    public string Id { get; internal set; }
-
     protected virtual Func<Activity> Implementation
     {
       get { return implementation; }
@@ -91,8 +89,6 @@ namespace System.Activities
   {
     public OutArgument<TResult> Result { get; set; }
     internal override Type ResultTypeCore { get { return typeof(TResult); } }
-
-    public static implicit operator Activity<TResult>(TResult constValue) { return new Expressions.Literal<TResult>(constValue); }
   }
 
   public abstract class CodeActivity : Activity
@@ -134,7 +130,6 @@ namespace System.Activities
       else { context.RemoveAllBookmarks(); context.MarkCanceled(); }
     }
     protected sealed override Func<Activity> Implementation { get { return null; } set { } }
-    protected virtual bool CanInduceIdle { get { return false; } }
     protected virtual void CacheMetadata(NativeActivityMetadata metadata) { Md.Reflect(this, metadata.md); }
     internal override void OnCacheMetadata(Md m) { CacheMetadata(new NativeActivityMetadata(m)); }
     internal override void InternalExecute(ActivityInstance inst) { Execute(new NativeActivityContext(inst)); }
@@ -150,23 +145,10 @@ namespace System.Activities
       else { context.RemoveAllBookmarks(); context.MarkCanceled(); }
     }
     protected sealed override Func<Activity> Implementation { get { return null; } set { } }
-    protected virtual bool CanInduceIdle { get { return false; } }
     protected virtual void CacheMetadata(NativeActivityMetadata metadata) { Md.Reflect(this, metadata.md); }
     internal override void OnCacheMetadata(Md m) { CacheMetadata(new NativeActivityMetadata(m)); }
     internal override void InternalExecute(ActivityInstance inst) { Execute(new NativeActivityContext(inst)); }
     internal override void InternalCancel(ActivityInstance inst) { Cancel(new NativeActivityContext(inst)); }
-  }
-
-  public abstract class AsyncCodeActivity : Activity
-  {
-    protected abstract IAsyncResult BeginExecute(AsyncCodeActivityContext context, AsyncCallback callback, object state);
-    protected abstract void EndExecute(AsyncCodeActivityContext context, IAsyncResult result);
-    protected virtual void Cancel(AsyncCodeActivityContext context) { }
-    protected sealed override Func<Activity> Implementation { get { return null; } set { } }
-    protected virtual void CacheMetadata(CodeActivityMetadata metadata) { Md.Reflect(this, metadata.md); }
-    internal override void OnCacheMetadata(Md m) { CacheMetadata(new CodeActivityMetadata(m)); }
-    internal override void InternalExecute(ActivityInstance inst) { AsyncRunner.Begin(inst, BeginExecute, (c, r) => { EndExecute(c, r); return null; }, false); }
-    internal override void InternalCancel(ActivityInstance inst) { AsyncRunner.Cancel(inst, Cancel); }
   }
 
   public abstract class AsyncCodeActivity<TResult> : Activity<TResult>
@@ -214,17 +196,12 @@ namespace System.Activities
   {
     internal Md md;
     internal ActivityMetadata(Md m) { md = m; }
-    public void AddArgument(RuntimeArgument argument) { md.Args.Add(argument); }
-    public void Bind(Argument binding, RuntimeArgument argument) { argument.Bound = binding; }
-    public void RequireExtension<T>() where T : class { }
   }
 
   public struct CodeActivityMetadata
   {
     internal Md md;
     internal CodeActivityMetadata(Md m) { md = m; }
-    public void AddArgument(RuntimeArgument argument) { md.Args.Add(argument); }
-    public void Bind(Argument binding, RuntimeArgument argument) { argument.Bound = binding; }
     public void RequireExtension<T>() where T : class { }
   }
 
@@ -235,7 +212,6 @@ namespace System.Activities
     public void AddArgument(RuntimeArgument argument) { md.Args.Add(argument); }
     public void Bind(Argument binding, RuntimeArgument argument) { argument.Bound = binding; }
     public void AddDelegate(ActivityDelegate activityDelegate) { if (activityDelegate != null) md.Delegates.Add(activityDelegate); }
-    public void RequireExtension<T>() where T : class { }
   }
 
   // What the runner knows of an activity: arguments, children, delegates, variables (from its properties or CacheMetadata).

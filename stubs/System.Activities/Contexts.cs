@@ -12,16 +12,12 @@ namespace System.Activities
   public delegate void FaultCallback(NativeActivityFaultContext faultContext, Exception propagatedException, ActivityInstance propagatedFrom);
   public delegate void BookmarkCallback(NativeActivityContext context, Bookmark bookmark, object value);
 
-  [Flags]
-  public enum BookmarkOptions { None = 0, MultipleResume = 1, NonBlocking = 2 }
-
   public enum BookmarkResumptionResult { Success, NotFound, NotReady }
 
   public class Bookmark : IEquatable<Bookmark>
   {
     internal ActivityInstance Owner;
     internal BookmarkCallback Callback;
-    internal BookmarkOptions Options;
     public Bookmark(string name) { Name = name; }
     internal Bookmark() { }
     public string Name { get; private set; }
@@ -29,12 +25,6 @@ namespace System.Activities
     public override bool Equals(object obj) { return Equals(obj as Bookmark); }
     public override int GetHashCode() { return Name == null ? base.GetHashCode() : Name.GetHashCode(); }
     public override string ToString() { return Name ?? "(unnamed)"; }
-  }
-
-  public sealed class BookmarkInfo
-  {
-    internal BookmarkInfo(string name) { BookmarkName = name; }
-    public string BookmarkName { get; private set; }
   }
 
   // Where arguments, variables and delegate arguments of one activity instance keep their values.
@@ -71,7 +61,6 @@ namespace System.Activities
     public Activity Activity { get; internal set; }
     public string Id { get; internal set; }
     public ActivityInstanceState State { get; internal set; }
-    public bool IsCompleted { get { return State != ActivityInstanceState.Executing; } }
     public override string ToString() { return Activity.DisplayName + " #" + Id; }
   }
 
@@ -88,8 +77,6 @@ namespace System.Activities
     public T GetExtension<T>() where T : class { return Executor.GetExtension<T>(Instance); }
 
     public T GetValue<T>(InArgument<T> argument) { return argument == null ? default(T) : argument.Get(this); }
-    public T GetValue<T>(OutArgument<T> argument) { return argument == null ? default(T) : argument.Get(this); }
-    public object GetValue(Argument argument) { return argument.Get(this); }
     public void SetValue<T>(OutArgument<T> argument, T value) { if (argument != null) argument.Set(this, value); }
     public void SetValue(Argument argument, object value) { argument.Set(this, value); }
 
@@ -139,10 +126,6 @@ namespace System.Activities
     {
       return Executor.Schedule(Instance, activity, Instance.Env, Wrap(onCompleted), onFaulted);
     }
-    public ActivityInstance ScheduleActivity<TResult>(Activity<TResult> activity, CompletionCallback<TResult> onCompleted, FaultCallback onFaulted = null)
-    {
-      return Executor.Schedule(Instance, activity, Instance.Env, Wrap(onCompleted, i => i.ResultLocation), onFaulted);
-    }
 
     public ActivityInstance ScheduleAction(ActivityAction activityAction, CompletionCallback onCompleted = null, FaultCallback onFaulted = null)
     {
@@ -156,17 +139,13 @@ namespace System.Activities
     {
       return ScheduleDelegate(activityAction, new object[] { argument1, argument2 }, Wrap(onCompleted), onFaulted);
     }
-    public ActivityInstance ScheduleFunc<TResult>(ActivityFunc<TResult> activityFunc, CompletionCallback<TResult> onCompleted = null, FaultCallback onFaulted = null)
-    {
-      return ScheduleDelegate(activityFunc, new object[0], Wrap(onCompleted, i => i.ResultLocation), onFaulted);
-    }
     public ActivityInstance ScheduleFunc<T, TResult>(ActivityFunc<T, TResult> activityFunc, T argument, CompletionCallback<TResult> onCompleted = null, FaultCallback onFaulted = null)
     {
-      return ScheduleDelegate(activityFunc, new object[] { argument }, Wrap(onCompleted, i => i.ResultLocation), onFaulted);
+      return ScheduleDelegate(activityFunc, new object[] { argument }, Wrap(onCompleted), onFaulted);
     }
     public ActivityInstance ScheduleFunc<T1, T2, TResult>(ActivityFunc<T1, T2, TResult> activityFunc, T1 argument1, T2 argument2, CompletionCallback<TResult> onCompleted = null, FaultCallback onFaulted = null)
     {
-      return ScheduleDelegate(activityFunc, new object[] { argument1, argument2 }, Wrap(onCompleted, i => i.ResultLocation), onFaulted);
+      return ScheduleDelegate(activityFunc, new object[] { argument1, argument2 }, Wrap(onCompleted), onFaulted);
     }
 
     ActivityInstance ScheduleDelegate(ActivityDelegate d, object[] values, Action<ActivityInstance> onCompleted, FaultCallback onFaulted)
@@ -195,23 +174,22 @@ namespace System.Activities
       return i => cb(new NativeActivityContext(self), i);
     }
 
-    Action<ActivityInstance> Wrap<T>(CompletionCallback<T> cb, Func<ActivityInstance, Location> result)
+    Action<ActivityInstance> Wrap<T>(CompletionCallback<T> cb)
     {
       if (cb == null) return null;
       var self = Instance;
       return i =>
       {
-        var l = i.DelegateResult ?? result(i);
+        var l = i.DelegateResult;
         cb(new NativeActivityContext(self), i, l == null || i.State != ActivityInstanceState.Closed ? default(T) : (T)l.Value);
       };
     }
 
-    public Bookmark CreateBookmark() { return CreateBookmark(null, null, BookmarkOptions.None); }
-    public Bookmark CreateBookmark(string name, BookmarkCallback callback) { return CreateBookmark(name, callback, BookmarkOptions.None); }
-    public Bookmark CreateBookmark(string name, BookmarkCallback callback, BookmarkOptions options)
+    public Bookmark CreateBookmark() { return CreateBookmark(null, null); }
+    public Bookmark CreateBookmark(string name, BookmarkCallback callback)
     {
       var b = name == null ? new Bookmark() : new Bookmark(name);
-      b.Owner = Instance; b.Callback = callback; b.Options = options;
+      b.Owner = Instance; b.Callback = callback;
       Executor.AddBookmark(b);
       return b;
     }

@@ -18,12 +18,8 @@ namespace System.Activities.XamlIntegration
 {
   public interface ICompiledExpressionRoot
   {
-    string GetLanguage();
     bool CanExecuteExpression(string expressionText, bool isReference, IList<LocationReference> locations, out int expressionId);
     object InvokeExpression(int expressionId, IList<LocationReference> locations, ActivityContext activityContext);
-    object InvokeExpression(int expressionId, IList<Location> locations);
-    IList<string> GetRequiredLocations(int expressionId);
-    System.Linq.Expressions.Expression GetExpressionTreeForExpression(int expressionId, IList<LocationReference> locationReferences);
   }
 
   public static class CompiledExpressionInvoker
@@ -168,9 +164,6 @@ namespace System.Activities.XamlIntegration
     // The x:Class activity whose XAML is being loaded on this thread (owner of the C# expressions created meanwhile).
     internal static Activity LoadingRoot { get { return loadingRoot; } }
 
-    // Loads the x:Class XAML embedded next to componentType ("<Name>.g.xaml" or "<Name>.xaml") into componentInstance:
-    // x:Members give the argument order, property elements of the root set its defaults, the single body element
-    // becomes its implementation.
     // A XAML reader over the stream that knows the generic activity types (InArgument(x:Int32) and the like).
     public static XamlReader CreateReader(Stream stream)
     {
@@ -201,6 +194,9 @@ namespace System.Activities.XamlIntegration
 
     static bool IsLocal(string ns) { return ns.StartsWith("clr-namespace:") && !ns.Contains(";"); }
 
+    // Loads the x:Class XAML embedded next to componentType ("<Name>.g.xaml" or "<Name>.xaml") into componentInstance:
+    // x:Members give the argument order, property elements of the root set its defaults, the single body element
+    // becomes its implementation.
     public static void InitializeComponent(Type componentType, object componentInstance)
     {
       var activity = (Activity)componentInstance;
@@ -359,7 +355,6 @@ namespace System.Activities.XamlIntegration
     static readonly E[] all = new E[] {{
 {2}    }};
     public {1}(System.Activities.Activity root) {{ }}
-    public string GetLanguage() {{ return ""C#""; }}
     static System.Activities.LocationReference F(IList<System.Activities.LocationReference> l, string n) {{
       for (int k = l.Count - 1; k >= 0; k--) if (l[k].Name == n) return l[k];
       return null; }}
@@ -375,9 +370,6 @@ namespace System.Activities.XamlIntegration
       switch (id) {{
 {3}        default: return null;
       }} }}
-    public object InvokeExpression(int expressionId, IList<System.Activities.Location> locations) {{ throw new System.NotSupportedException(); }}
-    public IList<string> GetRequiredLocations(int expressionId) {{ return null; }}
-    public System.Linq.Expressions.Expression GetExpressionTreeForExpression(int expressionId, IList<System.Activities.LocationReference> locationReferences) {{ return null; }}
   }}
 }}
 ", ns, name, table, cases);

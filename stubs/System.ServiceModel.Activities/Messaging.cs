@@ -41,8 +41,6 @@ namespace System.ServiceModel.Activities
 
     public class SendMessageContent
     {
-        public Type DeclaredMessageType { get; set; }
-
         public InArgument Message { get; set; }
     }
 
@@ -86,11 +84,6 @@ namespace System.ServiceModel.Activities
                 var ns = ServiceContractName.NamespaceName;
                 return ns + (ns.Length == 0 || ns.EndsWith("/", StringComparison.Ordinal) ? string.Empty : "/") + ServiceContractName.LocalName + "/" + OperationName;
             }
-        }
-
-        protected override bool CanInduceIdle
-        {
-            get { return true; }
         }
 
         protected override void CacheMetadata(NativeActivityMetadata metadata)
