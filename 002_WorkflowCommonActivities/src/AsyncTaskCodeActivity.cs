@@ -28,7 +28,7 @@ namespace Workflow.Common.Activities
       context.UserState = cts;
 
       var task = ExecuteAsync(context, cts.Token);
-      var tcs = new TaskCompletionSource<T>();
+      var tcs = new TaskCompletionSource<T>(state);
 
       task.ContinueWith(t =>
           {

@@ -201,7 +201,8 @@ namespace System.Activities
         if (inst.CancelRequested) inst.MarkedCanceled = true;
         if (hasResult) inst.ResultLocation.Value = value;
       });
-      var result = begin(ctx, cb, null);
+      var state = new object();
+      if (begin(ctx, cb, state).AsyncState != state) throw new InvalidOperationException("BeginExecute must return an IAsyncResult whose AsyncState is the state object passed to it.");
     }
 
     internal static void Cancel(ActivityInstance inst, Action<AsyncCodeActivityContext> cancel)
