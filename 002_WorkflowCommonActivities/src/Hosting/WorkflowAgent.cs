@@ -1,7 +1,9 @@
 using ProjectBase.Logging;
 using System;
+using System.Activities.XamlIntegration;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
@@ -182,8 +184,12 @@ namespace Workflow.Common.Activities.Hosting
 
     public static WorkflowService LoadWorkflowService(string file)
     {
-      var xamlDoc = System.Activities.XamlIntegration.ActivityXamlServices.CreateReader(System.IO.File.OpenRead(file));
-      var service = (WorkflowService)XamlServices.Load(xamlDoc);
+      WorkflowService service;
+      using (var stream = File.OpenRead(file))
+      {
+        var xamlDoc = ActivityXamlServices.CreateReader(stream);
+        service = (WorkflowService)XamlServices.Load(xamlDoc);
+      }
       
       CompileHelper.CompileExpressions(service.Body);
 
