@@ -10,7 +10,7 @@ using log4net;
 using log4net.Appender;
 using log4net.Repository.Hierarchy;
 using ProjectBase.Logging;
-using Tests.Activities002;
+using Tests.Hosting;
 using Workflow.Common.Activities;
 using Workflow.Common.Activities.Hosting;
 using Workflow.Common.Activities.Logging;
@@ -189,25 +189,24 @@ namespace Tests.Activities
     [Fact]
     public void ReportWithRetryActivityRetriesAfterWebExceptionsAndLogsEachAttempt()
     {
-      using (var endpoint = new LoopbackGateway())
+      Uri uri;
+      using (var gateway = Packs.Gateway(out uri))
       using (var log = new ReportLog())
       {
         var watch = Stopwatch.StartNew();
 
-        Report(new FailingGateway(endpoint.Uri, new WebException("down"), new WebException("still down")), 3);
+        Report(new FailingGateway(uri, new WebException("down"), new WebException("still down")), 3);
 
         Assert.True(watch.ElapsedMilliseconds >= 100, "two delays between attempts");
-        var uri = endpoint.Uri.ToString();
         Assert.Equal(new[]
         {
           "INFO Trying to report (1/3) to " + uri + "...", "INFO Got an expected exception while trying to report (down).",
           "INFO Trying to report (2/3) to " + uri + "...", "INFO Got an expected exception while trying to report (still down).",
           "INFO Trying to report (3/3) to " + uri + "...", "INFO Successfully reported (3/3) to " + uri + "."
         }, log.Lines);
-        var report = endpoint.Next();
-        Assert.StartsWith("POST /report ", report);
-        Assert.Contains("Stock", report);
-        Assert.Contains("low", report);
+        var report = Assert.Single(gateway.Reports);
+        Assert.Equal("Stock", report.AgentName);
+        Assert.Equal("low", report.Info["level"]);
       }
     }
 

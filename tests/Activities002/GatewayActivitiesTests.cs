@@ -3,11 +3,15 @@ using System.Activities;
 using System.Activities.Statements;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.ServiceModel.Activities;
 using System.Xml;
+using Gateway.RegistrationService.Model;
 using Gateway.ReportingService.Model;
 using ProjectBase.Configuration;
 using ProjectBase.Utils;
+using Tests.Hosting;
 using Workflow.Client;
 using Workflow.Common.Activities;
 using Workflow.Common.Activities.Hosting;
@@ -49,69 +53,75 @@ namespace Tests.Activities002
     [Fact]
     public void GatewayClientUnregistersAndDeletesAgents()
     {
-      using (var gateway = new LoopbackGateway())
-      using (var client = new GatewayService(gateway.Uri).CreateGatewayClient())
+      Uri uri;
+      using (var gateway = Packs.Gateway(out uri))
+      using (var client = new GatewayService(uri).CreateGatewayClient())
       {
-        var id = Guid.NewGuid();
+        var id = client.Post<RegisterAgentResponse, RegisterAgentRequest>(new RegisterAgentRequest { Name = "Stock" }).Id;
 
         client.UnregisterAgent(id, TimeSpan.FromSeconds(10));
+        Assert.False(gateway.Agents[id].IsUp);
         client.DeleteAgent(id);
-
-        var update = gateway.Next();
-        Assert.StartsWith("POST /agents/" + id + " ", update);
-        Assert.Contains("\"IsUp\":false", update);
-        Assert.Equal("DELETE /agents/" + id + " ", gateway.Next());
+        Assert.Empty(gateway.Agents);
       }
     }
 
     [Fact]
     public void GatewayClientThrowsTimeoutExceptionWhenTheGatewayDoesNotAnswerInTime()
     {
-      using (var gateway = new LoopbackGateway { Delay = TimeSpan.FromSeconds(2) })
-      using (var client = new GatewayService(gateway.Uri).CreateGatewayClient())
+      var silent = new TcpListener(IPAddress.Loopback, 0); // takes connections, never answers
+      silent.Start();
+      try
       {
-        Assert.Throws<TimeoutException>(() => client.Post<ReportingInfoResponse, ReportingInfo>(new ReportingInfo { AgentName = "late" }, TimeSpan.FromMilliseconds(200)));
+        using (var client = new GatewayService(new Uri("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/")).CreateGatewayClient())
+        {
+          Assert.Throws<TimeoutException>(() => client.Post<ReportingInfoResponse, ReportingInfo>(new ReportingInfo { AgentName = "late" }, TimeSpan.FromMilliseconds(200)));
+        }
+      }
+      finally
+      {
+        silent.Stop();
       }
     }
 
     [Fact]
     public void ReportActivityPostsTheReportToTheGateway()
     {
-      using (var gateway = new LoopbackGateway())
+      Uri uri;
+      using (var gateway = Packs.Gateway(out uri))
       {
         var invoker = new WorkflowInvoker(new ReportActivity());
-        invoker.Extensions.Add(new GatewayService(gateway.Uri));
+        invoker.Extensions.Add(new GatewayService(uri));
 
         invoker.Invoke(new Dictionary<string, object> { { "AgentName", "Stock" }, { "Info", Items("level", "low") } });
 
-        var report = gateway.Next();
-        Assert.StartsWith("POST /report ", report);
-        Assert.Contains("\"AgentName\":\"Stock\"", report);
-        Assert.Contains("\"level\":\"low\"", report);
+        var report = Assert.Single(gateway.Reports);
+        Assert.Equal("Stock", report.AgentName);
+        Assert.Equal("low", report.Info["level"]);
       }
     }
 
     [Fact]
     public void RegisterEventActivityPostsTheEventWithTheAgentCallback()
     {
-      using (var gateway = new LoopbackGateway())
+      Uri uri;
+      using (var gateway = Packs.Gateway(out uri))
       {
         var agentUri = new Uri("http://localhost:8123/WorkflowAgents/Stock");
         var invoker = new WorkflowInvoker(new RegisterEventActivity());
-        invoker.Extensions.Add(new GatewayService(gateway.Uri));
-        invoker.Extensions.Add(new AgentSettings(agentUri, gateway.Uri, new GenericConfiguration("n.a.", new Dictionary())));
+        invoker.Extensions.Add(new GatewayService(uri));
+        invoker.Extensions.Add(new AgentSettings(agentUri, uri, new GenericConfiguration("n.a.", new Dictionary())));
 
         invoker.Invoke(new Dictionary<string, object>
         {
           { "ListenerName", "Stock" }, { "WorkflowInstanceKey", "K7" }, { "Criteria", Items("item", "bolt") }, { "OperationName", "Notify" }
         });
 
-        var registration = gateway.Next();
-        Assert.StartsWith("POST /events ", registration);
-        Assert.Contains("\"WorkflowInstanceKey\":\"K7\"", registration);
-        Assert.Contains("\"item\":\"bolt\"", registration);
-        Assert.Contains("\"CallbackUrl\":\"" + agentUri.AbsoluteUri + "\"", registration);
-        Assert.Contains("\"CallbackOperation\":\"Notify\"", registration);
+        var registration = Assert.Single(gateway.Events);
+        Assert.Equal("K7", registration.WorkflowInstanceKey);
+        Assert.Equal("bolt", registration.Criteria["item"]);
+        Assert.Equal(agentUri.AbsoluteUri, registration.CallbackUrl);
+        Assert.Equal("Notify", registration.CallbackOperation);
       }
     }
 

@@ -2,10 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
+using System.Net.Sockets;
 using System.Threading;
 using Gateway;
-using Tests.Activities002;
+using Tests.Messaging;
 using Workflow.Common.Activities;
 using Workflow.Hosting;
 using Xunit;
@@ -48,26 +48,21 @@ namespace Tests.Hosting
       }
     }
 
-    /// <summary>SOAP 1.1 Execute for the key, as curl sends it; answers the status code.</summary>
-    public static int Execute(Uri agent, string key)
+    public static int FreePort()
     {
-      var body = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><OperationParameters xmlns=\"http://www.vendor.example/XMLSchema/Worflow\">" +
-        "<WorkflowInstanceKey>" + key + "</WorkflowInstanceKey><Dictionary xmlns=\"http://www.configuration.example/XMLSchema/Configuration/\"><Raw xmlns=\"\">" +
-        "<item><key>Key</key><value>" + key + "</value></item></Raw></Dictionary></OperationParameters></s:Body></s:Envelope>";
-      var request = (HttpWebRequest)WebRequest.Create(agent);
-      request.Method = "POST";
-      request.ContentType = "text/xml; charset=utf-8";
-      request.Headers["SOAPAction"] = "\"http://www.vendor.example/XMLSchema/Worflow/IWorkflowReceptionService/Execute\"";
-      var bytes = Encoding.UTF8.GetBytes(body);
-      request.GetRequestStream().Write(bytes, 0, bytes.Length);
-      try
-      {
-        using (var response = (HttpWebResponse)request.GetResponse()) return (int)response.StatusCode;
-      }
-      catch (WebException ex) when (ex.Response != null)
-      {
-        return (int)((HttpWebResponse)ex.Response).StatusCode;
-      }
+      var listener = new TcpListener(IPAddress.Loopback, 0);
+      listener.Start();
+      var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+      listener.Stop();
+      return port;
+    }
+
+    /// <summary>The gateway stand-in on a free loopback port.</summary>
+    public static GatewayServer Gateway(out Uri uri)
+    {
+      var port = FreePort();
+      uri = new Uri("http://127.0.0.1:" + port + "/");
+      return new GatewayServer(port, TextWriter.Null);
     }
 
     public static void WaitFor(Func<bool> condition, string what)
@@ -109,9 +104,9 @@ namespace Tests.Hosting
       var repository = Packs.NewFolder();
       Packs.Write(repository, "One", "Same", false);
       Packs.Write(repository, "Two", "Same", false);
-      var gateway = new Uri("http://localhost:" + LoopbackGateway.FreePort() + "/");
+      var gateway = new Uri("http://localhost:" + Packs.FreePort() + "/");
 
-      using (var manager = Manager(repository, LoopbackGateway.FreePort(), gateway))
+      using (var manager = Manager(repository, Packs.FreePort(), gateway))
       {
         var ex = Assert.Throws<InvalidOperationException>(() => manager.Start());
         Assert.Contains("more than one workflow with the name 'Same'", ex.Message);
@@ -125,7 +120,7 @@ namespace Tests.Hosting
       var repository = Packs.NewFolder();
       Packs.Write(repository, "Alpha", "Alpha", true);
       Packs.Write(repository, "Beta", "Beta", false);
-      int port = LoopbackGateway.FreePort(), gatewayPort = LoopbackGateway.FreePort();
+      int port = Packs.FreePort(), gatewayPort = Packs.FreePort();
       var log = new StringWriter();
       GatewayServer gateway = null;
       try
@@ -142,7 +137,7 @@ namespace Tests.Hosting
 
           foreach (var name in new[] { "Alpha", "Beta" })
           {
-            Assert.Equal(200, Packs.Execute(new Uri("http://localhost:" + port + "/WorkflowAgents/" + name), name + "-1"));
+            Assert.StartsWith("200 ", ReceptionFixture.Send(new Uri("http://localhost:" + port + "/WorkflowAgents/" + name), ReceptionFixture.Ns + "/IWorkflowReceptionService/Execute", name + "-1"));
           }
 
           Packs.WaitFor(() => gateway.Reports.Count == 2, "both reports");
@@ -162,7 +157,7 @@ namespace Tests.Hosting
     {
       var repository = Packs.NewFolder();
       Packs.Write(repository, "Gamma", "Gamma", false);
-      int port = LoopbackGateway.FreePort(), gatewayPort = LoopbackGateway.FreePort();
+      int port = Packs.FreePort(), gatewayPort = Packs.FreePort();
       using (var gateway = new GatewayServer(gatewayPort, new StringWriter()))
       using (var manager = Manager(repository, port, new Uri("http://localhost:" + gatewayPort + "/")))
       {
@@ -172,7 +167,7 @@ namespace Tests.Hosting
         manager.WorkflowAgentFaulted(first.WorkflowWrapper);
 
         Packs.WaitFor(() => manager.WorkflowEnvironments.Any(e => e != first) && gateway.Agents.Count == 2, "the agent started again");
-        Assert.Equal(200, Packs.Execute(new Uri("http://localhost:" + port + "/WorkflowAgents/Gamma"), "G-1"));
+        Assert.StartsWith("200 ", ReceptionFixture.Send(new Uri("http://localhost:" + port + "/WorkflowAgents/Gamma"), ReceptionFixture.Ns + "/IWorkflowReceptionService/Execute", "G-1"));
       }
     }
   }

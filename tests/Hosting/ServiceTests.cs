@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using Tests.Activities002;
 using Topshelf;
 using Workflow.Hosting.Service;
 using Xunit;
@@ -68,8 +67,8 @@ namespace Tests.Hosting
     {
       var folder = Packs.NewFolder();
       var repository = Path.Combine(folder, "repository");
-      var service = new ServiceDomain(folder, LoopbackGateway.FreePort(), "RepositoryPath", repository, "EventStatusName", "Tests.Hosting." + Guid.NewGuid(),
-        "WorkflowServicePort", LoopbackGateway.FreePort().ToString(), "GatewayServicePort", "8099");
+      var service = new ServiceDomain(folder, Packs.FreePort(), "RepositoryPath", repository, "EventStatusName", "Tests.Hosting." + Guid.NewGuid(),
+        "WorkflowServicePort", Packs.FreePort().ToString(), "GatewayServicePort", "8099");
 
       Assert.True(service.Runner.Start());
       Assert.True(Directory.Exists(repository));
@@ -85,7 +84,7 @@ namespace Tests.Hosting
     public void MissingSettingIsReportedByName()
     {
       var folder = Packs.NewFolder();
-      var service = new ServiceDomain(folder, LoopbackGateway.FreePort(), "RepositoryPath", folder, "EventStatusName", "Tests.Hosting." + Guid.NewGuid(), "GatewayServicePort", "8099");
+      var service = new ServiceDomain(folder, Packs.FreePort(), "RepositoryPath", folder, "EventStatusName", "Tests.Hosting." + Guid.NewGuid(), "GatewayServicePort", "8099");
 
       var ex = Assert.Throws<InvalidOperationException>(() => service.Runner.Start());
       Assert.Equal("Could not find the setting 'WorkflowServicePort'", ex.Message);
@@ -96,10 +95,10 @@ namespace Tests.Hosting
     {
       var folder = Packs.NewFolder();
       var statusEvent = "Tests.Hosting." + Guid.NewGuid();
-      var sqlPort = LoopbackGateway.FreePort();
+      var sqlPort = Packs.FreePort();
       var database = new SqlServer.TdsServer(folder);
       var service = new ServiceDomain(folder, sqlPort, "RepositoryPath", Path.Combine(folder, "repository"), "EventStatusName", statusEvent,
-        "WorkflowServicePort", LoopbackGateway.FreePort().ToString(), "GatewayServicePort", LoopbackGateway.FreePort().ToString());
+        "WorkflowServicePort", Packs.FreePort().ToString(), "GatewayServicePort", Packs.FreePort().ToString());
 
       service.Runner.Start();
       Packs.WaitFor(() => service.Log.Contains("The database for persisting the workflow is not available"), "the database retry");

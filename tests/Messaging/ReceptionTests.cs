@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
-using Tests.Activities002;
+using Gateway;
+using Gateway.ListeningService.Model;
+using Gateway.ReportingService.Model;
+using Tests.Hosting;
 using Workflow.Common.Activities.Hosting;
 using Xunit;
 
@@ -16,14 +21,15 @@ namespace Tests.Messaging
 
     public ReceptionFixture()
     {
-      Gateway = new LoopbackGateway();
-      AgentUri = new Uri("http://localhost:" + LoopbackGateway.FreePort() + "/WorkflowAgents/Reception");
+      Uri gateway;
+      Gateway = Packs.Gateway(out gateway);
+      AgentUri = new Uri("http://localhost:" + Packs.FreePort() + "/WorkflowAgents/Reception");
       var pack = WorkflowPack.Create(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Messaging", "Reception.xamlx")), true);
       Agent = new WorkflowAgent(new CompositionContainer());
-      Agent.Init(pack, AgentUri, Gateway.Uri, this);
+      Agent.Init(pack, AgentUri, gateway, this);
     }
 
-    public LoopbackGateway Gateway { get; private set; }
+    public GatewayServer Gateway { get; private set; }
 
     public Uri AgentUri { get; private set; }
 
@@ -33,8 +39,13 @@ namespace Tests.Messaging
     {
     }
 
-    /// <summary>What curl sends: a SOAP envelope whose body is OperationParameters for the key, with a Dictionary of the items.</summary>
     public string Send(string action, string key, params string[] items)
+    {
+      return Send(AgentUri, action, key, items);
+    }
+
+    /// <summary>What curl sends: a SOAP envelope whose body is OperationParameters for the key, with a Dictionary of the items.</summary>
+    public static string Send(Uri agent, string action, string key, params string[] items)
     {
       var dictionary = new StringBuilder();
       for (var i = 0; i < items.Length; i += 2)
@@ -46,7 +57,7 @@ namespace Tests.Messaging
         "<WorkflowInstanceKey>" + key + "</WorkflowInstanceKey>" +
         "<Dictionary xmlns=\"http://www.configuration.example/XMLSchema/Configuration/\"><Raw xmlns=\"\">" + dictionary + "</Raw></Dictionary>" +
         "</OperationParameters></s:Body></s:Envelope>";
-      var request = (HttpWebRequest)WebRequest.Create(AgentUri);
+      var request = (HttpWebRequest)WebRequest.Create(agent);
       request.Method = "POST";
       request.ContentType = "text/xml; charset=utf-8";
       request.Headers["SOAPAction"] = "\"" + action + "\"";
@@ -68,15 +79,12 @@ namespace Tests.Messaging
       }
     }
 
-    /// <summary>The next gateway request that contains the text, skipping others.</summary>
-    public string GatewayRequest(string text)
+    /// <summary>The report to the gateway whose Info has the item, once it is there.</summary>
+    public ReportingInfo Report(string key, string value)
     {
-      string request;
-      while ((request = Gateway.Next()) != null && !request.Contains(text))
-      {
-      }
-
-      return request;
+      ReportingInfo report = null;
+      Packs.WaitFor(() => (report = Gateway.Reports.FirstOrDefault(r => r.Info.Contains(new KeyValuePair<string, string>(key, value)))) != null, "the report");
+      return report;
     }
 
     public void Dispose()
@@ -103,9 +111,7 @@ namespace Tests.Messaging
 
       Assert.StartsWith("200 ", reply);
       Assert.Contains("<ResumeResponse xmlns=\"" + ReceptionFixture.Ns + "\"", reply);
-      var report = _host.GatewayRequest("\"Customer\":\"42\"");
-      Assert.StartsWith("POST /report ", report);
-      Assert.Contains("\"AgentName\":\"Reception\"", report);
+      Assert.Equal("Reception", _host.Report("Customer", "42").AgentName);
     }
 
     [Fact]
@@ -130,16 +136,16 @@ namespace Tests.Messaging
     {
       Assert.StartsWith("200 ", _host.Send(Reception + "Execute", "A3", "Key", "A3", "Listener", "Stock"));
 
-      var registration = _host.GatewayRequest("\"ListenerName\":\"Stock\"");
-      Assert.StartsWith("POST /events ", registration);
-      Assert.Contains("\"WorkflowInstanceKey\":\"A3\"", registration);
-      Assert.Contains("\"CallbackUrl\":\"" + _host.AgentUri.AbsoluteUri + "\"", registration);
-      Assert.Contains("\"CallbackOperation\":\"Notify\"", registration);
+      NewEvent registration = null;
+      Packs.WaitFor(() => (registration = _host.Gateway.Events.FirstOrDefault(e => e.ListenerName == "Stock")) != null, "the event registration");
+      Assert.Equal("A3", registration.WorkflowInstanceKey);
+      Assert.Equal(_host.AgentUri.AbsoluteUri, registration.CallbackUrl);
+      Assert.Equal("Notify", registration.CallbackOperation);
 
       var callback = _host.Send(ReceptionFixture.Ns + "/IWorkflowResumeService/Notify", "A3", "Level", "low");
 
       Assert.StartsWith("200 ", callback);
-      Assert.StartsWith("POST /report ", _host.GatewayRequest("\"Level\":\"low\""));
+      _host.Report("Level", "low");
     }
   }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -10,6 +8,7 @@ using ProjectBase.Tools.Logging;
 using ProjectBase.WCF;
 using ProjectBase.WCF.Duplex.Notification;
 using ProjectBase.WCF.Error;
+using Tests.Hosting;
 using Tests.ProjectBase;
 using Xunit;
 
@@ -74,18 +73,9 @@ namespace Tests.Wcf
 
     public class WcfTests
     {
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         private static ServerBase<Calc> StartCalc(out ICalc client)
         {
-            var address = new Uri("http://127.0.0.1:" + FreePort() + "/calc");
+            var address = new Uri("http://127.0.0.1:" + Packs.FreePort() + "/calc");
             var server = new CalcServer(address);
             server.Start();
             client = new ChannelFactory<ICalc>(new BasicHttpBinding(), new EndpointAddress(address)).CreateChannel();
@@ -134,7 +124,7 @@ namespace Tests.Wcf
         public void NotificationService_PushesToASubscribedClientUntilItUnsubscribes()
         {
             var notifier = new Notifier();
-            var address = new Uri("net.tcp://127.0.0.1:" + FreePort() + "/notify");
+            var address = new Uri("net.tcp://127.0.0.1:" + Packs.FreePort() + "/notify");
             using (var server = new ServerBase<Notifier>(new Logger("notify"), notifier, address))
             {
                 server.Start();
