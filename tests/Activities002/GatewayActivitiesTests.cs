@@ -51,13 +51,15 @@ namespace Tests.Activities002
     }
 
     [Fact]
-    public void GatewayClientUnregistersAndDeletesAgents()
+    public void GatewayClientPostsToTheRoutesOfTheRequestsAndUnregistersAndDeletesAgents()
     {
       Uri uri;
       using (var gateway = Packs.Gateway(out uri))
       using (var client = new GatewayService(uri).CreateGatewayClient())
       {
-        var id = client.Post<RegisterAgentResponse, RegisterAgentRequest>(new RegisterAgentRequest { Name = "Stock" }).Id;
+        var id = client.Post(new RegisterAgentRequest { Name = "Stock" }).Id;
+        client.Post(new ReportingInfo { AgentName = "Stock", Info = Items("level", "low") });
+        Assert.Equal("low", Assert.Single(gateway.Reports).Info["level"]);
 
         client.UnregisterAgent(id, TimeSpan.FromSeconds(10));
         Assert.False(gateway.Agents[id].IsUp);

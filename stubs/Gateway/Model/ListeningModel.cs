@@ -4,6 +4,7 @@ using ServiceStack;
 
 namespace Gateway.ListeningService.Model
 {
+    [Route("/events", "POST")]
     public class NewEvent : IReturn<NewEventResponse>
     {
         public string ListenerName { get; set; }

@@ -4,6 +4,7 @@ using ServiceStack;
 
 namespace Gateway.RegistrationService.Model
 {
+    [Route("/agents", "POST")]
     public class RegisterAgentRequest : IReturn<RegisterAgentResponse>
     {
         public string Name { get; set; }
@@ -16,6 +17,7 @@ namespace Gateway.RegistrationService.Model
         public Guid Id { get; set; }
     }
 
+    [Route("/agents/{Id}", "POST")]
     public class UpdateAgentRequest : IReturn<UpdateAgentResponse>
     {
         public Guid Id { get; set; }

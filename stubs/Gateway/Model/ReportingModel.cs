@@ -4,6 +4,7 @@ using ServiceStack;
 
 namespace Gateway.ReportingService.Model
 {
+    [Route("/report", "POST")]
     public class ReportingInfo : IReturn<ReportingInfoResponse>
     {
         public string AgentName { get; set; }
