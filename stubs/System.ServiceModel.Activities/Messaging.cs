@@ -1,8 +1,10 @@
 // Stand-in written for this project for System.ServiceModel.Activities' messaging activities: Receive waits on a
 // bookmark until its WorkflowServiceHost resumes it with a request; SendReply answers that request.
 using System.Activities;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Markup;
 using System.Xml.Linq;
 
@@ -85,6 +87,16 @@ namespace System.ServiceModel.Activities
 
                 var ns = ServiceContractName.NamespaceName;
                 return ns + (ns.Length == 0 || ns.EndsWith("/", StringComparison.Ordinal) ? string.Empty : "/") + ServiceContractName.LocalName + "/" + OperationName;
+            }
+        }
+
+        // The queries that give the correlation key of a message it takes: its query correlation initializers' and CorrelatesOn.
+        internal IEnumerable<XPathMessageQuery> KeyQueries
+        {
+            get
+            {
+                var queries = CorrelationInitializers.OfType<QueryCorrelationInitializer>().Where(i => i.MessageQuerySet != null).SelectMany(i => i.MessageQuerySet.Values);
+                return queries.Concat(CorrelatesOn == null ? Enumerable.Empty<XPathMessageQuery>() : CorrelatesOn.Values);
             }
         }
 

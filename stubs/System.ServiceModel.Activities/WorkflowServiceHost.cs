@@ -1,7 +1,8 @@
 // Stand-in written for this project for System.ServiceModel.Activities' WorkflowServiceHost: a CommunicationObject
-// serving a WorkflowService as SOAP 1.1 over HTTP at one address. A message whose action a CanCreateInstance
-// Receive takes starts an instance; other messages go to the instance whose correlation key (the value of the
-// waiting Receive's CorrelatesOn query) it holds; SendReply's content is the response.
+// serving a WorkflowService as SOAP 1.1 over HTTP at one address. A message goes to the live instance that holds its
+// correlation key (the value of a CorrelatesOn or correlation initializer query of the Receives taking its action), a
+// fault when that instance waits for no such message; a message whose key no live instance holds starts an instance
+// when a CanCreateInstance Receive takes it. SendReply's content is the response.
 using System.Activities;
 using System.Collections;
 using System.Collections.Generic;
@@ -166,13 +167,13 @@ namespace System.ServiceModel.Activities
             ServiceInstance instance = null;
             string bookmark = null;
             var receives = _receives.Where(r => r.EffectiveAction == action).ToList();
-            var key = receives.Where(r => r.CorrelatesOn != null).SelectMany(r => r.CorrelatesOn.Values).Select(q => q.Evaluate(body)).FirstOrDefault();
+            var key = receives.SelectMany(r => r.KeyQueries).Select(q => q.Evaluate(body)).FirstOrDefault();
             var until = DateTime.UtcNow + RequestTimeout;
             lock (Sync)
             {
-                // An instance holding the key may still be on its way to the Receive: wait for it.
+                // The live instance holding the key takes the message; while it waits in no Receive it may be on its way to one: wait for it.
                 while ((instance = _instances.FirstOrDefault(i => (bookmark = i.Take(action, body, false)) != null)) == null &&
-                       key != null && _instances.Any(i => i.Holds(key)) && DateTime.UtcNow < until)
+                       key != null && _instances.Any(i => i.Holds(key) && !i.Waiting) && DateTime.UtcNow < until)
                 {
                     Monitor.Wait(Sync, TimeSpan.FromMilliseconds(100));
                 }
@@ -193,12 +194,11 @@ namespace System.ServiceModel.Activities
                     return Soap.Fault("Client", "The message with Action '" + action + "' cannot be processed at the receiver: no operation of the service takes it.");
                 }
 
-                if (!receives.Any(r => r.CanCreateInstance))
+                if (!receives.Any(r => r.CanCreateInstance) || (instance = Start(key)) == null)
                 {
                     return Soap.Fault("Client", "No workflow instance waits for the message with Action '" + action + "' and correlation key '" + key + "'.");
                 }
 
-                instance = Start();
                 lock (Sync)
                 {
                     while ((bookmark = instance.Take(action, body, true)) == null && !instance.Ended && DateTime.UtcNow < until)
@@ -234,10 +234,11 @@ namespace System.ServiceModel.Activities
             return request.Reply;
         }
 
-        private ServiceInstance Start()
+        // A new instance holding the key; none when a live instance holds it already.
+        private ServiceInstance Start(string key)
         {
             var application = new WorkflowApplication(_service.Body);
-            var instance = new ServiceInstance(this, application);
+            var instance = new ServiceInstance(this, application, key);
             foreach (var extension in WorkflowExtensions)
             {
                 application.Extensions.Add(extension);
@@ -254,6 +255,11 @@ namespace System.ServiceModel.Activities
 
             lock (Sync)
             {
+                if (key != null && _instances.Any(i => i.Holds(key)))
+                {
+                    return null;
+                }
+
                 _instances.Add(instance);
             }
 
@@ -315,10 +321,14 @@ namespace System.ServiceModel.Activities
         private readonly Dictionary<Receive, string> _waiting = new Dictionary<Receive, string>();
         private readonly Dictionary<Receive, ServiceRequest> _pending = new Dictionary<Receive, ServiceRequest>();
 
-        public ServiceInstance(WorkflowServiceHost host, WorkflowApplication application)
+        public ServiceInstance(WorkflowServiceHost host, WorkflowApplication application, string key)
         {
             _host = host;
             Application = application;
+            if (key != null)
+            {
+                _keys.Add(key);
+            }
         }
 
         public WorkflowApplication Application { get; private set; }
@@ -347,6 +357,12 @@ namespace System.ServiceModel.Activities
             return _keys.Contains(key);
         }
 
+        // Called under the host's lock: whether a Receive of the instance waits for a message.
+        public bool Waiting
+        {
+            get { return _waiting.Count > 0; }
+        }
+
         public void Wait(Receive receive, string bookmark)
         {
             lock (_host.Sync)
@@ -368,8 +384,7 @@ namespace System.ServiceModel.Activities
         {
             lock (_host.Sync)
             {
-                var queries = receive.CorrelationInitializers.OfType<QueryCorrelationInitializer>().Where(i => i.MessageQuerySet != null).SelectMany(i => i.MessageQuerySet.Values);
-                foreach (var query in queries.Concat(receive.CorrelatesOn == null ? Enumerable.Empty<XPathMessageQuery>() : receive.CorrelatesOn.Values))
+                foreach (var query in receive.KeyQueries)
                 {
                     var key = query.Evaluate(request.Body);
                     if (key != null)

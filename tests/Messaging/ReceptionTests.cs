@@ -115,9 +115,12 @@ namespace Tests.Messaging
     }
 
     [Fact]
-    public void ResumeAndCancelReachTheInstanceOfTheirKeyOnly()
+    public void MessagesForAKeyReachTheOneLiveInstanceHoldingIt()
     {
       Assert.StartsWith("200 ", _host.Send(Reception + "Execute", "A2", "Key", "A2"));
+      var again = _host.Send(Reception + "Execute", "A2", "Key", "A2");
+      Assert.StartsWith("500 ", again);
+      Assert.Contains("correlation key 'A2'", again);
 
       var unknownKey = _host.Send(Reception + "Resume", "nobody");
       Assert.StartsWith("500 ", unknownKey);
@@ -129,6 +132,7 @@ namespace Tests.Messaging
       Assert.StartsWith("200 ", _host.Send(Reception + "Resume", "A2"));
       Assert.StartsWith("200 ", _host.Send(Reception + "Cancel", "A2"));
       Assert.StartsWith("500 ", _host.Send(Reception + "Cancel", "A2"));
+      Assert.StartsWith("200 ", _host.Send(Reception + "Execute", "A2", "Key", "A2"));
     }
 
     [Fact]
