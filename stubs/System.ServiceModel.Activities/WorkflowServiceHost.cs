@@ -77,6 +77,13 @@ namespace System.ServiceModel.Activities
             }
         }
 
+        // A host that faults gives up its address before its Faulted handlers run (they may start another host there).
+        protected override void OnFaulted()
+        {
+            HttpFront.Instance.Unregister(_address);
+            base.OnFaulted();
+        }
+
         protected override IAsyncResult OnBeginOpen(TimeSpan timeout, AsyncCallback callback, object state)
         {
             Action<TimeSpan> open = OnOpen;

@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.ServiceModel.Channels;
 using System.Threading;
 using Gateway;
 using Tests.Messaging;
@@ -69,6 +71,16 @@ namespace Tests.Hosting
     {
       for (var i = 0; i < 200 && !condition(); i++) Thread.Sleep(100);
       Assert.True(condition(), "timed out waiting for " + what);
+    }
+  }
+
+  /// <summary>Made in an agent's AppDomain (its WorkflowAgent type is the pack's): faults the agent's WorkflowServiceHost there.</summary>
+  public sealed class HostFaulter : MarshalByRefObject
+  {
+    public void Fault(object agent)
+    {
+      var host = agent.GetType().GetField("_host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(agent);
+      typeof(CommunicationObject).GetMethod("Fault", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host, null);
     }
   }
 
@@ -157,14 +169,16 @@ namespace Tests.Hosting
     {
       var repository = Packs.NewFolder();
       Packs.Write(repository, "Gamma", "Gamma", false);
-      int port = Packs.FreePort(), gatewayPort = Packs.FreePort();
-      using (var gateway = new GatewayServer(gatewayPort, new StringWriter()))
-      using (var manager = Manager(repository, port, new Uri("http://localhost:" + gatewayPort + "/")))
+      var port = Packs.FreePort();
+      Uri gatewayUri;
+      using (var gateway = Packs.Gateway(out gatewayUri))
+      using (var manager = Manager(repository, port, gatewayUri))
       {
         manager.Start();
         var first = manager.WorkflowEnvironments.Single();
 
-        manager.WorkflowAgentFaulted(first.WorkflowWrapper);
+        var faulter = (HostFaulter)first.Domain.CreateInstanceFromAndUnwrap(typeof(HostFaulter).Assembly.Location, typeof(HostFaulter).FullName);
+        faulter.Fault(first.WorkflowWrapper);
 
         Packs.WaitFor(() => manager.WorkflowEnvironments.Any(e => e != first) && gateway.Agents.Count == 2, "the agent started again");
         Assert.StartsWith("200 ", ReceptionFixture.Send(new Uri("http://localhost:" + port + "/WorkflowAgents/Gamma"), ReceptionFixture.Ns + "/IWorkflowReceptionService/Execute", "G-1"));
