@@ -159,7 +159,7 @@ namespace System.Activities
     protected sealed override Func<Activity> Implementation { get { return null; } set { } }
     protected virtual void CacheMetadata(CodeActivityMetadata metadata) { Md.Reflect(this, metadata.md); }
     internal override void OnCacheMetadata(Md m) { CacheMetadata(new CodeActivityMetadata(m)); }
-    internal override void InternalExecute(ActivityInstance inst) { AsyncRunner.Begin(inst, BeginExecute, (c, r) => EndExecute(c, r), true); }
+    internal override void InternalExecute(ActivityInstance inst) { AsyncRunner.Begin(inst, BeginExecute, (c, r) => EndExecute(c, r)); }
     internal override void InternalCancel(ActivityInstance inst) { AsyncRunner.Cancel(inst, Cancel); }
   }
 
@@ -167,7 +167,7 @@ namespace System.Activities
   static class AsyncRunner
   {
     internal static void Begin(ActivityInstance inst, Func<AsyncCodeActivityContext, AsyncCallback, object, IAsyncResult> begin,
-      Func<AsyncCodeActivityContext, IAsyncResult, object> end, bool hasResult)
+      Func<AsyncCodeActivityContext, IAsyncResult, object> end)
     {
       var ctx = new AsyncCodeActivityContext(inst);
       inst.AsyncContext = ctx;
@@ -181,9 +181,10 @@ namespace System.Activities
         try { value = end(ctx, r); }
         catch (Exception) when (inst.CancelRequested) { inst.MarkedCanceled = true; return; }
         if (inst.CancelRequested) inst.MarkedCanceled = true;
-        if (hasResult) inst.ResultLocation.Value = value;
+        inst.ResultLocation.Value = value;
       });
-      var result = begin(ctx, cb, null);
+      var state = new object();
+      if (begin(ctx, cb, state).AsyncState != state) throw new InvalidOperationException("BeginExecute must return an IAsyncResult whose AsyncState is the state object passed to it.");
     }
 
     internal static void Cancel(ActivityInstance inst, Action<AsyncCodeActivityContext> cancel)

@@ -2,10 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
+using System.Net.Sockets;
+using System.Reflection;
+using System.ServiceModel.Channels;
 using System.Threading;
 using Gateway;
-using Tests.Activities002;
+using Tests.Messaging;
 using Workflow.Common.Activities;
 using Workflow.Hosting;
 using Xunit;
@@ -48,32 +50,37 @@ namespace Tests.Hosting
       }
     }
 
-    /// <summary>SOAP 1.1 Execute for the key, as curl sends it; answers the status code.</summary>
-    public static int Execute(Uri agent, string key)
+    public static int FreePort()
     {
-      var body = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><OperationParameters xmlns=\"http://www.vendor.example/XMLSchema/Worflow\">" +
-        "<WorkflowInstanceKey>" + key + "</WorkflowInstanceKey><Dictionary xmlns=\"http://www.configuration.example/XMLSchema/Configuration/\"><Raw xmlns=\"\">" +
-        "<item><key>Key</key><value>" + key + "</value></item></Raw></Dictionary></OperationParameters></s:Body></s:Envelope>";
-      var request = (HttpWebRequest)WebRequest.Create(agent);
-      request.Method = "POST";
-      request.ContentType = "text/xml; charset=utf-8";
-      request.Headers["SOAPAction"] = "\"http://www.vendor.example/XMLSchema/Worflow/IWorkflowReceptionService/Execute\"";
-      var bytes = Encoding.UTF8.GetBytes(body);
-      request.GetRequestStream().Write(bytes, 0, bytes.Length);
-      try
-      {
-        using (var response = (HttpWebResponse)request.GetResponse()) return (int)response.StatusCode;
-      }
-      catch (WebException ex) when (ex.Response != null)
-      {
-        return (int)((HttpWebResponse)ex.Response).StatusCode;
-      }
+      var listener = new TcpListener(IPAddress.Loopback, 0);
+      listener.Start();
+      var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+      listener.Stop();
+      return port;
+    }
+
+    /// <summary>The gateway stand-in on a free loopback port.</summary>
+    public static GatewayServer Gateway(out Uri uri)
+    {
+      var port = FreePort();
+      uri = new Uri("http://127.0.0.1:" + port + "/");
+      return new GatewayServer(port, TextWriter.Null);
     }
 
     public static void WaitFor(Func<bool> condition, string what)
     {
       for (var i = 0; i < 200 && !condition(); i++) Thread.Sleep(100);
       Assert.True(condition(), "timed out waiting for " + what);
+    }
+  }
+
+  /// <summary>Made in an agent's AppDomain (its WorkflowAgent type is the pack's): faults the agent's WorkflowServiceHost there.</summary>
+  public sealed class HostFaulter : MarshalByRefObject
+  {
+    public void Fault(object agent)
+    {
+      var host = agent.GetType().GetField("_host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(agent);
+      typeof(CommunicationObject).GetMethod("Fault", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host, null);
     }
   }
 
@@ -109,9 +116,9 @@ namespace Tests.Hosting
       var repository = Packs.NewFolder();
       Packs.Write(repository, "One", "Same", false);
       Packs.Write(repository, "Two", "Same", false);
-      var gateway = new Uri("http://localhost:" + LoopbackGateway.FreePort() + "/");
+      var gateway = new Uri("http://localhost:" + Packs.FreePort() + "/");
 
-      using (var manager = Manager(repository, LoopbackGateway.FreePort(), gateway))
+      using (var manager = Manager(repository, Packs.FreePort(), gateway))
       {
         var ex = Assert.Throws<InvalidOperationException>(() => manager.Start());
         Assert.Contains("more than one workflow with the name 'Same'", ex.Message);
@@ -125,7 +132,7 @@ namespace Tests.Hosting
       var repository = Packs.NewFolder();
       Packs.Write(repository, "Alpha", "Alpha", true);
       Packs.Write(repository, "Beta", "Beta", false);
-      int port = LoopbackGateway.FreePort(), gatewayPort = LoopbackGateway.FreePort();
+      int port = Packs.FreePort(), gatewayPort = Packs.FreePort();
       var log = new StringWriter();
       GatewayServer gateway = null;
       try
@@ -142,7 +149,7 @@ namespace Tests.Hosting
 
           foreach (var name in new[] { "Alpha", "Beta" })
           {
-            Assert.Equal(200, Packs.Execute(new Uri("http://localhost:" + port + "/WorkflowAgents/" + name), name + "-1"));
+            Assert.StartsWith("200 ", ReceptionFixture.Send(new Uri("http://localhost:" + port + "/WorkflowAgents/" + name), ReceptionFixture.Ns + "/IWorkflowReceptionService/Execute", name + "-1"));
           }
 
           Packs.WaitFor(() => gateway.Reports.Count == 2, "both reports");
@@ -162,17 +169,19 @@ namespace Tests.Hosting
     {
       var repository = Packs.NewFolder();
       Packs.Write(repository, "Gamma", "Gamma", false);
-      int port = LoopbackGateway.FreePort(), gatewayPort = LoopbackGateway.FreePort();
-      using (var gateway = new GatewayServer(gatewayPort, new StringWriter()))
-      using (var manager = Manager(repository, port, new Uri("http://localhost:" + gatewayPort + "/")))
+      var port = Packs.FreePort();
+      Uri gatewayUri;
+      using (var gateway = Packs.Gateway(out gatewayUri))
+      using (var manager = Manager(repository, port, gatewayUri))
       {
         manager.Start();
         var first = manager.WorkflowEnvironments.Single();
 
-        manager.WorkflowAgentFaulted(first.WorkflowWrapper);
+        var faulter = (HostFaulter)first.Domain.CreateInstanceFromAndUnwrap(typeof(HostFaulter).Assembly.Location, typeof(HostFaulter).FullName);
+        faulter.Fault(first.WorkflowWrapper);
 
         Packs.WaitFor(() => manager.WorkflowEnvironments.Any(e => e != first) && gateway.Agents.Count == 2, "the agent started again");
-        Assert.Equal(200, Packs.Execute(new Uri("http://localhost:" + port + "/WorkflowAgents/Gamma"), "G-1"));
+        Assert.StartsWith("200 ", ReceptionFixture.Send(new Uri("http://localhost:" + port + "/WorkflowAgents/Gamma"), ReceptionFixture.Ns + "/IWorkflowReceptionService/Execute", "G-1"));
       }
     }
   }
