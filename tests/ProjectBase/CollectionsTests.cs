@@ -10,8 +10,14 @@ namespace Tests.ProjectBase
 {
     public class ConfigurationTests
     {
+        public class Holder
+        {
+            public Dictionary Params;
+            public string After;
+        }
+
         [Fact]
-        public void GenericConfiguration_RoundTripsThroughXmlHelperFile()
+        public void GenericConfigurationAndDictionary_RoundTripThroughXmlHelper()
         {
             var helper = new XmlHelper<GenericConfiguration>();
             var config = new GenericConfiguration("pack", new Dictionary<string, string> { { "Timeout", "30" }, { "Url", "http://x/" } });
@@ -25,17 +31,12 @@ namespace Tests.ProjectBase
                 Assert.Equal(new[] { "Timeout=30", "Url=http://x/" }, read.EnumerateParameters().Select(p => p.Key + "=" + p.Value).OrderBy(s => s));
             }
             finally { System.IO.File.Delete(path); }
-        }
 
-        [Fact]
-        public void Dictionary_ReadsItsOwnXml()
-        {
-            var helper = new XmlHelper<Dictionary>();
-            var dictionary = new Dictionary { { "a", "1" } };
+            var holders = new XmlHelper<Holder>();
+            var holder = holders.Deserialize(holders.Serialize(new Holder { Params = new Dictionary { { "a", "1" } }, After = "next" }));
 
-            var read = helper.Deserialize(helper.Serialize(dictionary));
-
-            Assert.Equal("1", read["a"]);
+            Assert.Equal("next", holder.After);
+            Assert.Equal(new[] { true, false }, new[] { "1", "x" }.Select(v => holder.Params.Contains(new KeyValuePair<string, string>("a", v))));
         }
     }
 

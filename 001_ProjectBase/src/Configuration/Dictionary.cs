@@ -150,6 +150,7 @@ namespace ProjectBase.Configuration
             // the shared serializer expects. Deserializing then replaces all entries through the
             // Raw setter.
             Raw = (RawDictionary)_xmlSerializer.Value.Deserialize(reader);
+            reader.ReadEndElement();
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)
@@ -167,8 +168,7 @@ namespace ProjectBase.Configuration
 
         bool ICollection<KeyValuePair<string, string>>.Contains(KeyValuePair<string, string> keyValuePair)
         {
-            // Matches on the key alone; the pair's value is not compared.
-            return ContainsKey(keyValuePair.Key);
+            return ((ICollection<KeyValuePair<string, String>>)_rawWrapper).Contains(keyValuePair);
         }
 
         void ICollection<KeyValuePair<string, string>>.CopyTo(KeyValuePair<string, string>[] array, int index)
