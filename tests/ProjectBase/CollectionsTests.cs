@@ -123,6 +123,9 @@ namespace Tests.ProjectBase
             Assert.False(items.MoveToPosition("z", 0));
             Assert.True(items.TryMoveOrInsertToPosition("z", 0));
             Assert.Equal(new[] { "z", "b", "c", "a" }, items);
+            Assert.False(items.MoveToPosition("a", 4));
+            Assert.False(items.TryMoveOrInsertToPosition("a", 4));
+            Assert.Equal(new[] { "z", "b", "c", "a" }, items);
             Assert.Equal(2, items.FindIndex(s => s == "c"));
             Assert.Equal(-1, items.FindIndex(s => s == "q"));
             Assert.Equal(new[] { "b" }, new[] { "A", "b" }.Except(new[] { "a" }, (x, y) => string.Equals(x, y, StringComparison.OrdinalIgnoreCase)));

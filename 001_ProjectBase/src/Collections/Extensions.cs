@@ -51,15 +51,15 @@ namespace ProjectBase.Collections
                 // Remove returns false when the item is absent, so nothing is inserted and the
                 // result stays false; only the first equal item is removed. newIndex refers to the
                 // list after removal, so moving the item at 0 of [a, b, c] to 2 gives [b, c, a].
-                if (items.Remove(item)) {
+                if (newIndex >= 0 && newIndex < items.Count && items.Remove(item)) {
 
                     items.Insert(newIndex, item);
                     retVal = true;
                 }
             }
             catch {
-                // Any exception, for example from a read-only list or an out-of-range index,
-                // becomes false instead of propagating.
+                // Any exception, for example from a read-only list, becomes false instead of
+                // propagating.
                 retVal = false;
             }
 
@@ -68,14 +68,17 @@ namespace ProjectBase.Collections
         }
 
         /// <summary>
-        /// Unlike MoveToPosition, this ignores Remove's result, so an item not yet in the list is
-        /// simply inserted at newIndex; it returns false only when an exception is thrown.
+        /// Unlike MoveToPosition, an item not yet in the list is simply inserted at newIndex; it
+        /// returns false when the move fails or an exception is thrown.
         /// </summary>
         public static bool TryMoveOrInsertToPosition<T>(this IList<T> items, T item, int newIndex)
         {
             try
             {
-                items.Remove(item);
+                if (items.Contains(item))
+                {
+                    return items.MoveToPosition(item, newIndex);
+                }
                  
                 items.Insert(newIndex, item);
                 return true;
