@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using ProjectBase.Collections;
 using ProjectBase.Configuration;
 using ProjectBase.Utils;
@@ -77,9 +78,23 @@ namespace Tests.ProjectBase
         }
 
         [Fact]
-        public void PersistedQueueManager_StopBeforeStartDoesNothing()
+        public void PersistedQueueManager_StopBeforeStartAndASecondStartKeepOneWorker()
         {
-            new PersistedQueueManager<string>(new ListStore<string>(), item => true, 10).Stop();
+            var store = new ListStore<string>();
+            var calls = 0;
+            var gate = new ManualResetEvent(false);
+            var manager = new PersistedQueueManager<string>(store, item => { Interlocked.Increment(ref calls); return gate.WaitOne(); }, 10);
+            manager.Stop();
+            manager.Start();
+            manager.Enqueue("a");
+            Assert.True(Wait.For(() => calls == 1));
+
+            manager.Start();
+            Assert.False(Wait.For(() => calls > 1, 300));
+            gate.Set();
+            Assert.True(Wait.For(() => store.Items.Count == 0));
+            manager.Stop();
+            Assert.Equal(1, calls);
         }
 
         [Fact]

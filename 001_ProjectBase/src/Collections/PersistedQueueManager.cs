@@ -41,7 +41,7 @@ namespace ProjectBase.Collections
         bool stop;
         public void Start()
         {
-            if ((this.thread != null) && (this.thread.ThreadState == ThreadState.Running)) return;
+            if ((this.thread != null) && this.thread.IsAlive) return;
 
             thread = new Thread(this.ProcessQueue);
             thread.Name = "ProcessQueue";
