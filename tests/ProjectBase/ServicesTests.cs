@@ -100,6 +100,8 @@ namespace Tests.ProjectBase
             Assert.Equal(new[] { "enable", "disable", "enable" }, calls);
         }
 
+        // Clearing Disable without setting Enable signals nothing: the monitor reads the status
+        // again on its 30-second timeout.
         [Fact]
         public void EventBasedStatusMonitor_StartedDisabledWaitsAndCancelsAPendingEnable()
         {
@@ -115,9 +117,7 @@ namespace Tests.ProjectBase
                 Assert.False(enabled.WaitOne(200));
 
                 accessor.DisableEvent.Reset();
-                accessor.EnableEvent.Set();
-                Assert.True(enabled.WaitOne(5000));
-                accessor.EnableEvent.Reset();
+                Assert.True(enabled.WaitOne(35000));
                 accessor.DisableEvent.Set();
                 Assert.True(Wait.For(() => disabled == 1));
             }

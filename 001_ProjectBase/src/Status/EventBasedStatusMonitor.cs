@@ -99,7 +99,7 @@ namespace ProjectBase.Status
 				{
 					case WaitHandle.WaitTimeout:
 						 // Check again periodically in case events were missed
-						continue;
+						goto case 1;
 					case 0: // Stop event
 						return;
 					case 1: // Status event
