@@ -160,14 +160,14 @@ namespace Tests.ProjectBase
         }
 
         [Fact]
-        public void OneShotTrigger_RunsOnce()
+        public void OneShotTriggers_AlreadyDueRunOnce()
         {
-            var task = new CountingTask("tests.scheduler.once");
-            Scheduler.ScheduleTask(task, new Trigger(DateTime.Now), null);
-            Assert.True(Wait.For(() => task.Arguments.Count == 1));
+            var tasks = Enumerable.Range(0, 1000).Select(i => new CountingTask("tests.scheduler.once." + i)).ToList();
+            tasks.ForEach(t => Scheduler.ScheduleTask(t, new Trigger(DateTime.Now), null));
+            Assert.True(Wait.For(() => tasks.All(t => t.Arguments.Count > 0)));
             Thread.Sleep(100);
-            Assert.Single(task.Arguments);
-            Scheduler.RemoveTask("tests.scheduler.once");
+            Assert.All(tasks, t => Assert.Single(t.Arguments));
+            tasks.ForEach(t => Scheduler.RemoveTask(t.Name));
         }
     }
 

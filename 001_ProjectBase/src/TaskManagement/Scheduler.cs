@@ -128,7 +128,8 @@ namespace ProjectBase.TaskManagement
 			TimeSpan timeLeft = trigger.Begin.Subtract(DateTime.Now);
 			if (timeLeft < TimeSpan.Zero)
 				timeLeft = TimeSpan.Zero;
-			timer = new Timer(timerDelegate, null, timeLeft, trigger.Period);
+			timer = new Timer(timerDelegate);
+			timer.Change(timeLeft, trigger.Period);
 		}
 
 		/// <summary>
