@@ -27,15 +27,24 @@ namespace Tests.ProjectBase
         private class Helper : CacheHelperBase { }
 
         [Fact]
-        public void CacheItem_LoadsOnceAndRefreshReloads()
+        public void CacheItem_LoadsOnceRefreshReloadsAndReadersDoNotBlock()
         {
             var loads = 0;
             var item = new CacheItem<int>
             {
                 Key = "tests.cache." + Guid.NewGuid(),
-                LoadCacheDelegate = p => { loads++; return new SynchronizedCollection<int> { loads * 10 }; }
+                LoadCacheDelegate = p => { if (++loads == 3) throw new InvalidOperationException(); return new SynchronizedCollection<int> { loads * 10 }; }
             };
             var list = new CacheItemList<int> { item };
+            // Reads on a thread of its own, so a read that blocks fails the test instead of hanging it.
+            Func<ICacheItem<int>, IEnumerable<int>> read = c =>
+            {
+                IEnumerable<int> result = null;
+                var reader = new System.Threading.Thread(() => result = c.GetFromCache()) { IsBackground = true };
+                reader.Start();
+                Assert.True(reader.Join(2000));
+                return result;
+            };
 
             list.LoadCache();
             Assert.Equal(new[] { 10 }, item.GetFromCache());
@@ -43,7 +52,10 @@ namespace Tests.ProjectBase
 
             item.Refresh();
             Assert.Equal(new[] { 20 }, item.GetFromCache());
+            Assert.Equal(new[] { 20 }, read(new CacheItem<int> { Key = item.Key }));
             Assert.Same(item, list.Get<int>(item.Key));
+            Assert.Throws<InvalidOperationException>(() => item.Refresh());
+            Assert.Equal(new[] { 20 }, read(item));
 
             new Helper().Remove(item.Key);
             Assert.Throws<CacheEntryNotFoundException>(() => new Helper().Get<SynchronizedCollection<int>>(item.Key));

@@ -22,9 +22,8 @@ namespace ProjectBase.Data.CacheExtension
         private Object lockObj;
         public CacheItem()
         {
-            // Starts unsignaled, so readers that find the key block until this item's first load
-            // or a refresh sets the event.
-            mreLoad = new ManualResetEvent(false);
+            // Starts signaled, so readers that find the key wait only while a refresh runs.
+            mreLoad = new ManualResetEvent(true);
             lockObj = new Object();
         }
         public IEnumerable<T> GetFromCache()
@@ -36,8 +35,14 @@ namespace ProjectBase.Data.CacheExtension
             lock (lockObj)
             {
                 mreLoad.Reset();
-                TCache<SynchronizedCollection<T>>.Refresh(Key);
-                mreLoad.Set();
+                try
+                {
+                    TCache<SynchronizedCollection<T>>.Refresh(Key);
+                }
+                finally
+                {
+                    mreLoad.Set();
+                }
             }
         }
 
