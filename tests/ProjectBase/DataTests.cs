@@ -89,9 +89,13 @@ namespace Tests.ProjectBase
             Expression<Func<Line, bool>> big = l => l.Qty > 2;
             var any = Expression.Lambda<Func<Order, bool>>(Expression.Property(o, "Items").CallAny(big), o).Compile();
             var named = Expression.Lambda<Func<Order, bool>>(Expression.Property(o, "Name").EqualsInsensitive(Expression.Constant("A")), o).Compile();
+            var first = Expression.Lambda<Func<Order, Line>>(ReflectionExtensions.CallElementAt(Expression.Property(o, "Items"), Expression.Constant(0)), o).Compile();
+            var listed = Expression.Lambda<Func<Order, bool>>(Expression.Constant(new[] { 1, 3 }).Contains(Expression.Property(o, "Id")), o).Compile();
 
             Assert.Equal(new[] { 2 }, Orders.Where(any).Select(x => x.Id));
             Assert.Equal(new[] { 2, 3 }, Orders.Where(named).Select(x => x.Id));
+            Assert.Equal(5, first(Orders[1]).Qty);
+            Assert.Equal(new[] { 1, 3 }, Orders.Where(listed).Select(x => x.Id));
             Assert.Equal(10, Orders[0].PublicGetProperty("Amount"));
             Assert.True(LinqExtensions.StartsWithInsensitive("Order", null));
             Assert.False(LinqExtensions.FirstMatchPredicate(new string[0], s => true));

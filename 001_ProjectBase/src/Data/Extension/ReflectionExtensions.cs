@@ -165,9 +165,9 @@ namespace ProjectBase.Data.Extension
                 }
                 else
                 {
-                    // Any other second argument is typed as the element type T, as for
-                    // Contains(source, value).
-                    typeArgs.Add(tsource);
+                    // Any other second argument keeps its own type, as the value of
+                    // Contains(source, value) or the index of ElementAt(source, index).
+                    typeArgs.Add(predicate.Type);
                 }
             }
 
@@ -234,7 +234,7 @@ namespace ProjectBase.Data.Extension
         }
 
         /// <summary>
-        /// Routes through Call, so right is typed as the element type and the result calls
+        /// Routes through Call, so right keeps its own type and the result calls
         /// Enumerable.Contains on the left collection, for example ids.Contains(t.Id).
         /// </summary>
         public static Expression Contains(this Expression left, Expression right)
