@@ -37,7 +37,8 @@ namespace Tests.Data
             Request();
             var second = manager.ObjectContext;
             manager.Dispose();
-            return new[] { same, first != second, Disposed(second), !Disposed(first) };
+            var next = manager.ObjectContext;
+            return new[] { same, first != second, Disposed(second), !Disposed(first), next != null && !Disposed(next) };
         }
 
         public bool[] SessionManager()
@@ -77,7 +78,7 @@ namespace Tests.Data
         [Fact]
         public void HttpContextManager_KeepsOneContextPerRequestAndDisposesIt()
         {
-            Assert.Equal(new[] { true, true, true, true }, web.HttpContextManager());
+            Assert.Equal(new[] { true, true, true, true, true }, web.HttpContextManager());
         }
 
         [Fact]

@@ -51,7 +51,7 @@ namespace ProjectBase.Business.ObjectContextManagement
             {
                 T objectContext = (T)HttpContext.Current.Items[key];
                 objectContext.Dispose();
-                HttpContext.Current.Items[key] = null;
+                HttpContext.Current.Items.Remove(key);
             }
         }
     }
