@@ -10,7 +10,7 @@ namespace Tests.ProjectBase
     public class ExpressionModelTests
     {
         [Fact]
-        public void ExpressionVisitor_BuildsAFilterFromTheTransferredModel()
+        public void ExpressionVisitor_BuildsLinqFromTheTransferredModel()
         {
             var order = new ParameterExpr { Name = "o", Type = typeof(Order).FullName };
             ExpressionBase model = new LambdaExpr
@@ -30,9 +30,17 @@ namespace Tests.ProjectBase
             stream.Position = 0;
             model = (ExpressionBase)serializer.ReadObject(stream);
 
-            var filter = (Expression<System.Func<Order, bool>>)model.Accept(new global::ProjectBase.WCF.Expression.Business.ExpressionVisitor(typeof(Order).Assembly));
+            var visitor = new global::ProjectBase.WCF.Expression.Business.ExpressionVisitor(typeof(Order).Assembly);
+            var filter = (Expression<System.Func<Order, bool>>)model.Accept(visitor);
+            var endsWith = (Expression<System.Func<Order, bool>>)new LambdaExpr { ParameterName = new[] { "o" }, Expression = new CallExpr { Expression = new PropertyExpr { Expression = order, Name = "Name" },
+                MethodName = "EndsWith", Arguments = new ExpressionBase[] { new ConstantExpr { Value = "b" } } } }.Accept(visitor);
+            var x = new VariableExpr { Name = "x", Type = "int" };
+            var block = new BlockExpr { ParameterExpressions = new[] { x }, Expressions = new ExpressionBase[] { new AssignExpr { Left = x, Right = new ConstantExpr { Value = 3 } }, x } }
+                .Accept(visitor);
 
             Assert.Equal(new[] { 2 }, LinqHelperTests.Orders.Where(filter.Compile()).Select(o => o.Id));
+            Assert.Equal(new[] { 1 }, LinqHelperTests.Orders.Where(endsWith.Compile()).Select(o => o.Id));
+            Assert.Equal(3, Expression.Lambda<System.Func<int>>(block).Compile()());
         }
     }
 }

@@ -216,16 +216,14 @@ namespace ProjectBase.WCF.Expression.Business
             if (expression.Arguments != null && expression.Arguments.Length > 0)
             {
                 List<Expression> args = new List<Expression>();
-                List<Type> argTypes = new List<Type>();
                 foreach (IExpression e in expression.Arguments)
                 {
                     var ex = e.Accept(this);
                    
                     args.Add(ex);
-                    argTypes.Add(ex.Type);
                 }
 
-                return Expression.Call(instance, expression.MethodName, argTypes.ToArray(), args.ToArray());
+                return Expression.Call(instance, expression.MethodName, null, args.ToArray());
             }
             else
             {
@@ -251,7 +249,13 @@ namespace ProjectBase.WCF.Expression.Business
 
         public Expression Visit(IVariableExpression expression)
         {
-            return Expression.Variable(this.GetType(expression.Type), expression.Name);
+            var variable = this.GetParameterExpressionByName(expression.Name);
+            if (variable == null)
+            {
+                variable = Expression.Variable(this.GetType(expression.Type), expression.Name);
+                this.paramExpressions.Add(variable);
+            }
+            return variable;
         }
 
         public Expression Visit(IBlockExpression expression)
