@@ -139,10 +139,19 @@ namespace Tests.Wcf
             {
                 server.Start();
                 var receiver = new Receiver();
+                var dropped = new Receiver();
                 var client = new DuplexChannelFactory<INotificationService>(new InstanceContext(receiver), new NetTcpBinding(), new EndpointAddress(address)).CreateChannel();
+                var gone = new DuplexChannelFactory<INotificationService>(new InstanceContext(dropped), new NetTcpBinding(), new EndpointAddress(address)).CreateChannel();
                 client.SubscribeToNotifications();
-                Assert.True(Wait.For(() => { notifier.TriggerSend("hello"); return receiver.Count > 0; }));
+                gone.SubscribeToNotifications();
+                Assert.True(Wait.For(() => { notifier.TriggerSend("hello"); return receiver.Count > 0 && dropped.Count > 0; }));
                 Assert.Equal("hello", receiver.Received[0]);
+
+                // A client that drops without unsubscribing does not keep the others from their data.
+                ((IClientChannel)gone).Abort();
+                var before = receiver.Count;
+                notifier.TriggerSend("still");
+                Assert.True(Wait.For(() => receiver.Count > before));
 
                 client.UnsubscribeToNotifications();
                 Assert.True(Wait.For(() =>

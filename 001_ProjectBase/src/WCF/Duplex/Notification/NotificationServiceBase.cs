@@ -49,9 +49,16 @@ namespace ProjectBase.WCF.Duplex.Notification
             if (list.GetCallbackChannels().Count() > 0)
             {
                 var clients = list.GetCallbackChannels();
-                // ToList takes the channels before any are called; if one client's call throws,
-                // ForEach stops and the clients after it get nothing from this send.
-                clients.ToList().ForEach(c => c.SendNotificationToClients(data));
+                // ToList takes the channels before any are called; a client whose call throws
+                // (its channel is dead) is passed over, so the clients after it still get the data.
+                clients.ToList().ForEach(c =>
+                {
+                    try
+                    {
+                        c.SendNotificationToClients(data);
+                    }
+                    catch { }
+                });
             }
         }
 
