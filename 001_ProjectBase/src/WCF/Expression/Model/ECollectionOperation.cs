@@ -1,0 +1,12 @@
+namespace WCF.Expression.Model
+{
+    public enum ECollectionOperation
+    {
+        FirstOrDefault,
+        All,
+        Any,
+        Count,
+        LastOrDefault,
+        Contains
+    }
+}

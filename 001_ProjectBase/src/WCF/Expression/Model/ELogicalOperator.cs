@@ -1,0 +1,8 @@
+namespace WCF.Expression.Model
+{
+    public enum ELogicalOperator
+    {
+        And,
+        Or
+    }
+}

@@ -1,0 +1,8 @@
+namespace WCF.Expression.Model
+{
+    public interface IAssignExpression : IExpression
+    {
+        IExpression Left { get; }
+        IExpression Right { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace WCF.Expression.Model
+{
+    public interface IConstantExpression : IExpression
+    {
+        object Value { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace WCF.Expression.Model
+{
+    public interface ILambdaExpression : IExpression
+    {
+        IExpression Expression { get; }
+        string[] ParameterName { get; }
+    }
+}
