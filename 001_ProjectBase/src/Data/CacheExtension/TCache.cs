@@ -30,7 +30,10 @@ namespace ProjectBase.Data.CacheExtension
 
         internal static bool Contains(string key)
         {
-            lock (entries) return entries.ContainsKey(key);
+            lock (entries)
+            {
+                return entries.ContainsKey(key);
+            }
         }
 
         internal static object Get(string key)
@@ -72,18 +75,26 @@ namespace ProjectBase.Data.CacheExtension
             lock (entries)
             {
                 foreach (var key in entries.Keys.ToList())
+                {
                     Refresh(key);
+                }
             }
         }
 
         public static void Remove(string key)
         {
-            lock (entries) entries.Remove(key);
+            lock (entries)
+            {
+                entries.Remove(key);
+            }
         }
 
         public static void Clear()
         {
-            lock (entries) entries.Clear();
+            lock (entries)
+            {
+                entries.Clear();
+            }
         }
     }
 
