@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.ServiceProcess;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ComponentModel;
 using ProjectBase.Tools.Logging;
 using System.ServiceModel.Description;
@@ -39,10 +40,16 @@ namespace ProjectBase.WCF
             var host = _baseAddresses != null ? new ServiceHost(_service, _baseAddresses) : new ServiceHost(_service);
             if (host.Description.Endpoints.Count == 0)
             {
-                // Mono's ServiceHostBase has no AddDefaultEndpoints: add its endpoints (BasicHttp for http, NetTcp for net.tcp) here.
+                // Mono's ServiceHostBase has no AddDefaultEndpoints: add its endpoints (BasicHttp for
+                // http, NetTcp for net.tcp) here.
                 foreach (var contract in typeof(T).GetInterfaces().Where(i => Attribute.IsDefined(i, typeof(ServiceContractAttribute))))
+                {
                     foreach (var address in host.BaseAddresses)
-                        host.AddServiceEndpoint(contract, address.Scheme == Uri.UriSchemeNetTcp ? (System.ServiceModel.Channels.Binding)new NetTcpBinding() : new BasicHttpBinding(), address);
+                    {
+                        var binding = address.Scheme == Uri.UriSchemeNetTcp ? (Binding)new NetTcpBinding() : new BasicHttpBinding();
+                        host.AddServiceEndpoint(contract, binding, address);
+                    }
+                }
             }
 
             if (_service != null)
