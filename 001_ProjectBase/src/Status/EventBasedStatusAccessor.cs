@@ -9,28 +9,28 @@ using System.Threading;
 
 namespace ProjectBase.Status
 {
-    public class EventBasedStatusAccessor : IDisposable
-    {
-        public EventBasedStatusAccessor(string rootEventName)
-        {
-            if (rootEventName == null) throw new ArgumentNullException("rootEventName");
-            EnableEvent = new EventWaitHandle(false, EventResetMode.ManualReset, rootEventName + ".Enable");
-            DisableEvent = new EventWaitHandle(false, EventResetMode.ManualReset, rootEventName + ".Disable");
-        }
+	public class EventBasedStatusAccessor : IDisposable
+	{
+		public EventBasedStatusAccessor(string rootEventName)
+		{
+			if (rootEventName == null) throw new ArgumentNullException("rootEventName");
+			EnableEvent = new EventWaitHandle(false, EventResetMode.ManualReset, rootEventName + ".Enable");
+			DisableEvent = new EventWaitHandle(false, EventResetMode.ManualReset, rootEventName + ".Disable");
+		}
 
-        public EventWaitHandle EnableEvent { get; private set; }
+		public EventWaitHandle EnableEvent { get; private set; }
 
-        public EventWaitHandle DisableEvent { get; private set; }
+		public EventWaitHandle DisableEvent { get; private set; }
 
-        public virtual Status GetStatus()
-        {
-            return DisableEvent.WaitOne(0) && !EnableEvent.WaitOne(0) ? Status.Disabled : Status.Enabled;
-        }
+		public virtual Status GetStatus()
+		{
+			return DisableEvent.WaitOne(0) && !EnableEvent.WaitOne(0) ? Status.Disabled : Status.Enabled;
+		}
 
-        public void Dispose()
-        {
-            EnableEvent.Dispose();
-            DisableEvent.Dispose();
-        }
-    }
+		public void Dispose()
+		{
+			EnableEvent.Dispose();
+			DisableEvent.Dispose();
+		}
+	}
 }
