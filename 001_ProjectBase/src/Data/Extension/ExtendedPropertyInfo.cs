@@ -17,14 +17,4 @@ namespace ProjectBase.Data.Extension
 
         public bool NoUpdate { get; set; }
     }
-
-    /// <summary>
-    /// Orders a query by a key lambda whose type is known only at run time (see OrderbyBuilder).
-    /// </summary>
-    public interface IOrderbyBuilder<TSource>
-    {
-        System.Linq.IQueryable<TSource> AddOrderBy(System.Linq.IQueryable<TSource> q, System.Linq.Expressions.LambdaExpression keySel, bool ascending);
-
-        System.Linq.IQueryable<TSource> AddThenOrderBy(System.Linq.IOrderedQueryable<TSource> q, System.Linq.Expressions.LambdaExpression keySel, bool ascending);
-    }
 }
