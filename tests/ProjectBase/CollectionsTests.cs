@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using ProjectBase.Collections;
 using ProjectBase.Configuration;
 using ProjectBase.Utils;
@@ -10,8 +11,14 @@ namespace Tests.ProjectBase
 {
     public class ConfigurationTests
     {
+        public class Holder
+        {
+            public Dictionary Params;
+            public string After;
+        }
+
         [Fact]
-        public void GenericConfiguration_RoundTripsThroughXmlHelperFile()
+        public void GenericConfigurationAndDictionary_RoundTripThroughXmlHelper()
         {
             var helper = new XmlHelper<GenericConfiguration>();
             var config = new GenericConfiguration("pack", new Dictionary<string, string> { { "Timeout", "30" }, { "Url", "http://x/" } });
@@ -25,17 +32,12 @@ namespace Tests.ProjectBase
                 Assert.Equal(new[] { "Timeout=30", "Url=http://x/" }, read.EnumerateParameters().Select(p => p.Key + "=" + p.Value).OrderBy(s => s));
             }
             finally { System.IO.File.Delete(path); }
-        }
 
-        [Fact]
-        public void Dictionary_ReadsItsOwnXml()
-        {
-            var helper = new XmlHelper<Dictionary>();
-            var dictionary = new Dictionary { { "a", "1" } };
+            var holders = new XmlHelper<Holder>();
+            var holder = holders.Deserialize(holders.Serialize(new Holder { Params = new Dictionary { { "a", "1" } }, After = "next" }));
 
-            var read = helper.Deserialize(helper.Serialize(dictionary));
-
-            Assert.Equal("1", read["a"]);
+            Assert.Equal("next", holder.After);
+            Assert.Equal(new[] { true, false }, new[] { "1", "x" }.Select(v => holder.Params.Contains(new KeyValuePair<string, string>("a", v))));
         }
     }
 
@@ -76,9 +78,23 @@ namespace Tests.ProjectBase
         }
 
         [Fact]
-        public void PersistedQueueManager_StopBeforeStartDoesNothing()
+        public void PersistedQueueManager_StopBeforeStartAndASecondStartKeepOneWorker()
         {
-            new PersistedQueueManager<string>(new ListStore<string>(), item => true, 10).Stop();
+            var store = new ListStore<string>();
+            var calls = 0;
+            var gate = new ManualResetEvent(false);
+            var manager = new PersistedQueueManager<string>(store, item => { Interlocked.Increment(ref calls); return gate.WaitOne(); }, 10);
+            manager.Stop();
+            manager.Start();
+            manager.Enqueue("a");
+            Assert.True(Wait.For(() => calls == 1));
+
+            manager.Start();
+            Assert.False(Wait.For(() => calls > 1, 300));
+            gate.Set();
+            Assert.True(Wait.For(() => store.Items.Count == 0));
+            manager.Stop();
+            Assert.Equal(1, calls);
         }
 
         [Fact]
@@ -121,6 +137,9 @@ namespace Tests.ProjectBase
             Assert.Equal(new[] { "b", "c", "a" }, items);
             Assert.False(items.MoveToPosition("z", 0));
             Assert.True(items.TryMoveOrInsertToPosition("z", 0));
+            Assert.Equal(new[] { "z", "b", "c", "a" }, items);
+            Assert.False(items.MoveToPosition("a", 4));
+            Assert.False(items.TryMoveOrInsertToPosition("a", 4));
             Assert.Equal(new[] { "z", "b", "c", "a" }, items);
             Assert.Equal(2, items.FindIndex(s => s == "c"));
             Assert.Equal(-1, items.FindIndex(s => s == "q"));

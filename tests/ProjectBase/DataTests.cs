@@ -27,15 +27,24 @@ namespace Tests.ProjectBase
         private class Helper : CacheHelperBase { }
 
         [Fact]
-        public void CacheItem_LoadsOnceAndRefreshReloads()
+        public void CacheItem_LoadsOnceRefreshReloadsAndReadersDoNotBlock()
         {
             var loads = 0;
             var item = new CacheItem<int>
             {
                 Key = "tests.cache." + Guid.NewGuid(),
-                LoadCacheDelegate = p => { loads++; return new SynchronizedCollection<int> { loads * 10 }; }
+                LoadCacheDelegate = p => { if (++loads == 3) throw new InvalidOperationException(); return new SynchronizedCollection<int> { loads * 10 }; }
             };
             var list = new CacheItemList<int> { item };
+            // Reads on a thread of its own, so a read that blocks fails the test instead of hanging it.
+            Func<ICacheItem<int>, IEnumerable<int>> read = c =>
+            {
+                IEnumerable<int> result = null;
+                var reader = new System.Threading.Thread(() => result = c.GetFromCache()) { IsBackground = true };
+                reader.Start();
+                Assert.True(reader.Join(2000));
+                return result;
+            };
 
             list.LoadCache();
             Assert.Equal(new[] { 10 }, item.GetFromCache());
@@ -43,7 +52,10 @@ namespace Tests.ProjectBase
 
             item.Refresh();
             Assert.Equal(new[] { 20 }, item.GetFromCache());
+            Assert.Equal(new[] { 20 }, read(new CacheItem<int> { Key = item.Key }));
             Assert.Same(item, list.Get<int>(item.Key));
+            Assert.Throws<InvalidOperationException>(() => item.Refresh());
+            Assert.Equal(new[] { 20 }, read(item));
 
             new Helper().Remove(item.Key);
             Assert.Throws<CacheEntryNotFoundException>(() => new Helper().Get<SynchronizedCollection<int>>(item.Key));
@@ -77,9 +89,13 @@ namespace Tests.ProjectBase
             Expression<Func<Line, bool>> big = l => l.Qty > 2;
             var any = Expression.Lambda<Func<Order, bool>>(Expression.Property(o, "Items").CallAny(big), o).Compile();
             var named = Expression.Lambda<Func<Order, bool>>(Expression.Property(o, "Name").EqualsInsensitive(Expression.Constant("A")), o).Compile();
+            var first = Expression.Lambda<Func<Order, Line>>(ReflectionExtensions.CallElementAt(Expression.Property(o, "Items"), Expression.Constant(0)), o).Compile();
+            var listed = Expression.Lambda<Func<Order, bool>>(Expression.Constant(new[] { 1, 3 }).Contains(Expression.Property(o, "Id")), o).Compile();
 
             Assert.Equal(new[] { 2 }, Orders.Where(any).Select(x => x.Id));
             Assert.Equal(new[] { 2, 3 }, Orders.Where(named).Select(x => x.Id));
+            Assert.Equal(5, first(Orders[1]).Qty);
+            Assert.Equal(new[] { 1, 3 }, Orders.Where(listed).Select(x => x.Id));
             Assert.Equal(10, Orders[0].PublicGetProperty("Amount"));
             Assert.True(LinqExtensions.StartsWithInsensitive("Order", null));
             Assert.False(LinqExtensions.FirstMatchPredicate(new string[0], s => true));

@@ -100,6 +100,8 @@ namespace Tests.ProjectBase
             Assert.Equal(new[] { "enable", "disable", "enable" }, calls);
         }
 
+        // Clearing Disable without setting Enable signals nothing: the monitor reads the status
+        // again on its 30-second timeout.
         [Fact]
         public void EventBasedStatusMonitor_StartedDisabledWaitsAndCancelsAPendingEnable()
         {
@@ -115,9 +117,7 @@ namespace Tests.ProjectBase
                 Assert.False(enabled.WaitOne(200));
 
                 accessor.DisableEvent.Reset();
-                accessor.EnableEvent.Set();
-                Assert.True(enabled.WaitOne(5000));
-                accessor.EnableEvent.Reset();
+                Assert.True(enabled.WaitOne(35000));
                 accessor.DisableEvent.Set();
                 Assert.True(Wait.For(() => disabled == 1));
             }
@@ -160,14 +160,14 @@ namespace Tests.ProjectBase
         }
 
         [Fact]
-        public void OneShotTrigger_RunsOnce()
+        public void OneShotTriggers_AlreadyDueRunOnce()
         {
-            var task = new CountingTask("tests.scheduler.once");
-            Scheduler.ScheduleTask(task, new Trigger(DateTime.Now), null);
-            Assert.True(Wait.For(() => task.Arguments.Count == 1));
+            var tasks = Enumerable.Range(0, 1000).Select(i => new CountingTask("tests.scheduler.once." + i)).ToList();
+            tasks.ForEach(t => Scheduler.ScheduleTask(t, new Trigger(DateTime.Now), null));
+            Assert.True(Wait.For(() => tasks.All(t => t.Arguments.Count > 0)));
             Thread.Sleep(100);
-            Assert.Single(task.Arguments);
-            Scheduler.RemoveTask("tests.scheduler.once");
+            Assert.All(tasks, t => Assert.Single(t.Arguments));
+            tasks.ForEach(t => Scheduler.RemoveTask(t.Name));
         }
     }
 
