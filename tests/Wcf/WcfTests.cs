@@ -4,6 +4,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
+using System.Threading.Tasks;
 using ProjectBase.Tools.Logging;
 using ProjectBase.WCF;
 using ProjectBase.WCF.Duplex.Notification;
@@ -122,6 +123,13 @@ namespace Tests.Wcf
 
         [Fact]
         public void NotificationService_PushesToASubscribedClientUntilItUnsubscribes()
+        {
+            // Mono's net.tcp channels leave a TransactionScope on the thread that opens them, which fails the
+            // SqlClient and EF calls of a later test on that thread: this one runs on a thread of its own.
+            Task.Factory.StartNew(PushToSubscribedClients, TaskCreationOptions.LongRunning).GetAwaiter().GetResult();
+        }
+
+        private static void PushToSubscribedClients()
         {
             var notifier = new Notifier();
             var address = new Uri("net.tcp://127.0.0.1:" + Packs.FreePort() + "/notify");
