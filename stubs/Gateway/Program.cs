@@ -74,11 +74,18 @@ namespace Gateway
             lock (_log) _log.WriteLine("{0:HH:mm:ss.fff} {1} {2} -> {3} {4} {5}", DateTime.Now, request.HttpMethod, path, status, note, body);
 
             var bytes = Encoding.UTF8.GetBytes(JsonSerializer.SerializeToString(response, response.GetType()));
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json";
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            try
+            {
+                context.Response.StatusCode = status;
+                context.Response.ContentType = "application/json";
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+            catch (Exception)
+            {
+                // the client gave up, or the gateway was stopped while it answered: the reply is dropped
+            }
         }
 
         private object Dispatch(string method, string[] segments, string body, out string note)

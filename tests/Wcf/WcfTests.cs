@@ -122,11 +122,11 @@ namespace Tests.Wcf
         }
 
         [Fact]
-        public void NotificationService_PushesToASubscribedClientUntilItUnsubscribes()
+        public async Task NotificationService_PushesToASubscribedClientUntilItUnsubscribes()
         {
             // Mono's net.tcp channels leave a TransactionScope on the thread that opens them, which fails the
             // SqlClient and EF calls of a later test on that thread: this one runs on a thread of its own.
-            Task.Factory.StartNew(PushToSubscribedClients, TaskCreationOptions.LongRunning).GetAwaiter().GetResult();
+            await Task.Factory.StartNew(PushToSubscribedClients, TaskCreationOptions.LongRunning);
         }
 
         private static void PushToSubscribedClients()
