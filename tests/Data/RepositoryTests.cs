@@ -108,13 +108,18 @@ namespace Tests.Data
         }
 
         [Fact]
-        public void MarkAsDelete_NeedsATrackedEntityWhereDeleteAttaches()
+        public void MarkAsDelete_AttachesAnEntityLoadedWithoutTrackingAsDeleteDoes()
         {
             var repository = new BaseRepository<Patron>(context);
             var bob = repository.GetFirstOrDefault(p => p.Id == 2);
-            Assert.Throws<InvalidOperationException>(() => repository.MarkAsDelete(bob));
-            repository.Delete(bob);
+            repository.MarkAsDelete(bob);
             Assert.Equal(EntityState.Deleted, context.ObjectStateManager.GetObjectStateEntry(bob).State);
+
+            var mapped = new Repository<Patron, IPatron>(context);
+            var ann = mapped.GetFirstOrDefault(p => p.Bookings.Any());
+            Assert.Equal("Ann", ann.Title);
+            mapped.MarkAsDelete(ann);
+            Assert.Equal(EntityState.Deleted, context.ObjectStateManager.GetObjectStateEntry(ann).State);
         }
     }
 }

@@ -80,6 +80,12 @@ namespace Tests.ProjectBase
                 Expression.Parameter(typeof(Order), "j"), new Dictionary<Type, Type> { { typeof(IOrder), typeof(Order) } });
 
             Assert.Equal(new[] { 1 }, Orders.Where(mapped.Compile()).Select(o => o.Id));
+
+            Expression<Func<IOrder, bool>> withLines = o => o.Lines.Any();
+            mapped = (Expression<Func<Order, bool>>)EntityFrameworkHelper.ReplaceProperty(withLines,
+                new Dictionary<string, string> { { "Lines", "Items" } },
+                Expression.Parameter(typeof(Order), "j"), new Dictionary<Type, Type> { { typeof(IOrder), typeof(Order) } });
+            Assert.Equal(new[] { 1, 2 }, Orders.Where(mapped.Compile()).Select(o => o.Id));
         }
 
         [Fact]
@@ -109,6 +115,10 @@ namespace Tests.ProjectBase
             var type = rows[0].GetType();
             Assert.Equal(new[] { "Id", "Name" }, type.GetFields().Select(f => f.Name).OrderBy(n => n));
             Assert.Equal("1b,2a,3a", string.Join(",", rows.Select(r => "" + type.GetField("Id").GetValue(r) + type.GetField("Name").GetValue(r))));
+
+            // Field types of one short name (Nullable`1) get types of their own.
+            Assert.Equal(typeof(int?), LinqRuntimeTypeBuilder.GetDynamicType(new Dictionary<string, Type> { { "Id", typeof(int?) } }).GetField("Id").FieldType);
+            Assert.Equal(typeof(long?), LinqRuntimeTypeBuilder.GetDynamicType(new Dictionary<string, Type> { { "Id", typeof(long?) } }).GetField("Id").FieldType);
         }
 
         [Fact]

@@ -37,10 +37,13 @@ namespace Tests.ProjectBase
             var x = new VariableExpr { Name = "x", Type = "int" };
             var block = new BlockExpr { ParameterExpressions = new[] { x }, Expressions = new ExpressionBase[] { new AssignExpr { Left = x, Right = new ConstantExpr { Value = 3 } }, x } }
                 .Accept(visitor);
+            var inNoNames = (Expression<System.Func<Order, bool>>)new LambdaExpr { ParameterName = new[] { "o" }, Expression = new CollectionExpr { Operation = ECollectionOperation.Contains,
+                Expression = new ConstantExpr { Value = new object[0] }, Condition = new PropertyExpr { Expression = order, Name = "Name" } } }.Accept(visitor);
 
             Assert.Equal(new[] { 2 }, LinqHelperTests.Orders.Where(filter.Compile()).Select(o => o.Id));
             Assert.Equal(new[] { 1 }, LinqHelperTests.Orders.Where(endsWith.Compile()).Select(o => o.Id));
             Assert.Equal(3, Expression.Lambda<System.Func<int>>(block).Compile()());
+            Assert.Empty(LinqHelperTests.Orders.Where(inNoNames.Compile()));
         }
     }
 }

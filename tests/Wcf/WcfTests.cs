@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -98,6 +99,20 @@ namespace Tests.Wcf
             Assert.True(service.Disposed);
             Assert.Null(server.Service);
             Assert.ThrowsAny<CommunicationException>(() => client.Add(1, 1));
+        }
+
+        [Fact]
+        public void ServerBase_StopAbortsAFaultedHost()
+        {
+            ICalc client;
+            var server = StartCalc(out client);
+            var service = server.Service;
+            var host = typeof(ServerBase).GetProperty("Host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            typeof(CommunicationObject).GetMethod("Fault", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host, null);
+
+            server.Stop();
+            Assert.Equal(CommunicationState.Closed, ((CommunicationObject)host).State);
+            Assert.True(service.Disposed);
         }
 
         [Fact]

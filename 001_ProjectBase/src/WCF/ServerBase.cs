@@ -2,7 +2,7 @@
  * Wraps one ServiceHost supplied by a derived class and drives its open, close and dispose
  * lifecycle, logging through a logger that is required. A subclass must call SetHost once, with a
  * host still in the Created state, before Start or BaseAddresses will work. Start opens the host
- * once and Stop closes it. Dispose stops the host and logs communication errors instead of
+ * once and Stop closes it, or aborts it once it has faulted. Dispose stops the host and logs communication errors instead of
  * throwing them. Host faults are logged and then passed on to subscribers through the Faulted
  * event.
  */
@@ -117,10 +117,14 @@ namespace ProjectBase.WCF
         public virtual void Stop()
         {
             // Stop does nothing to the host when none is set, Start never ran, or the host is
-            // already closed. It always clears _started, so repeated calls are allowed.
+            // already closed; a faulted host, which cannot close, is aborted. It always clears
+            // _started, so repeated calls are allowed.
             if (_host != null && _started  && _host.State != CommunicationState.Closed )
             {
-                _host.Close();
+                if (_host.State == CommunicationState.Faulted)
+                    _host.Abort();
+                else
+                    _host.Close();
             }
 
             _started = false;

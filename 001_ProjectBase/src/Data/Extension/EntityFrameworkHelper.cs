@@ -172,7 +172,11 @@ namespace ProjectBase.Data.Extension
                 }
                 else
                 {
-                    if (be.Method.Name.Equals("Any"))
+                    if (lexp.Count == 1 && be.Method.Name.Equals("Any"))
+                    {
+                        return ReflectionExtensions.Call(lexp[0], "Any");
+                    }
+                    else if (be.Method.Name.Equals("Any"))
                     {                        
                         return ReflectionExtensions.CallAny(lexp[0], lexp[1]);
                     }

@@ -25,20 +25,20 @@ namespace ProjectBase.Data.Extension
 
         private static string GetTypeKey(Dictionary<string, Type> fields)
         {
-            // For Id:int and Name:string the key is "Id;Int32;Name;String;", so the order in which
-            // the dictionary lists its fields is part of the key.
+            // For Id:int and Name:string the key is "Id;System.Int32;Name;System.String;", so the
+            // order in which the dictionary lists its fields is part of the key, and field types of
+            // one short name (int? and long? are both Nullable`1) give different keys.
             string key = string.Empty;
             foreach (var field in fields)
-                key += field.Key + ";" + field.Value.Name + ";";
+                key += field.Key + ";" + field.Value.FullName + ";";
 
             return key;
         }
 
         public static Type GetDynamicType(Dictionary<string, Type> fields)
         {
-            // These argument checks sit outside the try, so their exceptions reach the caller; an
-            // exception thrown while defining the type is caught, and the method then returns
-            // null.
+            // These argument checks sit outside the try; their exceptions, like one thrown while
+            // defining the type, reach the caller.
             if (null == fields) throw new ArgumentNullException("fields");
             if (0 >= fields.Count) throw new ArgumentOutOfRangeException("fields", "fields must have at least 1 field definition");
 
@@ -63,6 +63,7 @@ namespace ProjectBase.Data.Extension
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {

@@ -216,6 +216,7 @@ namespace ProjectBase.Data.EntityFramework.Repository
         public virtual void MarkAsDelete(T _entity)
         {
             T entity = _entity as T;
+            TryToAttach(entity);
             context.ObjectStateManager.ChangeObjectState(entity, System.Data.EntityState.Deleted);
         }
 

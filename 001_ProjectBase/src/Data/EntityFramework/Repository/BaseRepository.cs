@@ -252,6 +252,7 @@ namespace ProjectBase.Data.EntityFramework.Repository
         public virtual void MarkAsDelete(IT _entity)
         {
             T entity = _entity as T;
+            TryToAttach(entity);
             context.ObjectStateManager.ChangeObjectState(entity, System.Data.EntityState.Deleted);
         }
 

@@ -73,7 +73,7 @@ namespace ProjectBase.WCF.Expression.Business
             if (expression.Value is object[])
             {
                 var arr = expression.Value as object[];
-                var type = arr[0].GetType();
+                var type = arr.Length > 0 ? arr[0].GetType() : typeof(object);
 
                 var a2 = new List<Expression>();
 
