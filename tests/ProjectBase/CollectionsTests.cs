@@ -115,7 +115,7 @@ namespace Tests.ProjectBase
         }
 
         [Fact]
-        public void InMemoryAndPersistedList_SkipRethrowsAndKeepsTheMemoryCopy()
+        public void InMemoryAndPersistedList_SkipRethrowsAndLeavesTheMemoryCopyAsTheStore()
         {
             var store = new ListStore<int> { FailuresLeft = 5 };
             var list = new InMemoryAndPersistedList<int>(store);
@@ -125,7 +125,7 @@ namespace Tests.ProjectBase
 
             Assert.Equal(1, store.Writes);
             Assert.Empty(store.Items);
-            Assert.Equal(new[] { 7 }, list.ToArray());
+            Assert.Empty(list);
         }
 
         [Fact]

@@ -1,9 +1,9 @@
 /*
  * Mirrors a persisted list in memory. The constructor copies every stored item into a synchronized
- * collection, and enumeration and Count are served from that copy. Add and Remove change the copy
- * first and then write through to the persister. A failed write is retried every two seconds, and
- * the CRUDOperationNotificationFailed event lets a subscriber see each failure and stop the
- * retries by setting Skip.
+ * collection, and enumeration and Count are served from that copy. Add and Remove write through to
+ * the persister and change the copy once the write succeeds. A failed write is retried every two
+ * seconds, and the CRUDOperationNotificationFailed event lets a subscriber see each failure and
+ * stop the retries by setting Skip.
  */
 using System;
 using System.Collections;
@@ -58,8 +58,6 @@ namespace ProjectBase.Collections
          // wait until it finishes.
          lock (queue.SyncRoot)
          {
-            queue.Add(item);
-
             // With no subscriber, the write is tried three times and the third failure is
             // rethrown. With a subscriber, timesRetried never grows, so retries continue until the
             // write succeeds or a handler sets Skip.
@@ -93,6 +91,8 @@ namespace ProjectBase.Collections
                   Thread.Sleep(2000);
                }
             }
+
+            queue.Add(item);
          }
       }
 
@@ -100,9 +100,8 @@ namespace ProjectBase.Collections
       {
          lock (queue.SyncRoot)
          {
-            // Follows the same retry rules as Add, removing the item from memory first.
-            queue.Remove(item);
-
+            // Follows the same retry rules as Add, removing the item from memory once the store
+            // has removed it.
             bool retryOk = false;
             int timesRetried = 0;
             while (!retryOk)
@@ -132,6 +131,8 @@ namespace ProjectBase.Collections
                   Thread.Sleep(2000);
                }
             }
+
+            queue.Remove(item);
          }
       }
 

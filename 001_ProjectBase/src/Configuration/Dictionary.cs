@@ -183,7 +183,7 @@ namespace ProjectBase.Configuration
 
         bool ICollection<KeyValuePair<string, string>>.Remove(KeyValuePair<string, string> keyValuePair)
         {
-            return Remove(keyValuePair.Key);
+            return ((ICollection<KeyValuePair<string, String>>)_rawWrapper).Remove(keyValuePair);
         }
 
         System.Collections.Generic.IEnumerator<KeyValuePair<string, string>> IEnumerable<KeyValuePair<string, string>>.GetEnumerator()

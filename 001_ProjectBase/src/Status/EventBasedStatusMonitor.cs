@@ -65,6 +65,7 @@ namespace ProjectBase.Status
 			}
 
 			_statusAccessor.Dispose();
+			_shouldStop.Dispose();
 			base.Dispose(disposing);
 		}
 

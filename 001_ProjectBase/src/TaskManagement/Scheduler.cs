@@ -25,11 +25,15 @@ namespace ProjectBase.TaskManagement
 		/// <param name="trigger">The <see cref="Trigger"/> that determines when the task will run.</param>
 		public static void ScheduleTask(Task task, Trigger trigger, object argument)
 		{
-			if (tasks.FirstOrDefault(t => t.Task.Name == task.Name) != null)
-				throw new Exception("A task with the same name already exists");
-			TaskTimer timer = new TaskTimer(trigger, task, argument);
-			timer.Begin();
-			tasks.Add(timer);
+			// The list is locked because a one-shot task removes itself on its timer's thread.
+			lock (tasks)
+			{
+				if (tasks.FirstOrDefault(t => t.Task.Name == task.Name) != null)
+					throw new Exception("A task with the same name already exists");
+				TaskTimer timer = new TaskTimer(trigger, task, argument);
+				tasks.Add(timer);
+				timer.Begin();
+			}
 		}
 
 		/// <summary>
@@ -39,9 +43,12 @@ namespace ProjectBase.TaskManagement
 		/// <param name="name">The name of the tasks to remove.</param>
 		public static void RemoveTask(string name)
 		{
-			foreach (TaskTimer timer in tasks.Where(t => t.Task.Name == name))
-				timer.Cancel();
-			tasks.RemoveAll(t => t.Task.Name == name);
+			lock (tasks)
+			{
+				foreach (TaskTimer timer in tasks.Where(t => t.Task.Name == name))
+					timer.Cancel();
+				tasks.RemoveAll(t => t.Task.Name == name);
+			}
 		}
 
 		/// <summary>
@@ -51,9 +58,13 @@ namespace ProjectBase.TaskManagement
 		/// <param name="trigger">The <see cref="Trigger"/> associated with the timer to remove.</param>
 		public static void RemoveTask(Task task, Trigger trigger)
 		{
-			TaskTimer timerToRemove = tasks.FirstOrDefault(t => t.Task.Equals(task) && t.Trigger.Equals(trigger));
-			timerToRemove.Cancel();
-			tasks.Remove(timerToRemove);
+			lock (tasks)
+			{
+				TaskTimer timerToRemove = tasks.FirstOrDefault(t => t.Task.Equals(task) && t.Trigger.Equals(trigger));
+				if (timerToRemove != null)
+					timerToRemove.Cancel();
+				tasks.Remove(timerToRemove);
+			}
 		}
 	}
 
@@ -116,7 +127,7 @@ namespace ProjectBase.TaskManagement
 		{
 			task.Run(this.argument);
 			if (trigger.Period == TimeSpan.Zero)
-				timer.Dispose();
+				Scheduler.RemoveTask(task, trigger);
 		}
 
 		/// <summary>

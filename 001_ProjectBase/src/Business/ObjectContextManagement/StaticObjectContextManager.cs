@@ -1,8 +1,9 @@
 /*
  * Shares a single context of T across the application domain, one per closed generic type, because
  * the static fields belong to StaticObjectContextManager<T>. Every instance returns the same
- * object. Creation is locked so that concurrent first reads build one context, not several.
- * Dispose on any instance releases it for all of them.
+ * object. Reads and Dispose share one lock, so concurrent first reads build one context, not
+ * several, and a read never returns the context that a Dispose is releasing. Dispose on any
+ * instance releases it for all of them.
  */
 namespace ProjectBase.Business.ObjectContextManagement
 {
@@ -23,18 +24,21 @@ namespace ProjectBase.Business.ObjectContextManagement
                     {
                         StaticObjectContextManager<T>._objectContext = new T();
                     }
-                }
                         
-                return StaticObjectContextManager<T>._objectContext;                
+                    return StaticObjectContextManager<T>._objectContext;                
+                }
             }
         }
 
         public override void Dispose()
         {
-            if (StaticObjectContextManager<T>._objectContext != null)
+            lock (_lockObject)
             {
-                StaticObjectContextManager<T>._objectContext.Dispose();
-                StaticObjectContextManager<T>._objectContext = null;
+                if (StaticObjectContextManager<T>._objectContext != null)
+                {
+                    StaticObjectContextManager<T>._objectContext.Dispose();
+                    StaticObjectContextManager<T>._objectContext = null;
+                }
             }
         }
     }

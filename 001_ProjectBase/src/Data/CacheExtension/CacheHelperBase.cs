@@ -47,7 +47,11 @@ namespace ProjectBase.Data.CacheExtension
 
         public virtual void Clear(params string[] keys)
         {
-            TCache.Clear();
+            // With no keys the whole cache is cleared; otherwise only the given keys are removed.
+            if (keys.Length == 0)
+                TCache.Clear();
+            foreach (var key in keys)
+                TCache.Remove(key);
         }
 
         #endregion
