@@ -177,11 +177,7 @@ namespace System.Activities
       {
         if (!inst.AsyncPending) return;
         inst.AsyncPending = false;
-        object value;
-        try { value = end(ctx, r); }
-        catch (Exception) when (inst.CancelRequested) { inst.MarkedCanceled = true; return; }
-        if (inst.CancelRequested) inst.MarkedCanceled = true;
-        inst.ResultLocation.Value = value;
+        inst.ResultLocation.Value = end(ctx, r);
       });
       var state = new object();
       if (begin(ctx, cb, state).AsyncState != state) throw new InvalidOperationException("BeginExecute must return an IAsyncResult whose AsyncState is the state object passed to it.");

@@ -108,6 +108,8 @@ namespace System.Activities
   {
     internal AsyncCodeActivityContext(ActivityInstance inst) : base(inst) { }
     public object UserState { get; set; }
+    public bool IsCancellationRequested { get { return Instance.CancelRequested; } }
+    public void MarkCanceled() { Instance.MarkedCanceled = true; }
   }
 
   public class NativeActivityContext : ActivityContext

@@ -98,11 +98,14 @@ namespace Tests.Hosting
       var repository = Packs.NewFolder();
       Packs.Write(repository, "Alpha", "Alpha", true);
       Packs.Write(repository, Path.Combine("nested", "Beta"), "Beta", false);
+      Packs.Write(repository, "Delta", "Delta", false);
+      var delta = Path.Combine(repository, "Delta", "Delta.xamlx");
+      File.WriteAllText(delta, File.ReadAllText(delta).Replace("; Version=1.0.0.0", ""));
 
       var packs = new DirectoryWorkflowAgentDiscoverer(repository).GetWorkflowPacks(false).OrderBy(p => p.Name).ToList();
 
-      Assert.Equal(new[] { "Alpha", "Beta" }, packs.Select(p => p.Name));
-      Assert.All(packs, p => Assert.Equal("1.0.0.0", p.Version));
+      Assert.Equal(new[] { "Alpha", "Beta", "Delta" }, packs.Select(p => p.Name));
+      Assert.Equal(new[] { "1.0.0.0", "1.0.0.0", "0.0.0.0" }, packs.Select(p => p.Version));
       Assert.Equal(Path.Combine(repository, "nested", "Beta"), packs[1].AssemblyPath);
       string department;
       Assert.True(packs[0].Configuration.TryGetParameter("Department", out department));

@@ -111,7 +111,7 @@ namespace Workflow.Common.Activities.Hosting
 
       try
       {
-        extensions = this._compositionContainer.GetExports<IWorkflowExtensionFactory>().Select(lazyFactory => lazyFactory.Value);
+        extensions = this._compositionContainer.GetExports<IWorkflowExtensionFactory>().Select(lazyFactory => lazyFactory.Value).ToList();
       }
       catch (ReflectionTypeLoadException ex)
       {

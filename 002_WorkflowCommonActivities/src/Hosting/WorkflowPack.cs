@@ -47,7 +47,7 @@ namespace Workflow.Common.Activities.Hosting
       ExtractIdentityFromXamlx(this.XamlxLocation, this._generateMissingWorkflowIdentity, out identity);
 
       this.Name = identity.Name;
-      this.Version = identity.Version.ToString();
+      this.Version = (identity.Version ?? new Version(0, 0, 0, 0)).ToString();
     }
 
     public string XamlxLocation { get; private set; }

@@ -51,8 +51,10 @@ namespace Workflow.Common.Activities.Listening
             }
 
             var uri = gatewayService.GatewayUri.ToString();
-            var client = gatewayService.CreateGatewayClient(uri);
-            client.Post<NewEventResponse, NewEvent>(newEvent);
+            using (var client = gatewayService.CreateGatewayClient(uri))
+            {
+                client.Post<NewEventResponse, NewEvent>(newEvent);
+            }
         }
 
         protected override void CacheMetadata(CodeActivityMetadata metadata)

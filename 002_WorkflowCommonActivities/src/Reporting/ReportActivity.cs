@@ -46,9 +46,9 @@ namespace Workflow.Common.Activities.Reporting
                 baseUri = gatewayService.GatewayUri.ToString();
             }
 
-            var proxy = gatewayService.CreateGatewayClient( baseUri );
-
-            proxy.Post<ReportingInfoResponse, ReportingInfo>( message );
+            using ( var proxy = gatewayService.CreateGatewayClient( baseUri ) ) {
+                proxy.Post<ReportingInfoResponse, ReportingInfo>( message );
+            }
         }
 
         protected override void CacheMetadata( CodeActivityMetadata metadata )
