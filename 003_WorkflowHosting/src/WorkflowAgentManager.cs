@@ -175,7 +175,19 @@ namespace Workflow.Hosting
             return;
          }
 
-         Task.Factory.StartNew(() => InitWorkflow(agent.WorkflowPack, _cancellationTokenSource.Token));
+         // The faulted agent's domain is unloaded once its successor is up (or has failed to start), off the
+         // thread that reported the fault.
+         Task.Factory.StartNew(() =>
+         {
+            try
+            {
+               InitWorkflow(agent.WorkflowPack, _cancellationTokenSource.Token);
+            }
+            finally
+            {
+               DisposeWorkflowEnvironment(oldEnv);
+            }
+         });
       }
 
       public override object InitializeLifetimeService()
@@ -284,6 +296,7 @@ namespace Workflow.Hosting
       private void InitWorkflow(WorkflowPack workflowPack, CancellationToken cancellationToken)
       {
          WorkflowEnvironment environment = null;
+         AppDomain appDomain = null;
 
          Logger.LogInfoFormat("starting to load service defined in '{0}'", workflowPack.XamlxLocation);
 
@@ -292,7 +305,7 @@ namespace Workflow.Hosting
          {
             cancellationToken.ThrowIfCancellationRequested();
 
-            AppDomain appDomain = AppDomainFactory.Create(workflowPack.Name, _originalConfigFile, workflowPack.AssemblyPath);
+            appDomain = AppDomainFactory.Create(workflowPack.Name, _originalConfigFile, workflowPack.AssemblyPath);
             environment = new WorkflowEnvironment(appDomain, workflowPack.Configuration, workflowPack.XamlxLocation, serviceUri, Version.Parse(workflowPack.Version), workflowPack.Name);
 
             Type type = typeof(WorkflowAgent);
@@ -329,6 +342,10 @@ namespace Workflow.Hosting
             Logger.LogErrorFormat("Got an exception when trying to host worflow '{0}': {1}", workflowPack.XamlxLocation, ex);
 
             DisposeWorkflowEnvironment(environment);
+            if (environment == null && appDomain != null)
+            {
+               AppDomain.Unload(appDomain);
+            }
             WorkflowEnvironment oldEnv;
             _workflowEnvironnements.TryRemove(workflowPack.Name, out oldEnv);
             throw;

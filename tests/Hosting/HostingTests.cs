@@ -179,11 +179,14 @@ namespace Tests.Hosting
       {
         manager.Start();
         var first = manager.WorkflowEnvironments.Single();
+        var firstDomain = first.Domain;
 
         var faulter = (HostFaulter)first.Domain.CreateInstanceFromAndUnwrap(typeof(HostFaulter).Assembly.Location, typeof(HostFaulter).FullName);
         faulter.Fault(first.WorkflowWrapper);
 
         Packs.WaitFor(() => manager.WorkflowEnvironments.Any(e => e != first) && gateway.Agents.Count == 2, "the agent started again");
+        Packs.WaitFor(() => first.IsDisposed, "the faulted agent's domain unloaded");
+        Assert.Throws<AppDomainUnloadedException>(() => firstDomain.FriendlyName);
         Assert.StartsWith("200 ", ReceptionFixture.Send(new Uri("http://localhost:" + port + "/WorkflowAgents/Gamma"), ReceptionFixture.Ns + "/IWorkflowReceptionService/Execute", "G-1"));
       }
     }
