@@ -138,6 +138,12 @@ namespace Workflow.Hosting.Service
             catch (Exception ex)
             {
                 Logger.LogErrorFormat("Cannot enable the service {0}: {1}", _serviceName, ex);
+                // Not enabled, so Disable will not dispose the manager that failed to start.
+                if (_wfManager != null)
+                {
+                    _wfManager.Dispose();
+                    _wfManager = null;
+                }
                 _hostControl.Stop();
             }
         }
