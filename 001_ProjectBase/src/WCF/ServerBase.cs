@@ -2,9 +2,9 @@
  * Wraps one ServiceHost supplied by a derived class and drives its open, close and dispose
  * lifecycle, logging through a logger that is required. A subclass must call SetHost once, with a
  * host still in the Created state, before Start or BaseAddresses will work. Start opens the host
- * once and Stop closes it, or aborts it once it has faulted. Dispose stops the host and logs communication errors instead of
- * throwing them. Host faults are logged and then passed on to subscribers through the Faulted
- * event.
+ * once and Stop closes it, or aborts it once it has faulted. Dispose stops the host and logs
+ * communication errors instead of throwing them. Host faults are logged and then passed on to
+ * subscribers through the Faulted event.
  */
 using System;
 using System.ServiceModel;
