@@ -1,10 +1,10 @@
 #!/usr/bin/env bash
 # The start command: builds, lays out the workflow repository with the example pack, starts the SqlServer and
 # Gateway stand-ins on loopback ports and runs the host service in this console. Ctrl+C stops the service, then the stand-ins.
-# Ports and RepositoryPath come from 004_WorkflowHostingService/App.config (copied as Workflow.Hosting.Service.exe.config).
+# Ports and RepositoryPath come from Workflow.Hosting.Service/App.config (copied as Workflow.Hosting.Service.exe.config).
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build 004_WorkflowHostingService/Workflow.Hosting.Service.csproj -nologo -v:q
+dotnet build Workflow.Hosting.Service/Workflow.Hosting.Service.csproj -nologo -v:q
 dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v:q
 
 config=build/Workflow.Hosting.Service/Workflow.Hosting.Service.exe.config
