@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests.Activities
 {
-  /// <summary>002's fault handling (A6), task-based and no-execution activities (A8) run by the stand-in runner.</summary>
+  /// <summary>The fault handling, task-based and no-execution activities of Workflow.Common.Activities, run by the stand-in runner.</summary>
   public class RuntimeActivitiesTests
   {
     internal sealed class Fail : CodeActivity

@@ -28,7 +28,7 @@ namespace Tests.Activities
     protected override void Execute(CodeActivityContext context) { lock (Values) Values.Add(Text.Get(context)); }
   }
 
-  /// <summary>The XAML activities of 002 (A7 retry loops, A4 report with retry) and a xamlx with C# expressions.</summary>
+  /// <summary>The XAML activities of Workflow.Common.Activities (retry loops, report with retry) and a xamlx with C# expressions.</summary>
   public class XamlActivitiesTests
   {
     internal sealed class Attempt : CodeActivity

@@ -92,7 +92,7 @@ namespace Tests.Hosting
         new GatewayService(gateway), Path.Combine(Packs.Base, "Tests.dll.config"), false);
     }
 
-    [Fact] // S3
+    [Fact]
     public void DiscovererFindsEveryPackUnderTheRepositoryWithIdentityAndConfiguration()
     {
       var repository = Packs.NewFolder();
@@ -113,7 +113,7 @@ namespace Tests.Hosting
       Assert.Equal("n.a.", packs[1].Configuration.Description);
     }
 
-    [Fact] // S3: two packs of one name
+    [Fact]
     public void PacksOfOneNameAreRefused()
     {
       var repository = Packs.NewFolder();
@@ -129,7 +129,7 @@ namespace Tests.Hosting
       }
     }
 
-    [Fact] // S4 + S5
+    [Fact]
     public void PacksAreHostedInTheirOwnDomainsOnOnePortAndRegisteredAtTheGatewayUntilStopped()
     {
       var repository = Packs.NewFolder();
@@ -167,7 +167,7 @@ namespace Tests.Hosting
       }
     }
 
-    [Fact] // S4: a faulted agent
+    [Fact]
     public void FaultedAgentIsStartedAgainInANewDomain()
     {
       var repository = Packs.NewFolder();

@@ -62,7 +62,7 @@ namespace Tests.Hosting
 
   public class ServiceTests
   {
-    [Fact] // S1
+    [Fact]
     public void ServiceStartsAndStopsWithTheSettingsOfItsConfig()
     {
       var folder = Packs.NewFolder();
@@ -80,7 +80,7 @@ namespace Tests.Hosting
       Assert.False(service.Runner.StopRequested);
     }
 
-    [Fact] // S1: a missing setting
+    [Fact]
     public void MissingSettingIsReportedByName()
     {
       var folder = Packs.NewFolder();
@@ -90,7 +90,7 @@ namespace Tests.Hosting
       Assert.Equal("Could not find the setting 'WorkflowServicePort'", ex.Message);
     }
 
-    [Fact] // S2
+    [Fact]
     public void ServiceIsEnabledOnceTheDatabaseAnswersAndDisabledOnTheStatusEvent()
     {
       var folder = Packs.NewFolder();

@@ -20,7 +20,7 @@ using Workflow.Common.Activities.Reception;
 using Workflow.Common.Activities.Reporting;
 using Xunit;
 
-namespace Tests.Activities002
+namespace Tests.Activities
 {
   public class GatewayActivitiesTests
   {
