@@ -73,7 +73,7 @@ namespace ProjectBase.Security
         public void Enter()
         {
             if (IsInContext) return;
-            _token = new IntPtr(0);
+            _token = IntPtr.Zero;
             try
             {
                 _token = IntPtr.Zero;

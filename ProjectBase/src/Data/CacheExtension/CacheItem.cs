@@ -51,8 +51,7 @@ namespace ProjectBase.Data.CacheExtension
             if (TCache<SynchronizedCollection<T>>.Contains(Key))
             {
                 mreLoad.WaitOne();
-                SynchronizedCollection<T> temp = TCache<SynchronizedCollection<T>>.Get(Key);
-                return temp;
+                return TCache<SynchronizedCollection<T>>.Get(Key);
             }
             else
             {

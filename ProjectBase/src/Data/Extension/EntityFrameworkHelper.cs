@@ -19,18 +19,18 @@ namespace ProjectBase.Data.Extension
         public static Expression CreateBinary(Expression _left, Expression _right, BinaryExpression b)
         {
             var left = _left;
-            var conversion = _right;
-            var conversion1 = b.Conversion;
-            if (left != b.Left || conversion != b.Right || (conversion1 != b.Conversion)) 
+            var right = _right;
+            var conversion = b.Conversion;
+            if (left != b.Left || right != b.Right || (conversion != b.Conversion)) 
             { 
                 
                 if ((b.NodeType == ExpressionType.Coalesce) && (b.Conversion != null))
 
-                    return Expression.Coalesce(left, conversion, conversion1 as LambdaExpression);
+                    return Expression.Coalesce(left, right, conversion as LambdaExpression);
 
                 else
 
-                    return Expression.MakeBinary(b.NodeType, left, conversion, b.IsLiftedToNull, b.Method);
+                    return Expression.MakeBinary(b.NodeType, left, right, b.IsLiftedToNull, b.Method);
 
             }
             return b;
@@ -145,16 +145,16 @@ namespace ProjectBase.Data.Extension
             }
             else if (exp.NodeType == ExpressionType.Call)
             {
-                MethodCallExpression be = exp as MethodCallExpression;
+                MethodCallExpression mce = exp as MethodCallExpression;
                 Expression methodExpression = null;
-                if (be.Object != null)
+                if (mce.Object != null)
                 {
-                    methodExpression = ReplaceProperty(be.Object, mapProperties, param, mapTypes);
+                    methodExpression = ReplaceProperty(mce.Object, mapProperties, param, mapTypes);
                 }
 
                 List<Expression> lexp = new List<Expression>();
                 var tempParam = param;
-                foreach (Expression ext in be.Arguments)
+                foreach (Expression ext in mce.Arguments)
                 {
                     if (ext is LambdaExpression)
                     {
@@ -168,48 +168,48 @@ namespace ProjectBase.Data.Extension
                 }
                 if (methodExpression != null)
                 {
-                    return Expression.Call(methodExpression, be.Method, lexp.ToArray());
+                    return Expression.Call(methodExpression, mce.Method, lexp.ToArray());
                 }
                 else
                 {
-                    if (lexp.Count == 1 && be.Method.Name.Equals("Any"))
+                    if (lexp.Count == 1 && mce.Method.Name.Equals("Any"))
                     {
                         return ReflectionExtensions.Call(lexp[0], "Any");
                     }
-                    else if (be.Method.Name.Equals("Any"))
+                    else if (mce.Method.Name.Equals("Any"))
                     {                        
                         return ReflectionExtensions.CallAny(lexp[0], lexp[1]);
                     }
-                    else if (be.Method.Name.Equals("All"))
+                    else if (mce.Method.Name.Equals("All"))
                     {
                         return ReflectionExtensions.CallAll(lexp[0], lexp[1]);
                     }
-                    else if (lexp.Count == 1 && be.Method.Name.Equals("FirstOrDefault"))
+                    else if (lexp.Count == 1 && mce.Method.Name.Equals("FirstOrDefault"))
                     {
                         return ReflectionExtensions.CallFirstOrDefault(lexp[0]);
                     }
-                    else if (be.Method.Name.Equals("FirstOrDefault"))
+                    else if (mce.Method.Name.Equals("FirstOrDefault"))
                     {                        
                         return ReflectionExtensions.CallFirstOrDefault(lexp[0], lexp[1]);
                     }
-                    else if (be.Method.Name.Equals("EqualsInsensitive"))
+                    else if (mce.Method.Name.Equals("EqualsInsensitive"))
                     {
                         return ReflectionExtensions.EqualsInsensitive(lexp[0], lexp[1]);
                     }
-                    else if (be.Method.Name.Equals("StartsWithInsensitive"))
+                    else if (mce.Method.Name.Equals("StartsWithInsensitive"))
                     {
                         return ReflectionExtensions.StartsWithInsensitive(lexp[0], lexp[1]);
                     }
-                    else if (be.Method.Name.Equals("EndsWithInsensitive"))
+                    else if (mce.Method.Name.Equals("EndsWithInsensitive"))
                     {
                         return ReflectionExtensions.EndsWithInsensitive(lexp[0], lexp[1]);
                     }
-                    else if (be.Method.Name.Equals("ContainsInsensitive"))
+                    else if (mce.Method.Name.Equals("ContainsInsensitive"))
                     {
                         return ReflectionExtensions.ContainsInsensitive(lexp[0], lexp[1]);
                     }
 
-                    throw new Exception(be.Method.Name + " not handled");
+                    throw new Exception(mce.Method.Name + " not handled");
                 }
             }
             else if (exp.NodeType == ExpressionType.Constant)
@@ -218,9 +218,9 @@ namespace ProjectBase.Data.Extension
             }
             else if (exp is UnaryExpression)
             {
-                UnaryExpression be = exp as UnaryExpression;
-                Expression tempexpr = ReplaceProperty(be.Operand, mapProperties, param, mapTypes);
-                return Expression.MakeUnary(exp.NodeType, tempexpr, be.Type, be.Method);
+                UnaryExpression ue = exp as UnaryExpression;
+                Expression tempexpr = ReplaceProperty(ue.Operand, mapProperties, param, mapTypes);
+                return Expression.MakeUnary(exp.NodeType, tempexpr, ue.Type, ue.Method);
             }
             else if(exp is ConditionalExpression)
             {

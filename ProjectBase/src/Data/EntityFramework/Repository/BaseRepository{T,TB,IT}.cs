@@ -59,9 +59,7 @@ namespace ProjectBase.Data.EntityFramework.Repository
         {
             ParameterExpression pe = Expression.Parameter(typeof(TB), "j");
 
-            Expression temp = ProjectBase.Data.Extension.EntityFrameworkHelper.ReplaceProperty(predicate, mapProperties, pe, mapTypes);
-
-            return temp;
+            return ProjectBase.Data.Extension.EntityFrameworkHelper.ReplaceProperty(predicate, mapProperties, pe, mapTypes);
         }
 
         /// <summary>

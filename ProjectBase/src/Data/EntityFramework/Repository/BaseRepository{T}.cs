@@ -55,7 +55,7 @@ namespace ProjectBase.Data.EntityFramework.Repository
                 throw new DataException("Cannot execute query", ex);
             }
             SetStateUnchanged(list);
-            return (IEnumerable<T>)list;
+            return list;
         }
 
         public virtual ObjectQuery<T> PrepareQuery(params Expression<Func<T, object>>[] subSelector)
@@ -85,7 +85,7 @@ namespace ProjectBase.Data.EntityFramework.Repository
                 throw new DataException("Cannot execute query", ex);
             }
             SetStateUnchanged(list);
-            return (IEnumerable<T>)list;
+            return list;
         }
 
         private void SetStateUnchanged(T entity)
@@ -110,10 +110,8 @@ namespace ProjectBase.Data.EntityFramework.Repository
         /// <returns>The first T instance selected by a predicate, or the default value.</returns>
         public virtual T GetFirstOrDefault(Expression<Func<T, bool>> _filter, params Expression<Func<T, object>>[] subSelector)
         {
-            Expression<Func<T, bool>> filter = _filter;
-
             IQueryable<T> query = this.objectSet.OfType<T>();
-            query = query.Where(filter);
+            query = query.Where(_filter);
 
             ObjectQuery<T> oq = (ObjectQuery<T>)query;
             foreach (Expression<Func<T, object>> s in subSelector)
@@ -151,10 +149,8 @@ namespace ProjectBase.Data.EntityFramework.Repository
         /// <returns>A list containing T instances selected by a predicate.</returns>
         public virtual IEnumerable<T> Query(Expression<Func<T, bool>> _filter, params Expression<Func<T, object>>[] subSelector)
         {
-            Expression<Func<T, bool>> filter = _filter;
-
             IQueryable<T> query = this.objectSet.OfType<T>();
-            query = query.Where(filter);
+            query = query.Where(_filter);
 
             ObjectQuery<T> oq = (ObjectQuery<T>)query;
             foreach (Expression<Func<T, object>> s in subSelector)
@@ -181,20 +177,19 @@ namespace ProjectBase.Data.EntityFramework.Repository
         /// <param name="_entity">The instance of T to be saved.</param>
         public virtual void Save(T _entity)
         {
-            T entity = _entity as T;
-            TryToAttach(entity);
-            ObjectStateEntry entry = context.ObjectStateManager.GetObjectStateEntry(entity);
-            if (entity.EntityState == EEntityState.New)
+            TryToAttach(_entity);
+            ObjectStateEntry entry = context.ObjectStateManager.GetObjectStateEntry(_entity);
+            if (_entity.EntityState == EEntityState.New)
             {
-                context.ObjectStateManager.ChangeObjectState(entity, System.Data.EntityState.Added);
+                context.ObjectStateManager.ChangeObjectState(_entity, System.Data.EntityState.Added);
             }
-            else if (entity.EntityState == EEntityState.Deleted)
+            else if (_entity.EntityState == EEntityState.Deleted)
             {
-                context.ObjectStateManager.ChangeObjectState(entity, System.Data.EntityState.Deleted);
+                context.ObjectStateManager.ChangeObjectState(_entity, System.Data.EntityState.Deleted);
             }
             else
             {
-                context.ObjectStateManager.ChangeObjectState(entity, System.Data.EntityState.Modified);
+                context.ObjectStateManager.ChangeObjectState(_entity, System.Data.EntityState.Modified);
             }
         }
 
@@ -204,9 +199,8 @@ namespace ProjectBase.Data.EntityFramework.Repository
         /// <param name="_entity">The _entity to be deleted</param>
         public virtual void Delete(T _entity)
         {
-            T entity = _entity as T;
-            TryToAttach(entity);
-            context.ObjectStateManager.ChangeObjectState(entity, System.Data.EntityState.Deleted);
+            TryToAttach(_entity);
+            context.ObjectStateManager.ChangeObjectState(_entity, System.Data.EntityState.Deleted);
         }
 
         /// <summary>
@@ -215,9 +209,8 @@ namespace ProjectBase.Data.EntityFramework.Repository
         /// <param name="_entity"></param>
         public virtual void MarkAsDelete(T _entity)
         {
-            T entity = _entity as T;
-            TryToAttach(entity);
-            context.ObjectStateManager.ChangeObjectState(entity, System.Data.EntityState.Deleted);
+            TryToAttach(_entity);
+            context.ObjectStateManager.ChangeObjectState(_entity, System.Data.EntityState.Deleted);
         }
 
         protected void TryToAttach(T entity)

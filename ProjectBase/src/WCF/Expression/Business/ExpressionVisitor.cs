@@ -75,14 +75,14 @@ namespace ProjectBase.WCF.Expression.Business
                 var arr = expression.Value as object[];
                 var type = arr.Length > 0 ? arr[0].GetType() : typeof(object);
 
-                var a2 = new List<Expression>();
+                var elements = new List<Expression>();
 
-                foreach (var item in expression.Value as object[])
+                foreach (var item in arr)
                 {
-                    a2.Add(Expression.Constant(item));
+                    elements.Add(Expression.Constant(item));
                 }
 
-                return Expression.NewArrayInit(type, a2);
+                return Expression.NewArrayInit(type, elements);
 
 
             }
@@ -162,7 +162,7 @@ namespace ProjectBase.WCF.Expression.Business
             if (expression.Operation != ECollectionOperation.Contains && expression.Condition != null)
             {
                 var v = this.paramExpressions.Last(p => expression.ParameterName != null ? p.Name == expression.ParameterName : true);
-                right = Expression.Lambda(expression.Condition.Accept(this), v as ParameterExpression);
+                right = Expression.Lambda(expression.Condition.Accept(this), v);
             }
 
             switch (expression.Operation)
