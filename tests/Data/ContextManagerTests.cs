@@ -112,7 +112,7 @@ namespace Tests.Data
             var manager = new ScopedObjectContextManager<ShopContext>();
             var own = manager.ObjectContext;
             ShopContext outer, inner;
-            using (var scope = new ObjectContextScope<ShopContext>())
+            using (new ObjectContextScope<ShopContext>())
             {
                 outer = manager.ObjectContext;
                 Assert.NotSame(own, outer);

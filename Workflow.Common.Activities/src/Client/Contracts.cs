@@ -1,6 +1,5 @@
-// The reception service's own message contracts (Workflow.Client), written for this project from their
-// callers: XmlSerializer-shaped in the namespace the correlation queries use
-// (sm:body()/xg0:OperationParameters/xg0:WorkflowInstanceKey).
+// The reception service's message contracts (Workflow.Client): XmlSerializer-shaped in the namespace the
+// correlation queries use (sm:body()/xg0:OperationParameters/xg0:WorkflowInstanceKey).
 using System.ServiceModel;
 using System.Xml;
 using System.Xml.Serialization;

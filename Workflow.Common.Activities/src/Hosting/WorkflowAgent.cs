@@ -107,11 +107,11 @@ namespace Workflow.Common.Activities.Hosting
       };
 
       // Add all extensions to the workflow host
-      IEnumerable<IWorkflowExtensionFactory> extensions;
+      IEnumerable<IWorkflowExtensionFactory> extensionFactories;
 
       try
       {
-        extensions = this._compositionContainer.GetExports<IWorkflowExtensionFactory>().Select(lazyFactory => lazyFactory.Value).ToList();
+        extensionFactories = this._compositionContainer.GetExports<IWorkflowExtensionFactory>().Select(lazyFactory => lazyFactory.Value).ToList();
       }
       catch (ReflectionTypeLoadException ex)
       {
@@ -132,10 +132,10 @@ namespace Workflow.Common.Activities.Hosting
         throw;
       }
       
-      foreach (var extension in extensions)
+      foreach (var extensionFactory in extensionFactories)
       {
-        var extend = extension.GetExtension(workflowPack.Configuration);
-        this._host.WorkflowExtensions.Add(extend);
+        var extension = extensionFactory.GetExtension(workflowPack.Configuration);
+        this._host.WorkflowExtensions.Add(extension);
       }
 
       // Add the hosting element to the extensions
@@ -143,8 +143,8 @@ namespace Workflow.Common.Activities.Hosting
       this._host.WorkflowExtensions.Add(settings);
 
       // Add the service to the extensions
-      var service2 = new GatewayService(gatewayUri);
-      this._host.WorkflowExtensions.Add(service2);
+      var gatewayService = new GatewayService(gatewayUri);
+      this._host.WorkflowExtensions.Add(gatewayService);
 
       var domain = AppDomain.CurrentDomain;
       Logger.LogInfoFormat("Opening service for '{0}' in domain {1} ({2}) using {3}", workflowPack.XamlxLocation, domain.FriendlyName, domain.Id, agentUri.AbsoluteUri);

@@ -39,7 +39,7 @@ namespace Workflow.Common.Activities.Listening
             {
                 ListenerName = name,
                 WorkflowInstanceKey = workflowInstanceKey,
-                Criteria = (IDictionary<string, string>)criteria,
+                Criteria = criteria,
                 CallbackUrl = settings.AgentRootUri.AbsoluteUri, 
                 CallbackOperation = operation
             };
