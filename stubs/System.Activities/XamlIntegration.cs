@@ -346,8 +346,8 @@ namespace System.Activities.XamlIntegration
       foreach (var n in namespaces) src.AppendFormat("using {0};\n", n);
       src.AppendFormat(@"namespace {0} {{
   public class {1} : System.Activities.XamlIntegration.ICompiledExpressionRoot {{
-    sealed class E {{ public string T; public bool R; public string[] N; public System.Type[] Y;
-      public E(string t, bool r, string[] n, System.Type[] y) {{ T = t; R = r; N = n; Y = y; }} }}
+    sealed class E {{ public string Text; public bool IsReference; public string[] Names; public System.Type[] Types;
+      public E(string t, bool r, string[] n, System.Type[] y) {{ Text = t; IsReference = r; Names = n; Types = y; }} }}
     sealed class L<X> : System.Activities.Location<X> {{
       readonly System.Func<X> g; readonly System.Action<X> s;
       public L(System.Func<X> g, System.Action<X> s) {{ this.g = g; this.s = s; }}
@@ -360,9 +360,9 @@ namespace System.Activities.XamlIntegration
       return null; }}
     public bool CanExecuteExpression(string text, bool isReference, IList<System.Activities.LocationReference> locations, out int expressionId) {{
       for (int i = 0; i < all.Length; i++) {{
-        if (all[i].T != text || all[i].R != isReference) continue;
+        if (all[i].Text != text || all[i].IsReference != isReference) continue;
         bool ok = true;
-        for (int k = 0; k < all[i].N.Length && ok; k++) {{ var r = F(locations, all[i].N[k]); ok = r != null && r.Type == all[i].Y[k]; }}
+        for (int k = 0; k < all[i].Names.Length && ok; k++) {{ var r = F(locations, all[i].Names[k]); ok = r != null && r.Type == all[i].Types[k]; }}
         if (ok) {{ expressionId = i; return true; }}
       }}
       expressionId = -1; return false; }}
